@@ -1,0 +1,22 @@
+namespace Soltador.Win.Controllers {
+    using DevExpress.ExpressApp;
+    using DevExpress.XtraGrid.Views.Grid;
+    using DevExpress.ExpressApp.Win.Editors;
+
+    /// <summary>
+    /// Disables the grid's column auto width calculation, which makes the Grid very slow when there are many rows
+    /// </summary>
+    public class ColumnAutoWidthViewController : ViewController<ListView> {
+        /// <summary>
+        /// Auto width is turned off only after the controls exist, because GridView is not
+        /// available before that.
+        /// </summary>
+        protected override void OnViewControlsCreated() {
+            base.OnViewControlsCreated();
+            var i = View.Editor as GridListEditor;
+            if (i != null) {
+                i.GridView.OptionsView.ColumnAutoWidth = false;
+            }
+        }
+    }
+}
