@@ -4,7 +4,7 @@ namespace Brinerix {
 	public static class StringHelper {
 		/// <summary>
 		/// Increments the last digit or letter and carries leftward, keeping each character's
-		/// class, e.g. "A9" becomes "B0" and "Az" becomes "Bz". Other characters are skipped. A
+		/// class, e.g. "A9" becomes "B0" and "Az" becomes "Ba". Other characters are skipped. A
 		/// full carry wraps with no new character, so "99" becomes "00".
 		/// </summary>
 		public static string IncrementString(string s) {

@@ -3,7 +3,6 @@ using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Actions;
 using Brinerix.Module.Controllers;
 using DevExpress.Data.Filtering;
-using DevExpress.Xpo.Custom;
 
 namespace Brinerix.Module.Controllers
 {

@@ -28,7 +28,7 @@ namespace Brinerix.Module.Controllers {
         /// call, while a detail view uses the view's own.
         /// </summary>
         private void ImportDataFromERP_Execute(object sender, SimpleActionExecuteEventArgs e) {
-            IObjectSpace os = View is ListView ? Application.CreateObjectSpace() : View.ObjectSpace;
+            IObjectSpace os = View is DevExpress.ExpressApp.ListView ? Application.CreateObjectSpace() : View.ObjectSpace;
             XPObjectSpace xpos = (XPObjectSpace)os;
             try
             {

@@ -34,7 +34,7 @@ namespace Brinerix.Module.Controllers {
             cloneTemplate.BeginUpdate();
             cloneTemplate.Items.Clear();
             // Only templates the current user's company filter allows are offered.
-            CriteriaOperator filteredByCompany = DevExpress.Xpo.Custom.CurrentUserFilterHelper.Filter(typeof(ItemTest));
+            CriteriaOperator filteredByCompany = CurrentUserFilterHelper.Filter(typeof(ItemTest));
             CriteriaOperator isTemplate = CriteriaOperator.Parse("IsTemplate = true");
             CriteriaOperator filter = CriteriaOperator.And(filteredByCompany, isTemplate);
             IList<ItemTest> templates = View.ObjectSpace.GetObjects<ItemTest>(filter);

@@ -23,7 +23,7 @@ namespace Brinerix.Module.Documents
     [NavigationItem("Brinerix")]
     [ImageName("ProductionOrder")]
     [MapInheritance(MapInheritanceType.OwnTable)]
-    [RuleIsReferenced("ProductionOrder.Delete_LinkedItemTest", DefaultContexts.Delete, typeof(ItemTest), "TestType", InvertResult = true, MessageTemplateMustBeReferenced = "This Production Order has Item Test.")]
+    [RuleIsReferenced("ProductionOrder.Delete_LinkedItemTest", DefaultContexts.Delete, typeof(ItemTest), "ProductionOrder", InvertResult = true, MessageTemplateMustBeReferenced = "This Production Order has Item Test.")]
     [VisibleInReports(true)]
     public class ProductionOrder : Order
     {

@@ -12,6 +12,7 @@ using DevExpress.Persistent.BaseImpl;
 using DevExpress.Persistent.Base;
 
 using DevExpress.Persistent.Validation;
+using Brinerix.Module.Parties;
 
 namespace Brinerix.Module.Geography
 {
@@ -20,7 +21,7 @@ namespace Brinerix.Module.Geography
     /// Address references it.
     /// </summary>
     [NavigationItem("Types")]
-    [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique City", DefaultContexts.Save, "Name, Country", MessageTemplate = "City already exists.")]
+    [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique City", DefaultContexts.Save, "Name, Country", CustomMessageTemplate = "City already exists.")]
     [RuleIsReferenced("City.Delete_LinkedAddresses", DefaultContexts.Delete, typeof(Address), "City", InvertResult = true, MessageTemplateMustBeReferenced = "This City is linked to Addresses.")]
     [DefaultListViewOptions(MasterDetailMode.ListViewOnly, true, NewItemRowPosition.Top)]
     public class City : XPObject

@@ -19,7 +19,7 @@ namespace Brinerix.Module.Geography
     /// The two-letter Code is the primary key, so it is supplied by the user rather than generated
     /// and cannot repeat.
     /// </summary>
-    [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique Country", DefaultContexts.Save, "Code", MessageTemplate = "Country already exists.")]
+    [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique Country", DefaultContexts.Save, "Code", CustomMessageTemplate = "Country already exists.")]
     [RuleIsReferenced("Country.Delete_LinkedParties", DefaultContexts.Delete, typeof(Party), "Country", InvertResult = true, MessageTemplateMustBeReferenced = "This Country is referenced in Parties.")]
     [NavigationItem("Types")]
     [ImageName("BO_Country_v92")]

@@ -544,7 +544,7 @@ namespace Brinerix.Module.Items {
                     Measurement measurement = y.Measurements.Where(m => m.MeasurementType == mms.MeasurementType && m.Measured == mms.Measured).FirstOrDefault();
                     if (measurement == null) {
                         measurement = new Measurement(Session) {
-                            Date = this.ItemType?.Company?.Config?.AutoInsertMeasurementDate == true ? DateTime.Now : (DateTime?)null,
+                            Date = this.ItemType?.Company?.Config?.AutoInsertMeasurementDate == true ? DateTime.Now : new DateTime(),
                             Value = mms?.MeasurementType?.DataType.SystemType == typeof(bool) ? (object)false : null,
                             OrderNumber = mms.OrderNumber,
                             MeasurementType = mms.MeasurementType,

@@ -25,7 +25,7 @@ namespace Brinerix.Module.Items
     [ImageName("BO_ProductGroup")]
     [VisibleInReports(true)]
     [VisibleInDashboards(true)]
-    [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique ItemType", DefaultContexts.Save, "Company, Name", MessageTemplate = "Type already exists.")]
+    [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique ItemType", DefaultContexts.Save, "Company, Name", CustomMessageTemplate = "Type already exists.")]
     [RuleIsReferenced("ItemType.Delete_LinkedItems", DefaultContexts.Delete, typeof(Item), "Type", InvertResult = true, MessageTemplateMustBeReferenced = "This Item Type is linked to Items.")]
     [DefaultListViewOptions(MasterDetailMode.ListViewOnly, true, NewItemRowPosition.Top)]
     public class ItemType : XPObject, IFilteredByCompany, ITreeNode, IHasDescription

@@ -378,29 +378,29 @@ namespace Brinerix.Module.Items
 				// With no value there is nothing to judge, so the status falls back to the type
 				// default, or New.
 				if (Value == null)
-					Status = MeasurementType?.DefaultStatus ?? TestStatus.New;
+					Status = MeasurementType?.DefaultStatus ?? TestStatus.Pending;
 				else if (MinValue == null && MaxValue == null)
 					Status = TestStatus.Passed;
 				else if (MinValue == null)
-					Status = (dynamic)Value <= (dynamic)MaxValue ? TestStatus.Passed : TestStatus.NotPassed;
+					Status = (dynamic)Value <= (dynamic)MaxValue ? TestStatus.Passed : TestStatus.Failed;
 				else if (MaxValue == null)
-					Status = (dynamic)Value >= (dynamic)MinValue ? TestStatus.Passed : TestStatus.NotPassed;
+					Status = (dynamic)Value >= (dynamic)MinValue ? TestStatus.Passed : TestStatus.Failed;
 				else if (Value is string)
 				{
 					// Strings are ordered with string.CompareTo, which is culture-sensitive,
 					// rather than numerically. For example, "9" sorts after "10".
 					string val = (string)Value;
-					Status = val.CompareTo(MinValue) < 0 || val.CompareTo(MaxValue) > 0 ? TestStatus.NotPassed : TestStatus.Passed;
+					Status = val.CompareTo(MinValue) < 0 || val.CompareTo(MaxValue) > 0 ? TestStatus.Failed : TestStatus.Passed;
 				}
 				else
-					Status = (dynamic)MinValue <= (dynamic)Value && (dynamic)MaxValue >= (dynamic)Value ? TestStatus.Passed : TestStatus.NotPassed;
+					Status = (dynamic)MinValue <= (dynamic)Value && (dynamic)MaxValue >= (dynamic)Value ? TestStatus.Passed : TestStatus.Failed;
 
 				// The parent test status is refreshed only after this measurement's status is
 				// final.
 				ItemTest.SetStatusFromMeasurements();
 			}
 			else
-				Status = MeasurementType?.DefaultStatus ?? TestStatus.New;
+				Status = MeasurementType?.DefaultStatus ?? TestStatus.Pending;
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Xpo.Metadata;
 using DevExpress.Xpo.Helpers;
 using Brinerix.Module.Core;
-using Brinerix.Module.Items.Parameters;
 using DevExpress.Persistent.Validation;
 using DevExpress.ExpressApp.DC;
 using System.ComponentModel;

@@ -9,7 +9,6 @@ using DevExpress.Xpo.DB;
 using DevExpress.Xpo.DB.Helpers;
 using DevExpress.ExpressApp.Layout;
 
-using Brinerix.Module.Parties.Locations;
 using DevExpress.Persistent.Validation;
 using Brinerix.Module.Items;
 using DevExpress.ExpressApp.SystemModule;

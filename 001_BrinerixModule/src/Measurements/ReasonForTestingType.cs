@@ -5,7 +5,6 @@ using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
 using DevExpress.Persistent.Base;
-using Brinerix.Module.Parties.Locations;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.Persistent.Validation;
 using DevExpress.Persistent.BaseImpl;

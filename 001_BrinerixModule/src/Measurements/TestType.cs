@@ -10,7 +10,6 @@ using DevExpress.Xpo.DB.Helpers;
 using Brinerix.Module.Properties;
 using DevExpress.ExpressApp.Layout;
 
-using Brinerix.Module.Parties.Locations;
 using DevExpress.Persistent.Validation;
 using Brinerix.Module.Items;
 

@@ -7,7 +7,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.Xpo.DB.Helpers;
 using DevExpress.ExpressApp.DC;
 
-using Brinerix.Module.Parties.Locations;
 using DevExpress.Persistent.Validation;
 
 namespace Brinerix.Module.Measurements {

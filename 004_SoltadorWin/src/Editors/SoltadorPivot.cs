@@ -85,6 +85,14 @@ namespace Soltador.Win.Editors {
         }
 
         /// <summary>
+        /// Adds the columns of one pivoted collection: one per key and property node, or one
+        /// existence column per key when the collection has no property nodes.
+        /// </summary>
+        void AddColumns(ISoltadorPivotCollectionNode collection) {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
         /// Maps each key object to its ordering index. Explicit key nodes come first with their
         /// Index, then keys from list sources.
         /// </summary>

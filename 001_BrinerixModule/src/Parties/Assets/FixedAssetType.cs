@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Brinerix.Module;
-using Brinerix.Module.Parties.Locations;
 using Xafari.Editors;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;

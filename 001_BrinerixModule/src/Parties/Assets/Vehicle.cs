@@ -6,7 +6,6 @@ using DevExpress.Persistent.Base;
 using DevExpress.ExpressApp.Layout;
 using DevExpress.Xpo.DB.Helpers;
 using DevExpress.Persistent.Validation;
-using Brinerix.Module.Parties.Locations;
 using DevExpress.ExpressApp.Xpo;
 using Brinerix.Module.Parties.Facilities;
 using DevExpress.Persistent.Base.General;

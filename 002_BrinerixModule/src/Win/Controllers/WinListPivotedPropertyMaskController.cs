@@ -62,7 +62,7 @@ namespace Brinerix.Module.Win.Controllers
                 foreach (GridColumn col in grid.Columns)
                 {
                     ColumnInfo colInfo = default(ColumnInfo);
-                    if (pivot.GetProperty(col, ref colInfo))
+                    if (pivot.GetProperty(col, out colInfo))
                     {
                         // Only columns keyed by a PropertyType get a masked editor; the others
                         // keep their default.

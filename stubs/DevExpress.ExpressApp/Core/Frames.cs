@@ -1,0 +1,181 @@
+// Stand-in for DevExpress XAF frames and controllers (DevExpress.ExpressApp): not served by any registry here.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Editors;
+using DevExpress.ExpressApp.Templates;
+using DevExpress.ExpressApp.Utils;
+
+namespace DevExpress.ExpressApp {
+    public class Frame : IDisposable {
+        readonly List<Controller> controllers = new List<Controller>();
+        public Frame(XafApplication application, TemplateContext context, IEnumerable<Controller> controllers) {
+            Application = application; Context = context;
+            if (controllers != null) foreach (var c in controllers) RegisterController(c);
+        }
+        public Frame(XafApplication application, TemplateContext context, params Controller[] controllers) : this(application, context, (IEnumerable<Controller>)controllers) { }
+        public XafApplication Application { get; }
+        public TemplateContext Context { get; set; }
+        public View View { get; private set; }
+        public IList<Controller> Controllers => controllers.AsReadOnly();
+        public event EventHandler ViewChanging;
+        public event EventHandler ViewChanged;
+        public event EventHandler Disposing;
+        public void RegisterController(Controller controller) {
+            if (controllers.Contains(controller)) return;
+            controllers.Add(controller);
+            controller.SetFrame(this);
+        }
+        public T GetController<T>() where T : Controller => controllers.OfType<T>().FirstOrDefault();
+        public bool SetView(View view) => SetView(view, true, null);
+        public bool SetView(View view, Frame sourceFrame) => SetView(view, true, sourceFrame);
+        public virtual bool SetView(View view, bool updateControllers, Frame sourceFrame) {
+            ViewChanging?.Invoke(this, EventArgs.Empty);
+            var old = View;
+            if (old != null) {
+                if (old != view) old.BreakLinksToControls();
+                old.ControlsCreated -= View_ControlsCreated;
+                old.ControlsDestroying -= View_ControlsDestroying;
+                foreach (var c in controllers.OfType<ViewController>()) c.SetView(null);
+                if (old != view) old.Close();
+            }
+            View = view;
+            if (view != null) {
+                view.ControlsCreated += View_ControlsCreated;
+                view.ControlsDestroying += View_ControlsDestroying;
+                var vcs = controllers.OfType<ViewController>().ToList();
+                foreach (var c in vcs) c.SetView(view);
+                foreach (var c in vcs.Where(c => c.Active)) c.RaiseViewControllersActivated();
+                if (view.IsControlCreated) View_ControlsCreated(view, EventArgs.Empty);
+            }
+            ViewChanged?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+        void View_ControlsCreated(object sender, EventArgs e) {
+            if (sender != View) return;
+            foreach (var c in controllers.OfType<ViewController>().Where(c => c.Active).ToList()) c.RaiseViewControlsCreated();
+        }
+        void View_ControlsDestroying(object sender, EventArgs e) {
+            if (sender != View) return;
+            foreach (var c in controllers.OfType<ViewController>().Where(c => c.Active).ToList()) c.RaiseViewControlsDestroying();
+        }
+        public IEnumerable<ActionBase> Actions => controllers.SelectMany(c => c.Actions);
+        public virtual void Dispose() {
+            Disposing?.Invoke(this, EventArgs.Empty);
+            SetView(null);
+            foreach (var c in controllers) c.Dispose();
+            controllers.Clear();
+        }
+    }
+
+    public class Window : Frame {
+        public Window(XafApplication application, TemplateContext context, IEnumerable<Controller> controllers, bool isMain) : base(application, context, controllers) {
+            IsMain = isMain;
+            foreach (var c in Controllers.OfType<WindowController>()) c.Activate();
+        }
+        public bool IsMain { get; }
+        public object Template { get; set; }
+        public event EventHandler Closed;
+        public virtual bool Close() { SetView(null); Closed?.Invoke(this, EventArgs.Empty); return true; }
+    }
+
+    public class NestedFrame : Frame {
+        public NestedFrame(XafApplication application, TemplateContext context, ViewItem viewItem, IEnumerable<Controller> controllers) : base(application, context, controllers) { ViewItem = viewItem; }
+        public ViewItem ViewItem { get; }
+    }
+
+    public class Controller : Component {
+        bool activated;
+        internal bool updating;
+        string id;
+        public Controller() { Actions = new ActionList(this); Active.Changed += (s, e) => UpdateActivation(); }
+        public string Id { get => id ?? GetType().FullName; set => id = value; }
+        public ActionList Actions { get; }
+        public BoolList Active { get; } = new BoolList(true);
+        public Frame Frame { get; private set; }
+        public XafApplication Application => Frame?.Application;
+        public event EventHandler Activated;
+        public event EventHandler Deactivated;
+        public event EventHandler FrameAssigned;
+        internal void SetFrame(Frame frame) { Frame = frame; OnFrameAssigned(); FrameAssigned?.Invoke(this, EventArgs.Empty); UpdateActivation(); }
+        protected virtual void OnFrameAssigned() { }
+        protected virtual void OnActivated() { }
+        protected virtual void OnDeactivated() { }
+        internal bool IsActivated => activated;
+        internal void UpdateActivation() {
+            if (updating) return;
+            bool should = Active && Frame != null;
+            if (should == activated) return;
+            activated = should;
+            foreach (var a in Actions) a.Active["Controller active"] = should;
+            if (should) { OnActivated(); foreach (var a in Actions) a.UpdateState(); Activated?.Invoke(this, EventArgs.Empty); }
+            else { OnDeactivated(); Deactivated?.Invoke(this, EventArgs.Empty); }
+        }
+    }
+
+    public class WindowController : Controller {
+        public WindowController() { Active["Window assigned"] = false; }
+        public Window Window => Frame as Window;
+        public TargetWindowType TargetWindowType { get; set; }
+        internal void Activate() {
+            updating = true;
+            Active["Window type"] = TargetWindowType == TargetWindowType.Any || (TargetWindowType == TargetWindowType.Main) == (Window?.IsMain ?? false);
+            Active["Window assigned"] = true;
+            updating = false;
+            UpdateActivation();
+        }
+    }
+    public enum TargetWindowType { Any, Main, Child }
+
+    public class ViewController : Controller {
+        View view;
+        public ViewController() { Active["View assigned"] = false; }
+        public View View => view;
+        public IObjectSpace ObjectSpace => view?.ObjectSpace;
+        public Type TargetObjectType { get; set; }
+        public ViewType TargetViewType { get; set; }
+        public Nesting TargetViewNesting { get; set; }
+        public string TargetViewId { get; set; }
+        protected virtual Type RequiredViewType => typeof(View);
+        internal void SetView(View newView) {
+            if (view != null) {
+                view.SelectionChanged -= View_SelectionChanged;
+                view.CurrentObjectChanged -= View_SelectionChanged;
+                if (newView != view) Active["View assigned"] = false;
+            }
+            updating = true;
+            view = newView;
+            Active["View assigned"] = view != null;
+            if (view != null) {
+                Active["ViewType"] = RequiredViewType.IsInstanceOfType(view)
+                    && !(TargetViewType == ViewType.ListView && !(view is ListView) || TargetViewType == ViewType.DetailView && !(view is DetailView));
+                Active["Nesting"] = TargetViewNesting == Nesting.Any || (TargetViewNesting == Nesting.Root) == view.IsRoot;
+                Active["ViewId"] = string.IsNullOrEmpty(TargetViewId) || TargetViewId.Split(';').Select(s => s.Trim()).Contains(view.Id);
+                var t = (view as ObjectView)?.ObjectTypeInfo?.Type;
+                Active["ObjectType"] = TargetObjectType == null || t != null && TargetObjectType.IsAssignableFrom(t);
+                view.SelectionChanged += View_SelectionChanged;
+                view.CurrentObjectChanged += View_SelectionChanged;
+            }
+            updating = false;
+            UpdateActivation();
+        }
+        void View_SelectionChanged(object sender, EventArgs e) { if (IsActivated) foreach (var a in Actions) a.UpdateState(); }
+        internal void RaiseViewControlsCreated() => OnViewControlsCreated();
+        internal void RaiseViewControlsDestroying() => OnViewControlsDestroying();
+        internal void RaiseViewControllersActivated() => OnViewControllersActivated();
+        protected virtual void OnViewControlsCreated() { }
+        protected virtual void OnViewControlsDestroying() { }
+        protected virtual void OnViewControllersActivated() { }
+    }
+
+    public class ViewController<TView> : ViewController where TView : View {
+        public new TView View => (TView)base.View;
+        protected override Type RequiredViewType => typeof(TView);
+    }
+
+    public class ObjectViewController<TView, TObject> : ViewController<TView> where TView : ObjectView {
+        public ObjectViewController() { TargetObjectType = typeof(TObject); }
+    }
+}

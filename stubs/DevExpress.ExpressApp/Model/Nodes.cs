@@ -1,0 +1,151 @@
+// Stand-in for DevExpress XAF (DevExpress.ExpressApp application model node interfaces): not served by any registry here.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using DevExpress.Data;
+using DevExpress.ExpressApp.DC;
+using DevExpress.Persistent.Base;
+
+namespace DevExpress.ExpressApp.Model {
+    public interface IModelNode {
+        IModelNode Parent { get; }
+        IModelApplication Application { get; }
+        string Id { get; set; }
+        int? Index { get; set; }
+        int NodeCount { get; }
+        IModelNode GetNode(int index);
+        IModelNode GetNode(string id);
+        bool HasValue(string name);
+        T GetValue<T>(string name);
+        void SetValue<T>(string name, T value);
+        void ClearValue(string name);
+        T AddNode<T>(string id) where T : IModelNode;
+        T AddNode<T>() where T : IModelNode;
+        IModelNode AddClonedNode(IModelNode sourceNode, string id);
+        void Remove();
+    }
+    public interface IModelList<T> : IEnumerable<T> where T : IModelNode {
+        int Count { get; }
+        T this[int index] { get; }
+        T this[string id] { get; }
+    }
+    public interface IModelExtender {
+        void ExtendModelInterfaces(ModelInterfaceExtenders extenders);
+    }
+
+    public interface IModelApplication : IModelNode {
+        string Title { get; set; }
+        IModelBOModel BOModel { get; }
+        IModelViews Views { get; }
+        IModelRootNavigationItems NavigationItems { get; }
+    }
+
+    public interface IModelBOModel : IModelNode, IModelList<IModelClass> {
+        IModelClass GetClass(Type type);
+    }
+    public interface IModelClass : IModelNode {
+        string Name { get; }
+        string ShortName { get; }
+        string Caption { get; set; }
+        string ImageName { get; set; }
+        ITypeInfo TypeInfo { get; }
+        IModelClass BaseClass { get; }
+        IModelBOModelClassMembers OwnMembers { get; }
+        IEnumerable<IModelMember> AllMembers { get; }
+        IModelMember FindMember(string name);
+        IModelMember FindOwnMember(string name);
+        IModelListView DefaultListView { get; set; }
+        IModelDetailView DefaultDetailView { get; set; }
+        IModelListView DefaultLookupListView { get; set; }
+        bool DefaultListViewAllowEdit { get; set; }
+        MasterDetailMode DefaultListViewMasterDetailMode { get; set; }
+        NewItemRowPosition DefaultListViewNewItemRowPosition { get; set; }
+    }
+    public interface IModelBOModelClassMembers : IModelNode, IModelList<IModelMember> { }
+    public interface IModelMember : IModelNode {
+        string Name { get; }
+        Type Type { get; }
+        int Size { get; set; }
+        string Caption { get; set; }
+        string ToolTip { get; set; }
+        IMemberInfo MemberInfo { get; }
+        IModelClass ModelClass { get; }
+        bool AllowEdit { get; set; }
+        string DisplayFormat { get; set; }
+        string EditMask { get; set; }
+        Type PropertyEditorType { get; set; }
+        string LookupProperty { get; set; }
+        string DataSourceProperty { get; set; }
+        string DataSourceCriteria { get; set; }
+        bool ImmediatePostData { get; set; }
+    }
+
+    public interface IModelViews : IModelNode, IModelList<IModelView> { }
+    public interface IModelView : IModelNode {
+        string Caption { get; set; }
+        string ImageName { get; set; }
+        [DefaultValue(true)]
+        bool AllowEdit { get; set; }
+        [DefaultValue(true)]
+        bool AllowNew { get; set; }
+        [DefaultValue(true)]
+        bool AllowDelete { get; set; }
+    }
+    public interface IModelObjectView : IModelView {
+        IModelClass ModelClass { get; set; }
+    }
+    public interface IModelListView : IModelObjectView {
+        IModelColumns Columns { get; }
+        MasterDetailMode MasterDetailMode { get; set; }
+        NewItemRowPosition NewItemRowPosition { get; set; }
+        IModelDetailView DetailView { get; set; }
+        Type EditorType { get; set; }
+        string Criteria { get; set; }
+        bool IsFooterVisible { get; set; }
+    }
+    public interface IModelDetailView : IModelObjectView {
+        IModelViewItems Items { get; }
+    }
+    public interface IModelViewItems : IModelNode, IModelList<IModelViewItem> { }
+    public interface IModelViewItem : IModelNode { }
+    public interface IModelMemberViewItem : IModelViewItem {
+        string PropertyName { get; set; }
+        IModelMember ModelMember { get; set; }
+        string Caption { get; set; }
+        string ToolTip { get; set; }
+        bool AllowEdit { get; set; }
+        string DisplayFormat { get; set; }
+        string EditMask { get; set; }
+        Type PropertyEditorType { get; set; }
+        string LookupProperty { get; set; }
+        string DataSourceProperty { get; set; }
+        string DataSourceCriteria { get; set; }
+        bool ImmediatePostData { get; set; }
+        IModelView View { get; set; }
+    }
+    public interface IModelPropertyEditor : IModelMemberViewItem { }
+    public interface IModelColumns : IModelNode, IModelList<IModelColumn> { }
+    public interface IModelColumn : IModelMemberViewItem {
+        int Width { get; set; }
+        [DefaultValue(-1)]
+        int SortIndex { get; set; }
+        ColumnSortOrder SortOrder { get; set; }
+        [DefaultValue(-1)]
+        int GroupIndex { get; set; }
+    }
+
+    public interface IModelRootNavigationItems : IModelNode {
+        IModelNavigationItems Items { get; }
+        IModelNavigationItem StartupNavigationItem { get; set; }
+    }
+    public interface IModelNavigationItems : IModelNode, IModelList<IModelNavigationItem> { }
+    public interface IModelNavigationItem : IModelNode {
+        string Caption { get; set; }
+        string ImageName { get; set; }
+        IModelView View { get; set; }
+        string ObjectKey { get; set; }
+        [DefaultValue(true)]
+        bool Visible { get; set; }
+        IModelNavigationItems Items { get; }
+    }
+}

@@ -1,0 +1,82 @@
+// Stand-in for DevExpress XAF (DevExpress.ExpressApp object space contract): not served by any registry here.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using DevExpress.Data.Filtering;
+
+namespace DevExpress.ExpressApp
+{
+    public interface IObjectSpace : IDisposable
+    {
+        bool IsModified { get; }
+        bool IsDisposed { get; }
+        IList ModifiedObjects { get; }
+        event EventHandler<ObjectManipulatingEventArgs> ObjectSaving;
+        event EventHandler<ObjectManipulatingEventArgs> ObjectSaved;
+        event EventHandler<ObjectChangedEventArgs> ObjectChanged;
+        event EventHandler<ObjectsManipulatingEventArgs> ObjectDeleting;
+        event EventHandler<ObjectsManipulatingEventArgs> ObjectDeleted;
+        event EventHandler ModifiedChanged;
+        event EventHandler<CancelEventArgs> Committing;
+        event EventHandler Committed;
+        event EventHandler<CancelEventArgs> RollingBack;
+        event EventHandler<CancelEventArgs> Refreshing;
+        event EventHandler Reloaded;
+        event EventHandler Disposed;
+        T CreateObject<T>();
+        object CreateObject(Type type);
+        T GetObject<T>(T obj);
+        object GetObject(object obj);
+        T GetObjectByKey<T>(object key);
+        object GetObjectByKey(Type objectType, object key);
+        object GetKeyValue(object obj);
+        string GetKeyPropertyName(Type objectType);
+        IList<T> GetObjects<T>(CriteriaOperator criteria = null);
+        IList GetObjects(Type objectType, CriteriaOperator criteria = null);
+        int GetObjectsCount(Type objectType, CriteriaOperator criteria);
+        T FindObject<T>(CriteriaOperator criteria);
+        object FindObject(Type objectType, CriteriaOperator criteria);
+        bool IsNewObject(object obj);
+        bool IsDeletedObject(object obj);
+        bool IsObjectToSave(object obj);
+        void Delete(object obj);
+        void SetModified(object obj);
+        void CommitChanges();
+        void Rollback();
+        void Refresh();
+        object ReloadObject(object obj);
+    }
+
+    public interface INestedObjectSpace : IObjectSpace
+    {
+        IObjectSpace ParentObjectSpace { get; }
+    }
+
+    public interface IObjectSpaceProvider
+    {
+        string ConnectionString { get; set; }
+        IObjectSpace CreateObjectSpace();
+        IObjectSpace CreateUpdatingObjectSpace(bool allowUpdateSchema);
+    }
+
+    public class ObjectManipulatingEventArgs : EventArgs
+    {
+        public ObjectManipulatingEventArgs(object obj) { Object = obj; }
+        public object Object { get; }
+    }
+    public class ObjectsManipulatingEventArgs : EventArgs
+    {
+        public ObjectsManipulatingEventArgs(IList objects) { Objects = objects; }
+        public IList Objects { get; }
+    }
+    public class ObjectChangedEventArgs : EventArgs
+    {
+        public ObjectChangedEventArgs(object obj, string propertyName, object oldValue, object newValue)
+        { Object = obj; PropertyName = propertyName; OldValue = oldValue; NewValue = newValue; }
+        public object Object { get; }
+        public string PropertyName { get; }
+        public object OldValue { get; }
+        public object NewValue { get; }
+    }
+}
