@@ -62,8 +62,10 @@ namespace DevExpress.XtraGrid.Columns {
         public OptionsColumn OptionsColumn { get; } = new OptionsColumn();
         public bool ReadOnly { get => OptionsColumn.ReadOnly; set => OptionsColumn.ReadOnly = value; }
         public UnboundColumnType UnboundType { get; set; }
-        public ColumnSortMode SortMode { get; set; }
-        public ColumnSortOrder SortOrder { get; set; }
+        ColumnSortMode sortMode;
+        ColumnSortOrder sortOrder;
+        public ColumnSortMode SortMode { get => sortMode; set { sortMode = value; if (sortOrder != ColumnSortOrder.None) View?.RefreshData(); } }
+        public ColumnSortOrder SortOrder { get => sortOrder; set { if (sortOrder == value) return; sortOrder = value; View?.RefreshData(); } }
         public int SortIndex { get; set; } = -1;
         public GridColumnSummaryItemCollection Summary { get; }
         public FormatInfo DisplayFormat { get; } = new FormatInfo();

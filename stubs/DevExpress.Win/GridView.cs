@@ -119,9 +119,8 @@ namespace DevExpress.XtraGrid.Views.Grid {
             return args.Allow ? (GridViewColumnMenu)args.Menu : null;
         }
         void SortBy(GridColumn column, ColumnSortOrder order) {
-            foreach (var c in Columns) { c.SortOrder = ColumnSortOrder.None; c.SortIndex = -1; }
-            column.SortOrder = order; column.SortIndex = 0;
-            RefreshData();
+            foreach (var c in Columns.Where(c => c != column)) { c.SortIndex = -1; c.SortOrder = ColumnSortOrder.None; }
+            column.SortIndex = 0; column.SortOrder = order;
         }
 
         public bool PressKey(Keys keyData) {

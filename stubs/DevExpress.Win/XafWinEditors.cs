@@ -100,18 +100,31 @@ namespace DevExpress.ExpressApp.Win.Editors {
         protected override RepositoryItem CreateRepositoryItem() => new RepositoryItemCheckEdit();
     }
 
+    [PropertyEditor(typeof(DevExpress.Xpo.PersistentBase), EditorAliases.LookupPropertyEditor, true)]
+    public class LookupPropertyEditor : DXPropertyEditor {
+        public LookupPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
+        internal IObjectSpace LookupObjectSpace;
+        protected override RepositoryItem CreateRepositoryItem() {
+            var type = MemberInfo?.MemberType;
+            var os = LookupObjectSpace ?? View?.ObjectSpace;
+            var values = type == null ? null : type.IsEnum ? Enum.GetValues(type) : os?.GetObjects(type);
+            return new RepositoryItemLookUpEdit { DataSource = values };
+        }
+    }
+
     public class RepositoryEditorsFactory {
         public RepositoryEditorsFactory(XafApplication application, IObjectSpace objectSpace) { Application = application; ObjectSpace = objectSpace; }
         public XafApplication Application { get; }
         public IObjectSpace ObjectSpace { get; }
         public static Type GetDefaultEditorType(Type memberType) {
-            var t = Nullable.GetUnderlyingType(memberType ?? typeof(object)) ?? memberType;
+            if (memberType == null) return null;
+            var t = Nullable.GetUnderlyingType(memberType) ?? memberType;
             if (t == typeof(string)) return typeof(StringPropertyEditor);
             if (t == typeof(DateTime)) return typeof(DatePropertyEditor);
             if (t == typeof(decimal)) return typeof(DecimalPropertyEditor);
             if (t == typeof(bool)) return typeof(BooleanPropertyEditor);
             if (t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(uint) || t == typeof(ulong)) return typeof(IntegerPropertyEditor);
-            return null;
+            return t.IsEnum || typeof(DevExpress.Xpo.PersistentBase).IsAssignableFrom(t) ? typeof(LookupPropertyEditor) : null;
         }
         public virtual RepositoryItem CreateRepositoryItem(bool readOnly, IModelMemberViewItem model, Type objectType) {
             var editorType = model.PropertyEditorType;
@@ -123,6 +136,7 @@ namespace DevExpress.ExpressApp.Win.Editors {
                 if (editorType == null) return null;
                 editor = (DXPropertyEditor)Activator.CreateInstance(editorType, objectType, model);
             }
+            if (editor is LookupPropertyEditor lookup) lookup.LookupObjectSpace = ObjectSpace;
             var item = editor.CreateItem();
             if (item != null && readOnly) item.ReadOnly = true;
             return item;

@@ -69,9 +69,8 @@ namespace DevExpress.ExpressApp {
             OwnAssembly ? GetType().Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && typeof(Controller).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : Type.EmptyTypes;
         public IEnumerable<Type> GetExportedTypes() => GetDeclaredExportedTypes().Concat(AdditionalExportedTypes).Distinct();
         public IEnumerable<Type> GetControllerTypes() => GetDeclaredControllerTypes();
-        internal IEnumerable<Type> GetEditorTypes() => OwnAssembly
-            ? GetType().Assembly.GetTypes().Where(t => !t.IsAbstract && (t.IsDefined(typeof(ListEditorAttribute), false) || t.IsDefined(typeof(PropertyEditorAttribute), false)))
-            : Type.EmptyTypes;
+        internal static IEnumerable<Type> GetEditorTypes(Assembly assembly) =>
+            assembly.GetTypes().Where(t => !t.IsAbstract && (t.IsDefined(typeof(ListEditorAttribute), false) || t.IsDefined(typeof(PropertyEditorAttribute), false)));
     }
 
     public class XafApplication : Component {
@@ -115,8 +114,8 @@ namespace DevExpress.ExpressApp {
             foreach (var m in Modules) {
                 ExportedTypes.AddRange(m.GetExportedTypes().Where(t => !ExportedTypes.Contains(t)));
                 ControllerTypes.AddRange(m.GetControllerTypes().Where(t => !ControllerTypes.Contains(t)));
-                EditorTypes.AddRange(m.GetEditorTypes().Where(t => !EditorTypes.Contains(t)));
             }
+            foreach (var a in Modules.Select(m => m.GetType().Assembly).Distinct()) EditorTypes.AddRange(ModuleBase.GetEditorTypes(a).Where(t => !EditorTypes.Contains(t)));
             foreach (var t in ExportedTypes) TypesInfo.FindTypeInfo(t);
             var args = new CreateCustomObjectSpaceProviderEventArgs(ConnectionString, Connection);
             CreateCustomObjectSpaceProvider?.Invoke(this, args);

@@ -132,10 +132,14 @@ namespace DevExpress.ExpressApp.Xpo
         {
             ConnectionString = connectionString;
             Connection = connection;
+            // A connection string names a store that every provider with the same string shares.
+            if (string.IsNullOrEmpty(connectionString)) DataStore = new InMemoryDataStore();
+            else lock (stores) if (!stores.TryGetValue(connectionString, out var store)) stores[connectionString] = DataStore = new InMemoryDataStore(); else DataStore = store;
         }
+        static readonly Dictionary<string, InMemoryDataStore> stores = new Dictionary<string, InMemoryDataStore>();
         public string ConnectionString { get; set; }
         public IDbConnection Connection { get; }
-        public InMemoryDataStore DataStore { get; } = new InMemoryDataStore();
+        public InMemoryDataStore DataStore { get; }
         public IObjectSpace CreateObjectSpace() => new XPObjectSpace(new UnitOfWork(DataStore));
         public IObjectSpace CreateUpdatingObjectSpace(bool allowUpdateSchema) => CreateObjectSpace();
     }
