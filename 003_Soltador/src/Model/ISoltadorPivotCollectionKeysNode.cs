@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Linq;
@@ -28,5 +29,11 @@ namespace Soltador.Model {
 
         [Browsable(false)]
         string KeyType { get; set; }
+
+        [Browsable(false)]
+        IList<string> KeyCandidates { get; }
+
+        [Browsable(false)]
+        IList<string> KeyValueSourceCandidates { get; }
     }
 }

@@ -15,8 +15,9 @@ namespace Soltador.Model {
             IModelColumns modelColumns = node as IModelColumns;
             if(modelColumns != null) {
                 // The cast assumes the columns node sits directly under a list view.
-                IModelClass modelClass = (((IModelColumns)node).Parent as IModelListView).ModelClass;
+                IModelClass listViewClass = (((IModelColumns)node).Parent as IModelListView).ModelClass;
                 foreach(IModelColumn column in modelColumns) {
+                    IModelClass modelClass = listViewClass;
                     IModelMember modelMember = modelClass.FindOwnMember(column.PropertyName);
                     // Walks up the base classes, because FindOwnMember ignores inherited members.
                     while(modelMember == null && modelClass.BaseClass != null) {
