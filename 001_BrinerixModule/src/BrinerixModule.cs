@@ -120,6 +120,12 @@ namespace Brinerix.Module
             PivotedMeasurements.PrepareProperties(typesInfo);
         }
 
+        public override void ExtendModelInterfaces(ModelInterfaceExtenders extenders) {
+            base.ExtendModelInterfaces(extenders);
+            extenders.Add<IModelListView, Controllers.IModelShowDetailView>();
+            extenders.Add<IModelViews, Controllers.IModelDefaultShowDetailView>();
+        }
+
         protected override DevExpress.ExpressApp.ModuleTypeList GetRequiredModuleTypesCore()
         {
             ModuleTypeList l = base.GetRequiredModuleTypesCore();

@@ -31,7 +31,6 @@ namespace DevExpress.Data.Filtering
     {
         static readonly Dictionary<string, ICustomFunctionOperator> customFunctions = new Dictionary<string, ICustomFunctionOperator>(StringComparer.OrdinalIgnoreCase);
         public static void RegisterCustomFunction(ICustomFunctionOperator function) { lock (customFunctions) customFunctions[function.Name] = function; }
-        public static bool UnregisterCustomFunction(string name) { lock (customFunctions) return customFunctions.Remove(name); }
         public static ICustomFunctionOperator GetCustomFunction(string name) { lock (customFunctions) return customFunctions.TryGetValue(name, out var f) ? f : null; }
 
         public static CriteriaOperator Parse(string criteria, params object[] parameters)
@@ -40,7 +39,6 @@ namespace DevExpress.Data.Filtering
         public static CriteriaOperator And(IEnumerable<CriteriaOperator> operands) => GroupOperator.Combine(GroupOperatorType.And, operands);
         public static CriteriaOperator Or(params CriteriaOperator[] operands) => GroupOperator.Combine(GroupOperatorType.Or, operands);
         public static CriteriaOperator Or(IEnumerable<CriteriaOperator> operands) => GroupOperator.Combine(GroupOperatorType.Or, operands);
-        public static bool ReferenceEqualsNull(CriteriaOperator op) => ReferenceEquals(op, null);
         public static string ToString(CriteriaOperator op) => ReferenceEquals(op, null) ? string.Empty : op.ToString();
 
         public abstract object Evaluate(object target);
@@ -61,7 +59,6 @@ namespace DevExpress.Data.Filtering
         public override string ToString() => Value == null ? "null" : Value is string s ? "'" + s.Replace("'", "''") + "'"
             : Value is bool b ? (b ? "True" : "False") : Convert.ToString(Value, CultureInfo.InvariantCulture);
     }
-    public class ConstantValue : OperandValue { public ConstantValue() { } public ConstantValue(object value) : base(value) { } }
     public class OperandParameter : OperandValue { public OperandParameter() { } public OperandParameter(string name, object value = null) : base(value) { ParameterName = name; } public string ParameterName { get; set; } public override string ToString() => "?" + ParameterName; }
 
     public class OperandProperty : CriteriaOperator
@@ -111,8 +108,6 @@ namespace DevExpress.Data.Filtering
         public override string ToString() => OperatorType == UnaryOperatorType.IsNull ? "(" + Text(Operand) + " Is Null)"
             : (OperatorType == UnaryOperatorType.Not ? "Not " : OperatorType == UnaryOperatorType.Minus ? "-" : OperatorType == UnaryOperatorType.Plus ? "+" : "~") + Text(Operand);
     }
-    public class NullOperator : UnaryOperator { public NullOperator() : base(UnaryOperatorType.IsNull, (CriteriaOperator)null) { } public NullOperator(string p) : base(UnaryOperatorType.IsNull, p) { } public NullOperator(CriteriaOperator o) : base(UnaryOperatorType.IsNull, o) { } }
-    public class NotOperator : UnaryOperator { public NotOperator() : base(UnaryOperatorType.Not, (CriteriaOperator)null) { } public NotOperator(CriteriaOperator o) : base(UnaryOperatorType.Not, o) { } }
 
     public enum GroupOperatorType { And, Or }
     public class GroupOperator : CriteriaOperator

@@ -16,7 +16,6 @@ namespace DevExpress.XtraEditors.Mask {
     public class MaskProperties {
         public MaskType MaskType { get; set; }
         public string EditMask { get; set; } = "";
-        public bool UseMaskAsDisplayFormat { get; set; }
     }
 }
 
@@ -44,7 +43,6 @@ namespace DevExpress.XtraEditors.Repository {
         public bool ReadOnly { get; set; }
         public string NullText { get; set; }
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
-        public FormatInfo EditFormat { get; } = new FormatInfo();
         public virtual string EditorTypeName => "BaseEdit";
         public event ConvertEditValueEventHandler ParseEditValue;
         public event ConvertEditValueEventHandler FormatEditValue;
@@ -85,8 +83,6 @@ namespace DevExpress.XtraEditors.Repository {
 
     public class RepositoryItemLookUpEdit : RepositoryItemTextEdit {
         public object DataSource { get; set; }
-        public string DisplayMember { get; set; }
-        public string ValueMember { get; set; }
         public override string EditorTypeName => "LookUpEdit";
         protected override BaseEdit CreateEditorCore() => new LookUpEdit();
     }

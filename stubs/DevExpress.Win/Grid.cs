@@ -34,8 +34,6 @@ namespace DevExpress.XtraGrid {
             set { if (mainView == null) MainView = new GridView(); mainView.DataSource = value; }
         }
         public BaseView GetViewAt(Point point) => mainView;
-        public void RefreshDataSource() => mainView?.RefreshData();
-        public void ForceInitialize() { }
         internal void Redraw() {
             var view = mainView as ColumnView;
             if (view == null || !IsHandleCreated) return;
@@ -99,11 +97,14 @@ namespace DevExpress.XtraGrid.Views.Base {
         public GridColumnCollection Columns { get; }
         public List<GridColumn> VisibleColumns => visibleColumns.ToList();
         public BaseEdit ActiveEditor { get; private set; }
-        public bool IsEditorFocused => ActiveEditor != null;
         int focusedRowHandle;
         public int FocusedRowHandle {
             get => focusedRowHandle;
-            set { if (focusedRowHandle == value) return; focusedRowHandle = value; FocusedRowChanged?.Invoke(this, EventArgs.Empty); }
+            set {
+                if (focusedRowHandle == value) return;
+                if (newRowListIndex >= 0 && value != GridControl.NewItemRowHandle) { newRowListIndex = -1; RefreshData(); }
+                focusedRowHandle = value; FocusedRowChanged?.Invoke(this, EventArgs.Empty);
+            }
         }
         public event EventHandler FocusedRowChanged;
         public GridColumn FocusedColumn { get => focusedColumn ?? visibleColumns.FirstOrDefault(); set => focusedColumn = value; }
@@ -155,7 +156,6 @@ namespace DevExpress.XtraGrid.Views.Base {
         public int DataRowCount => rows.Count;
         public int RowCount => rows.Count + (HasNewItemRow ? 1 : 0);
         public bool IsValidRowHandle(int rowHandle) => (rowHandle >= 0 && rowHandle < rows.Count) || (rowHandle == GridControl.NewItemRowHandle && HasNewItemRow);
-        public bool IsNewItemRow(int rowHandle) => rowHandle == GridControl.NewItemRowHandle;
         public int GetVisibleIndex(int rowHandle) {
             int top = HasNewItemRow && NewItemRowOnTop ? 1 : 0;
             if (rowHandle == GridControl.NewItemRowHandle) return HasNewItemRow ? (top == 1 ? 0 : rows.Count) : -1;
@@ -180,15 +180,16 @@ namespace DevExpress.XtraGrid.Views.Base {
             var list = List;
             return list == null || row == null ? GridControl.InvalidRowHandle : GetRowHandle(list.IndexOf(row));
         }
+        internal Func<object> NewRowSource;
         public void AddNewRow() {
-            var list = List as IBindingList;
-            if (list == null || !list.AllowNew) throw new InvalidOperationException("The data source does not allow new rows.");
-            var obj = list.AddNew();
+            var list = List;
+            if (list == null || (NewRowSource == null && !(list is IBindingList bl && bl.AllowNew))) throw new InvalidOperationException("The data source does not allow new rows.");
+            var obj = NewRowSource != null ? NewRowSource() : ((IBindingList)list).AddNew();
+            if (!list.Contains(obj)) list.Add(obj);
             newRowListIndex = list.IndexOf(obj);
             RefreshData();
             FocusedRowHandle = GridControl.NewItemRowHandle;
         }
-        public void UpdateCurrentRow() { if (newRowListIndex >= 0) { var row = GetRow(GridControl.NewItemRowHandle); newRowListIndex = -1; RefreshData(); FocusedRowHandle = FindRow(row); } }
 
         object GetListCellValue(int listIndex, GridColumn column) {
             var row = List[listIndex];
@@ -226,7 +227,6 @@ namespace DevExpress.XtraGrid.Views.Base {
             return i < 0 || column == null ? null : GetListCellValue(i, column);
         }
         public object GetRowCellValue(int rowHandle, string fieldName) => GetRowCellValue(rowHandle, Columns.ColumnByFieldName(fieldName));
-        public object GetFocusedRowCellValue(GridColumn column) => GetRowCellValue(FocusedRowHandle, column);
         public string GetRowCellDisplayText(int rowHandle, GridColumn column) => FormatCell(column, GetRowCellValue(rowHandle, column));
         string FormatCell(GridColumn column, object value) =>
             column.ColumnEdit != null ? column.ColumnEdit.GetDisplayText(value) : column.DisplayFormat.GetDisplayText(value);

@@ -42,7 +42,6 @@ namespace DevExpress.XtraGrid.Columns {
     public class OptionsColumn {
         public bool AllowEdit { get; set; } = true;
         public bool ReadOnly { get; set; }
-        public bool AllowMove { get; set; } = true;
         public bool ShowInCustomizationForm { get; set; } = true;
         public DefaultBoolean AllowSort { get; set; } = DefaultBoolean.Default;
     }
@@ -71,7 +70,6 @@ namespace DevExpress.XtraGrid.Columns {
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
         public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
         public RepositoryItem ColumnEdit { get; set; }
-        public int AbsoluteIndex => View == null ? -1 : View.Columns.IndexOf(this);
         public Type ColumnType {
             get {
                 switch (UnboundType) {
@@ -105,7 +103,6 @@ namespace DevExpress.XtraGrid.Columns {
         public GridColumn this[int index] => list[index];
         public GridColumn this[string fieldName] => ColumnByFieldName(fieldName);
         public GridColumn ColumnByFieldName(string fieldName) => list.FirstOrDefault(c => c.FieldName == fieldName);
-        public GridColumn ColumnByName(string name) => list.FirstOrDefault(c => c.Name == name);
         public int IndexOf(GridColumn column) => list.IndexOf(column);
         public GridColumn AddField(string fieldName) { var c = view.CreateColumn(); c.FieldName = fieldName; Add(c); return c; }
         public GridColumn AddVisible(string fieldName) { var c = AddField(fieldName); c.Visible = true; return c; }
@@ -189,8 +186,5 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo {
         public int RowHandle { get; internal set; } = GridControl.InvalidRowHandle;
         public GridColumn Column { get; internal set; }
         public System.Drawing.Point HitPoint { get; internal set; }
-        public bool InRowCell => HitTest == GridHitTest.RowCell;
-        public bool InColumn => HitTest == GridHitTest.Column;
-        public bool InRow => HitTest == GridHitTest.RowCell || HitTest == GridHitTest.RowIndicator;
     }
 }

@@ -19,14 +19,12 @@ namespace DevExpress.XtraGrid.Views.Grid {
 
     public class GridOptionsView {
         public bool ShowFooter { get; set; }
-        public bool ShowGroupPanel { get; set; } = true;
         public bool ColumnAutoWidth { get; set; } = true;
         public DefaultBoolean ColumnHeaderAutoHeight { get; set; } = DefaultBoolean.Default;
         public NewItemRowPosition NewItemRowPosition { get; set; }
     }
     public class GridOptionsNavigation {
         public bool AutoMoveRowFocus { get; set; } = true;
-        public bool AutoFocusNewRow { get; set; }
     }
     public class GridOptionsBehavior {
         public bool Editable { get; set; } = true;
@@ -79,7 +77,6 @@ namespace DevExpress.XtraGrid.Views.Grid {
         }
 
         public int[] GetSelectedRows() => selection.Select(FindRow).Where(IsValidRowHandle).ToArray();
-        public bool IsRowSelected(int rowHandle) => selection.Contains(GetRow(rowHandle));
         public void SelectRow(int rowHandle) {
             var row = GetRow(rowHandle);
             if (row == null) return;

@@ -33,7 +33,6 @@ namespace DevExpress.XtraTreeList.Menu {
 namespace DevExpress.XtraTreeList {
     public class TreeListOptionsView {
         public bool ShowSummaryFooter { get; set; }
-        public bool ShowColumns { get; set; } = true;
     }
     public class PopupMenuShowingEventArgs : EventArgs {
         public PopupMenuShowingEventArgs(TreeListMenu menu) { Menu = menu; }

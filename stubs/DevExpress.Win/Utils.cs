@@ -21,7 +21,6 @@ namespace DevExpress.Utils {
 
     public class AppearanceObject {
         public Color BackColor { get; set; }
-        public Color ForeColor { get; set; }
     }
 
     public class ToolTipControlInfo {
@@ -73,7 +72,6 @@ namespace DevExpress.Utils {
             ActiveObject = info.Object;
             return ShownText = show.ToolTip;
         }
-        public void HideHint() { ActiveObject = null; ShownText = null; }
     }
 }
 

@@ -214,6 +214,7 @@ namespace DevExpress.ExpressApp.Win.Editors {
             }
             GridView.OptionsBehavior.Editable = AllowEdit;
             GridView.OptionsSelection.MultiSelect = true;
+            if (CollectionSource?.ObjectSpace != null) GridView.NewRowSource = () => CollectionSource.ObjectSpace.CreateObject(CollectionSource.ObjectType);
             GridView.SelectionChanged += (s, e) => OnSelectionChanged();
             GridView.FocusedRowChanged += (s, e) => { OnFocusedObjectChanged(); OnSelectionChanged(); };
             return Grid;

@@ -94,8 +94,6 @@ namespace DevExpress.Xpo.Metadata
             }
         }
         public IEnumerable<XPMemberInfo> PersistentProperties => Members.Where(m => m.IsPersistent);
-        public IEnumerable<XPMemberInfo> CollectionProperties => Members.Where(m => m.IsAssociationList);
-        public IEnumerable<XPMemberInfo> ObjectProperties => PersistentProperties.Where(m => m.ReferenceType != null);
         public XPMemberInfo KeyProperty => Members.FirstOrDefault(m => m.IsKey) ?? FindMember("Oid");
         public XPMemberInfo FindMember(string name) => Members.LastOrDefault(m => m.Name == name);
         public XPMemberInfo CreateMember(string name, Type type)
@@ -109,9 +107,7 @@ namespace DevExpress.Xpo.Metadata
         public T FindAttributeInfo<T>() where T : Attribute => ClassType.GetCustomAttribute<T>(true);
         public Attribute FindAttributeInfo(Type attributeType) => ClassType.GetCustomAttribute(attributeType, true);
         public bool HasAttribute(Type attributeType) => ClassType.IsDefined(attributeType, true);
-        public bool IsAssignableTo(XPClassInfo other) => other != null && other.ClassType.IsAssignableFrom(ClassType);
         public object CreateNewObject(Session session) => Activator.CreateInstance(ClassType, session);
-        public object GetId(object obj) => KeyProperty?.GetValue(obj);
         public override string ToString() => FullName;
     }
 
@@ -149,7 +145,6 @@ namespace DevExpress.Xpo.Metadata
         public bool IsKey => HasAttribute(typeof(KeyAttribute));
         public bool IsAutoGenerate => Attr<KeyAttribute>()?.AutoGenerate == true;
         public bool IsReadOnly => property != null ? property.SetMethod == null : fieldInfo == null;
-        public int MappingFieldSize => Attr<SizeAttribute>()?.Size ?? SizeAttribute.DefaultStringMappingFieldSize;
         public ValueConverter Converter => Attr<ValueConverterAttribute>()?.Converter;
         public Type StorageType => Converter?.StorageType ?? (ReferenceType != null ? ReferenceType.KeyProperty?.MemberType : MemberType);
         public bool IsPersistent
@@ -187,13 +182,13 @@ namespace DevExpress.Xpo.Metadata
         {
             if (property != null) return property.GetValue(obj);
             if (fieldInfo != null) return fieldInfo.GetValue(obj);
-            return ((Custom.ICustomMemberValues)obj).GetCustomValue(Name);
+            return ((PersistentBase)obj).GetCustomValue(Name);
         }
         public void SetValue(object obj, object value)
         {
             if (property?.SetMethod != null) property.SetValue(obj, value);
             else if (fieldInfo != null) fieldInfo.SetValue(obj, value);
-            else if (property == null) ((Custom.ICustomMemberValues)obj).SetCustomValue(Name, value);
+            else if (property == null) ((PersistentBase)obj).SetCustomValue(Name, value);
             else throw new InvalidOperationException("Member '" + Name + "' is read-only.");
         }
         public override string ToString() => Name;

@@ -7,7 +7,7 @@ using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo
 {
-    public abstract class PersistentBase : INotifyPropertyChanged, Custom.ICustomMemberValues
+    public abstract class PersistentBase : INotifyPropertyChanged
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly Dictionary<string, XPBaseCollection> collections = new Dictionary<string, XPBaseCollection>();
@@ -22,12 +22,12 @@ namespace DevExpress.Xpo
             if (session.IsObjectsLoading) IsLoading = true;
             else { session.RegisterNewObject(this); AfterConstruction(); }
         }
-        public Session Session { get; }
-        public XPClassInfo ClassInfo => classInfo ?? (classInfo = Session.GetClassInfo(GetType()));
-        public PersistentBase This => this;
-        public bool IsLoading { get; internal set; }
-        public bool IsSaving { get; internal set; }
-        public bool IsDeleted { get; internal set; }
+        [Browsable(false)] public Session Session { get; }
+        [Browsable(false)] public XPClassInfo ClassInfo => classInfo ?? (classInfo = Session.GetClassInfo(GetType()));
+        [Browsable(false)] public PersistentBase This => this;
+        [Browsable(false)] public bool IsLoading { get; internal set; }
+        [Browsable(false)] public bool IsSaving { get; internal set; }
+        [Browsable(false)] public bool IsDeleted { get; internal set; }
         public event PropertyChangedEventHandler PropertyChanged;
 
         public virtual void AfterConstruction() { }
@@ -79,8 +79,8 @@ namespace DevExpress.Xpo
         protected bool SetDelayedPropertyValue<T>(string propertyName, T newValue) => SetPropertyValue(propertyName, newValue);
         protected bool SetDelayedPropertyValue(string propertyName, object newValue) => SetPropertyValue(propertyName, newValue);
 
-        public object GetCustomValue(string name) => values.TryGetValue(name, out var v) ? v : null;
-        public void SetCustomValue(string name, object value)
+        internal object GetCustomValue(string name) => values.TryGetValue(name, out var v) ? v : null;
+        internal void SetCustomValue(string name, object value)
         {
             object old = GetCustomValue(name);
             if (Equals(old, value)) return;
@@ -110,7 +110,6 @@ namespace DevExpress.Xpo
         }
         public object Evaluate(string expression) => Evaluate(CriteriaOperator.Parse(expression));
         public object Evaluate(CriteriaOperator criteria) => ReferenceEquals(criteria, null) ? null : criteria.Evaluate(this);
-        public object EvaluateAlias(string memberName) => Evaluate(ClassInfo.GetMember(memberName).AliasExpression);
 
         public virtual void Save() => Session.Save(this);
         public virtual void Delete() => Session.Delete(this);
@@ -165,14 +164,5 @@ namespace DevExpress.Xpo
         public string PropertyName { get; }
         public object OldValue { get; }
         public object NewValue { get; }
-    }
-}
-
-namespace DevExpress.Xpo.Custom
-{
-    public interface ICustomMemberValues
-    {
-        object GetCustomValue(string name);
-        void SetCustomValue(string name, object value);
     }
 }

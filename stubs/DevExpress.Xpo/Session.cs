@@ -36,7 +36,6 @@ namespace DevExpress.Xpo
 
         public XPClassInfo GetClassInfo(Type classType) => Dictionary.GetClassInfo(classType);
         public XPClassInfo GetClassInfo(object theObject) => Dictionary.GetClassInfo(theObject.GetType());
-        public XPClassInfo GetClassInfo<T>() => GetClassInfo(typeof(T));
 
         internal void RegisterNewObject(PersistentBase obj)
         {
@@ -52,7 +51,6 @@ namespace DevExpress.Xpo
         public bool IsNewObject(object theObject) => theObject is PersistentBase p && NewObjects.Contains(p);
         public bool IsObjectToSave(object theObject) => theObject is PersistentBase p && (NewObjects.Contains(p) || ModifiedObjects.Contains(p));
         public bool IsObjectToDelete(object theObject) => theObject is PersistentBase p && DeletedObjects.Contains(p);
-        public bool IsObjectMarkedDeleted(object theObject) => theObject is PersistentBase p && p.IsDeleted;
         public ICollection GetObjectsToSave() => NewObjects.Concat(ModifiedObjects).Where(o => !o.IsDeleted).ToList();
         public ICollection GetObjectsToDelete() => DeletedObjects.ToList();
         public object GetKeyValue(object theObject) => theObject is PersistentBase p ? p.ClassInfo.KeyProperty?.GetValue(p) : null;

@@ -21,7 +21,9 @@ namespace FileSystemData.BusinessObjects {
             set {
                 string old = RealFileName;
                 folder = value;
-                if (pending == null && old != null && old != RealFileName && File.Exists(old)) pending = File.ReadAllBytes(old);
+                if (pending != null || old == null || old == RealFileName || !File.Exists(old)) return;
+                pending = File.ReadAllBytes(old);
+                OnChanged(nameof(Folder));
             }
         }
         [NonPersistent]

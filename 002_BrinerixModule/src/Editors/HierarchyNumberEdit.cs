@@ -41,7 +41,7 @@ namespace Brinerix.Module.Editors
 
         protected override RepositoryItem CreateRepositoryItem()
         {
-            repositoryEditor = new RepositoryItemTextEdit();
+            repositoryEditor = new RepositoryItemStringEdit();
             repositoryEditor.ParseEditValue += RepositoryEditor_ParseEditValue;
             return repositoryEditor;
         }

@@ -89,7 +89,49 @@ namespace Soltador.Win.Editors {
         /// existence column per key when the collection has no property nodes.
         /// </summary>
         void AddColumns(ISoltadorPivotCollectionNode collection) {
-            throw new NotImplementedException();
+            IMemberInfo collectionMemberInfo = Model.ModelClass.TypeInfo.FindMember(collection.CollectionName);
+            if (collectionMemberInfo == null || !collectionMemberInfo.IsList)
+                throw new UserFriendlyException(string.Format("SoltadorPivot: kolekcija {0} ne postoji u klasi {1}", collection.CollectionName, Model.ModelClass.Name));
+            ISoltadorPivotCollectionKeysNode keysNode = collection.AllowedKeys;
+            IMemberInfo collectionKeyMemberInfo = collectionMemberInfo.ListElementTypeInfo.FindMember(keysNode.KeyProperty);
+            if (collectionKeyMemberInfo == null)
+                throw new UserFriendlyException(string.Format("SoltadorPivot: property {0} ne postoji u klasi {1}", keysNode.KeyProperty, collectionMemberInfo.ListElementType.Name));
+            // Without a KeyValueSource the key id is the key object's ToString.
+            IMemberInfo keyValuePropertyInfo = string.IsNullOrEmpty(keysNode.KeyValueSource)
+                ? null
+                : collectionKeyMemberInfo.MemberTypeInfo.FindMember(keysNode.KeyValueSource);
+            collection2info[collection] = keyValuePropertyInfo;
+            pageLoaded[collection] = new List<bool>();
+
+            // Keys in the order of their indexes (explicit key nodes first), forbidden keys left out.
+            List<object> keys = GetAllowedKeys(collection, keysNode, collectionKeyMemberInfo.MemberType, keyValuePropertyInfo)
+                .Where(k => !collection.ForbiddenKeys.Any(f => f.KeyValue == GetKeyID(k.Key, keyValuePropertyInfo)))
+                .OrderBy(k => k.Value)
+                .Select(k => k.Key)
+                .ToList();
+            usableKeys[collection.CollectionName] = keys.Select(k => new KeyInfo(GetKeyID(k, keyValuePropertyInfo), k.ToString())).ToList();
+
+            BandedGridView bandedView = GridView as BandedGridView;
+            GridBand band = null;
+            if (bandedView != null && collection.ShowInOneBand)
+                band = bandedView.Bands.AddBand(string.IsNullOrEmpty(collection.BandCaption) ? collection.CollectionName : collection.BandCaption);
+            foreach (object key in keys) {
+                string keyID = GetKeyID(key, keyValuePropertyInfo);
+                ISoltadorPivotCollectionKeyNode keyNode = keysNode.FirstOrDefault(k => k.KeyValue == keyID);
+                // A key node's own property nodes replace those of the collection.
+                IModelList<ISoltadorPivotCollectionPropertyNode> properties = keyNode != null && keyNode.Properties.Count > 0
+                    ? keyNode.Properties
+                    : collection.Properties;
+                if (bandedView != null && !collection.ShowInOneBand)
+                    band = bandedView.Bands.AddBand(key.ToString());
+                if (properties.Count == 0) {
+                    CreateColumn(null, collection, collectionMemberInfo, collectionKeyMemberInfo, key, keyID, keyNode, band, 0);
+                }
+                else {
+                    foreach (ISoltadorPivotCollectionPropertyNode propertyNode in properties)
+                        CreateColumn(propertyNode, collection, collectionMemberInfo, collectionKeyMemberInfo, key, keyID, keyNode, band, properties.Count);
+                }
+            }
         }
 
         /// <summary>

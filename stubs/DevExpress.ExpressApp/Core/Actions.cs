@@ -19,7 +19,6 @@ namespace DevExpress.ExpressApp.Utils {
             set { if (items.TryGetValue(key, out var old) && old == value) return; bool before = ResultValue; items[key] = value; if (before != ResultValue) Changed?.Invoke(this, EventArgs.Empty); }
         }
         public bool ResultValue => items.Count == 0 ? emptyValue : items.Values.All(v => v);
-        public IEnumerable<string> GetKeys() => items.Keys.ToList();
         public bool Contains(string key) => items.ContainsKey(key);
         public void RemoveItem(string key) { bool before = ResultValue; if (items.Remove(key) && before != ResultValue) Changed?.Invoke(this, EventArgs.Empty); }
         public void Clear() { bool before = ResultValue; items.Clear(); if (before != ResultValue) Changed?.Invoke(this, EventArgs.Empty); }
@@ -39,12 +38,10 @@ namespace DevExpress.ExpressApp.Actions {
     public enum DefaultItemMode { FirstActiveItem, LastExecutedItem }
     public enum ImageMode { UseActionImage, UseItemImage }
     public enum SingleChoiceActionItemType { ItemIsMode, ItemIsOperation }
-    public enum ActionExecutionContext { NotSpecified }
 
     public class ActionBaseEventArgs : EventArgs {
         public ActionBaseEventArgs(ActionBase action) { Action = action; }
         public ActionBase Action { get; }
-        public ShowViewParameters ShowViewParameters { get; } = new ShowViewParameters();
     }
     public class SimpleActionExecuteEventArgs : ActionBaseEventArgs {
         public SimpleActionExecuteEventArgs(ActionBase action, IList selectedObjects) : base(action) { SelectedObjects = selectedObjects ?? new object[0]; }
@@ -92,6 +89,9 @@ namespace DevExpress.ExpressApp.Actions {
         internal void UpdateState() {
             var view = (Controller as ViewController)?.View;
             Active["TargetObjectType"] = TargetObjectType == null || view is ObjectView ov && ov.ObjectTypeInfo != null && TargetObjectType.IsAssignableFrom(ov.ObjectTypeInfo.Type);
+            Active["TargetViewType"] = TargetViewType == ViewType.Any || TargetViewType == ViewType.ListView && view is ListView || TargetViewType == ViewType.DetailView && view is DetailView;
+            Active["TargetViewNesting"] = TargetViewNesting == Nesting.Any || view != null && (TargetViewNesting == Nesting.Root) == view.IsRoot;
+            Active["TargetViewId"] = string.IsNullOrEmpty(TargetViewId) || view != null && TargetViewId.Split(';').Select(s => s.Trim()).Contains(view.Id);
             var sel = SelectionContextObjects.Cast<object>().ToList();
             bool dep = SelectionDependencyType == SelectionDependencyType.Independent
                 || SelectionDependencyType == SelectionDependencyType.RequireSingleObject && sel.Count == 1
@@ -159,7 +159,6 @@ namespace DevExpress.ExpressApp.Actions {
         public ImageMode ImageMode { get; set; }
         public SingleChoiceActionItemType ItemType { get; set; }
         public bool ShowItemsOnClick { get; set; }
-        public bool IsUpdating => updating > 0;
         public event SingleChoiceActionExecuteEventHandler Execute;
         public event EventHandler<EventArgs> ItemsChanged;
         public void BeginUpdate() => updating++;

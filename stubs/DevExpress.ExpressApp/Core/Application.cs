@@ -155,7 +155,13 @@ namespace DevExpress.ExpressApp {
             if (Model != null) DevExpress.ExpressApp.Model.Core.ModelBuilder.LoadUserDifferences(this);
             LoggedOn?.Invoke(this, EventArgs.Empty);
         }
-        public virtual void Start() => throw new NotImplementedException();
+        public virtual void Start() {
+            if (!IsSetup) Setup();
+            var nav = CreateWindow(TemplateContext.ApplicationWindow, null, true).GetController<DevExpress.ExpressApp.SystemModule.ShowNavigationItemController>();
+            var start = Model?.NavigationItems?.StartupNavigationItem;
+            var item = start == null ? null : nav?.ShowNavigationItemAction.Items.FindItemByID(start.Id);
+            if (item != null) nav.ShowNavigationItemAction.DoExecute(item);
+        }
         public virtual void Exit() {
             if (Model != null) DevExpress.ExpressApp.Model.Core.ModelBuilder.SaveUserDifferences(this);
         }
@@ -170,7 +176,6 @@ namespace DevExpress.ExpressApp {
 
         public string FindListViewId(Type objectType) => objectType.Name + "_ListView";
         public string FindDetailViewId(Type objectType) => objectType.Name + "_DetailView";
-        public string FindLookupListViewId(Type objectType) => objectType.Name + "_LookupListView";
 
         public virtual CollectionSourceBase CreateCollectionSource(IObjectSpace objectSpace, Type objectType, string listViewId) => new CollectionSource(objectSpace, objectType);
         public virtual PropertyCollectionSource CreatePropertyCollectionSource(IObjectSpace objectSpace, Type masterObjectType, object masterObject, IMemberInfo memberInfo, string listViewId, bool isServerMode, CollectionSourceMode mode) =>
@@ -241,8 +246,11 @@ namespace DevExpress.ExpressApp {
             }
             return editorType == null ? null : (PropertyEditor)Activator.CreateInstance(editorType, objectType, item);
         }
-        public virtual Window CreateWindow(TemplateContext context, ICollection<Controller> controllers, bool isMain) =>
-            new Window(this, context, controllers ?? CreateControllers(), isMain);
+        public virtual Window CreateWindow(TemplateContext context, ICollection<Controller> controllers, bool isMain) {
+            var window = new Window(this, context, controllers ?? CreateControllers(), isMain);
+            if (isMain) MainWindow = window;
+            return window;
+        }
         public virtual NestedFrame CreateNestedFrame(ViewItem viewItem, TemplateContext context) =>
             new NestedFrame(this, context, viewItem, CreateControllers());
         public virtual List<Controller> CreateControllers() =>

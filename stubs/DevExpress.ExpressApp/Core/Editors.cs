@@ -35,7 +35,6 @@ namespace DevExpress.ExpressApp.Editors {
         public const string LookupPropertyEditor = "LookupPropertyEditor";
         public const string ListPropertyEditor = "ListPropertyEditor";
         public const string DetailPropertyEditor = "DetailPropertyEditor";
-        public const string HyperLinkPropertyEditor = "HyperLinkStringPropertyEditor";
     }
 
     public abstract class ViewItem : IDisposable {
@@ -121,7 +120,21 @@ namespace DevExpress.ExpressApp.Editors {
         public DetailPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
         public DetailView DetailView { get; protected set; }
         public NestedFrame Frame { get; protected set; }
-        protected override object CreateControlCore() => throw new NotImplementedException();
+        public override object CurrentObject {
+            get => base.CurrentObject;
+            set { base.CurrentObject = value; if (DetailView != null && DetailView.ObjectTypeInfo != null) DetailView.CurrentObject = PropertyValue; }
+        }
+        protected override object CreateControlCore() {
+            if (Frame == null) Frame = Application.CreateNestedFrame(this, DevExpress.ExpressApp.Templates.TemplateContext.NestedFrame);
+            var value = PropertyValue;
+            var id = Model.View?.Id ?? Application.FindDetailViewId(value?.GetType() ?? MemberInfo?.MemberType ?? typeof(object));
+            bool modelled = Application.Model?.Views?[id] is IModelDetailView;
+            DetailView = Application.CreateDetailView(View.ObjectSpace, id, false, modelled ? value : null);
+            Frame.SetView(DetailView);
+            DetailView.CreateControls();
+            return DetailView.Control;
+        }
+        public override void BreakLinksToControl() { Frame?.SetView(null); DetailView = null; base.BreakLinksToControl(); }
     }
 
     public abstract class ListEditor : IDisposable {

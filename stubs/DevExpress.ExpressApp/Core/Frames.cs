@@ -76,7 +76,6 @@ namespace DevExpress.ExpressApp {
             foreach (var c in Controllers.OfType<WindowController>()) c.Activate();
         }
         public bool IsMain { get; }
-        public object Template { get; set; }
         public event EventHandler Closed;
         public virtual bool Close() { SetView(null); Closed?.Invoke(this, EventArgs.Empty); return true; }
     }
@@ -143,6 +142,7 @@ namespace DevExpress.ExpressApp {
             if (view != null) {
                 view.SelectionChanged -= View_SelectionChanged;
                 view.CurrentObjectChanged -= View_SelectionChanged;
+                if (view.ObjectSpace != null) view.ObjectSpace.ObjectChanged -= View_SelectionChanged;
                 if (newView != view) Active["View assigned"] = false;
             }
             updating = true;
@@ -157,6 +157,7 @@ namespace DevExpress.ExpressApp {
                 Active["ObjectType"] = TargetObjectType == null || t != null && TargetObjectType.IsAssignableFrom(t);
                 view.SelectionChanged += View_SelectionChanged;
                 view.CurrentObjectChanged += View_SelectionChanged;
+                if (view.ObjectSpace != null) view.ObjectSpace.ObjectChanged += View_SelectionChanged;
             }
             updating = false;
             UpdateActivation();

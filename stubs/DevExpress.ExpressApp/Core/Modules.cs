@@ -49,6 +49,7 @@ namespace DevExpress.ExpressApp.TreeListEditors {
 namespace DevExpress.ExpressApp.ViewVariantsModule {
     public sealed class ViewVariantsModule : ModuleBase {
         public ViewVariantsModule() { RequiredModuleTypes.Add(typeof(SystemModule.SystemModule)); }
+        public override void ExtendModelInterfaces(Model.ModelInterfaceExtenders extenders) => extenders.Add<Model.IModelView, IModelViewVariants>();
         protected override IEnumerable<Type> GetDeclaredControllerTypes() => new[] { typeof(ChangeVariantController) };
     }
 }

@@ -16,7 +16,6 @@ namespace DevExpress.ExpressApp {
         public static void SetInstance(ISecurityStrategyBase instance) { Instance = instance; }
         public static object CurrentUser => Instance?.User;
         public static object CurrentUserId => Instance?.UserId;
-        public static string CurrentUserName => Instance?.UserName;
         public static Type UserType => Instance?.UserType;
     }
 }
@@ -98,16 +97,13 @@ namespace DevExpress.ExpressApp.Security {
 namespace DevExpress.ExpressApp.Security.Strategy {
     public enum SecuritySystemModifier { Allow, Deny }
 
-    public class SecuritySystemUser : BaseObject, IAuthenticationStandardUser {
-        string userName, storedPassword;
-        bool isActive, changePasswordOnFirstLogon;
+    // Counts as a PermissionPolicyUser, so controllers aimed at users reach its descendants.
+    public class SecuritySystemUser : DevExpress.Persistent.BaseImpl.PermissionPolicy.PermissionPolicyUser, IAuthenticationStandardUser {
+        string storedPassword;
+        bool changePasswordOnFirstLogon;
         public SecuritySystemUser(Session session) : base(session) { }
-        public override void AfterConstruction() { base.AfterConstruction(); IsActive = true; }
-        [Size(256)]
-        public string UserName { get => userName; set => SetPropertyValue(nameof(UserName), ref userName, value); }
         [Browsable(false), Size(256)]
         public string StoredPassword { get => storedPassword; set => SetPropertyValue(nameof(StoredPassword), ref storedPassword, value); }
-        public bool IsActive { get => isActive; set => SetPropertyValue(nameof(IsActive), ref isActive, value); }
         public bool ChangePasswordOnFirstLogon { get => changePasswordOnFirstLogon; set => SetPropertyValue(nameof(ChangePasswordOnFirstLogon), ref changePasswordOnFirstLogon, value); }
         [Association("Users-Roles")]
         public XPCollection<SecuritySystemRole> Roles => GetCollection<SecuritySystemRole>(nameof(Roles));

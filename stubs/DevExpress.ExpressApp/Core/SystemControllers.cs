@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DevExpress.ExpressApp.Actions;
+using DevExpress.Persistent.Validation;
 
 namespace DevExpress.ExpressApp.SystemModule {
     public enum NewObjectActionItemListMode { Default, ExcludeBaseType, LastUsedItems }
@@ -13,7 +14,7 @@ namespace DevExpress.ExpressApp.SystemModule {
             NewObjectAction.Execute += (s, e) => {
                 var type = e.SelectedChoiceActionItem?.Data as Type ?? View.ObjectTypeInfo.Type;
                 var obj = View.ObjectSpace.CreateObject(type);
-                if (View is ListView lv) lv.CollectionSource.List.Add(obj);
+                if (View is ListView lv) lv.CollectionSource.Add(obj);
                 else if (View is DetailView dv) dv.CurrentObject = obj;
             };
         }
@@ -33,7 +34,10 @@ namespace DevExpress.ExpressApp.SystemModule {
     public class ModificationsController : ViewController<ObjectView> {
         public ModificationsController() {
             SaveAction = new SimpleAction(this, "Save", "Save");
-            SaveAction.Execute += (s, e) => ObjectSpace.CommitChanges();
+            SaveAction.Execute += (s, e) => {
+                Validator.RuleSet.ValidateAll(ObjectSpace, ObjectSpace.ModifiedObjects.Cast<object>().Where(o => !ObjectSpace.IsDeletedObject(o)).ToList(), DefaultContexts.Save);
+                ObjectSpace.CommitChanges();
+            };
         }
         public SimpleAction SaveAction { get; }
     }
@@ -42,6 +46,7 @@ namespace DevExpress.ExpressApp.SystemModule {
         public DeleteObjectsViewController() {
             DeleteAction = new SimpleAction(this, "Delete", "Edit") { SelectionDependencyType = SelectionDependencyType.RequireMultipleObjects };
             DeleteAction.Execute += (s, e) => {
+                Validator.RuleSet.ValidateAll(ObjectSpace, e.SelectedObjects, DefaultContexts.Delete);
                 foreach (var o in e.SelectedObjects.Cast<object>().ToList()) ObjectSpace.Delete(o);
                 if (View is ListView || View.IsRoot) ObjectSpace.CommitChanges();
             };

@@ -14,12 +14,6 @@ namespace DevExpress.ExpressApp {
     public enum Nesting { Any, Root, Nested }
     public enum MasterDetailMode { ListViewOnly, ListViewAndDetailView }
     public enum CollectionSourceMode { Normal, Proxy }
-    public enum TargetWindow { Default, Current, NewWindow, NewModalWindow }
-
-    public class ShowViewParameters {
-        public View CreatedView { get; set; }
-        public TargetWindow TargetWindow { get; set; }
-    }
 
     public abstract class View : IDisposable {
         object control;
@@ -60,7 +54,6 @@ namespace DevExpress.ExpressApp {
         protected void OnCurrentObjectChanged() => CurrentObjectChanged?.Invoke(this, EventArgs.Empty);
         protected void OnSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
         public virtual void LoadModel(bool refresh) { if (refresh && control != null) { BreakLinksToControls(); CreateControls(); } }
-        public virtual void SaveModel() { }
         public virtual void Refresh() => ObjectSpace?.Refresh();
         public virtual ViewShortcut CreateShortcut() => new ViewShortcut(Id, null);
         public bool Close() {
@@ -156,6 +149,7 @@ namespace DevExpress.ExpressApp {
         protected CollectionSourceBase(IObjectSpace objectSpace, CollectionSourceMode mode = CollectionSourceMode.Normal) {
             ObjectSpace = objectSpace; Mode = mode;
             Criteria.Changed += (s, e) => Reload();
+            if (objectSpace != null) objectSpace.Reloaded += (s, e) => Reload();
         }
         public IObjectSpace ObjectSpace { get; }
         public CollectionSourceMode Mode { get; }
@@ -167,6 +161,7 @@ namespace DevExpress.ExpressApp {
         public object Collection => List;
         public event EventHandler CollectionChanged;
         protected abstract IList CreateList();
+        public virtual void Add(object obj) { if (!List.Contains(obj)) List.Add(obj); }
         public virtual void Reload() { list = null; CollectionChanged?.Invoke(this, EventArgs.Empty); }
         protected bool Fits(object o) {
             var c = Criteria.GetTotal();
@@ -198,6 +193,10 @@ namespace DevExpress.ExpressApp {
         public void SetMasterObject(object masterObject) {
             if (ReferenceEquals(MasterObject, masterObject)) return;
             MasterObject = masterObject; Reload(); MasterObjectChanged?.Invoke(this, EventArgs.Empty);
+        }
+        public override void Add(object obj) {
+            if (MasterObject != null && MemberInfo.GetValue(MasterObject) is IList all && !all.Contains(obj)) all.Add(obj);
+            Reload();
         }
         protected override IList CreateList() {
             var all = MasterObject == null ? null : MemberInfo.GetValue(MasterObject) as IList;

@@ -156,8 +156,8 @@ namespace DevExpress.ExpressApp.Model.Core {
             var c = ((IModelListView)lv).ModelClass;
             var columns = lv.Child("Columns");
             if (c == null || columns.Nodes.Count > 0) return;
-            var visible = new Dictionary<ModelNode, bool>();
-            foreach (var m in c.AllMembers) {
+            int i = 0;
+            foreach (var m in NaturalMembers(c)) {
                 var mi = m.MemberInfo;
                 if (mi.IsList || !mi.IsPublic || !mi.IsVisible) continue;
                 bool show = lookup
@@ -165,13 +165,16 @@ namespace DevExpress.ExpressApp.Model.Core {
                     : mi.FindAttribute<VisibleInListViewAttribute>()?.Value ?? !mi.IsKey;
                 if (lookup && !show) continue;
                 var col = columns.Add(typeof(IModelColumn), m.Name);
-                col.Values["PropertyName"] = m.Name; col.Values["ModelMember"] = m;
-                visible[col] = show;
+                col.Values["PropertyName"] = m.Name; col.Values["ModelMember"] = m; col.Values["Index"] = show ? i++ : -1;
             }
-            // The updaters see the columns in member order (own members first); the indexes come after them.
             Update(lv.Ctx.GeneratorUpdaters, typeof(ModelListViewColumnsNodesGenerator), columns);
-            int i = 0;
-            foreach (var col in columns.Nodes) if (visible.TryGetValue(col, out var show)) col.Values["Index"] = show ? i++ : -1;
+        }
+
+        // Inherited members first, each class in declaration order.
+        static IEnumerable<IModelMember> NaturalMembers(IModelClass c) {
+            var chain = new List<IModelClass>();
+            for (var k = c; k != null; k = k.BaseClass) chain.Insert(0, k);
+            return c.AllMembers.OrderBy(m => chain.IndexOf(m.ModelClass));
         }
 
         static void GenerateItems(ModelNode dv) {
@@ -179,7 +182,7 @@ namespace DevExpress.ExpressApp.Model.Core {
             var items = dv.Child("Items");
             if (c == null || items.Nodes.Count > 0) return;
             int i = 0;
-            foreach (var m in c.AllMembers.Where(m => m.MemberInfo.IsPublic && m.MemberInfo.IsVisible && (m.MemberInfo.FindAttribute<VisibleInDetailViewAttribute>()?.Value ?? !m.MemberInfo.IsKey))) {
+            foreach (var m in NaturalMembers(c).Where(m => m.MemberInfo.IsPublic && m.MemberInfo.IsVisible && (m.MemberInfo.FindAttribute<VisibleInDetailViewAttribute>()?.Value ?? !m.MemberInfo.IsKey))) {
                 var item = items.Add(typeof(IModelPropertyEditor), m.Name);
                 item.Values["PropertyName"] = m.Name; item.Values["ModelMember"] = m; item.Values["Index"] = i++;
             }

@@ -19,8 +19,6 @@ namespace DevExpress.ExpressApp.Model {
             if (!Map.TryGetValue(targetType, out var list)) Map[targetType] = list = new List<Type>();
             if (!list.Contains(extenderType)) list.Add(extenderType);
         }
-        public IEnumerable<Type> GetInterfaceExtenders(Type targetType) =>
-            Map.TryGetValue(targetType, out var list) ? list : Enumerable.Empty<Type>();
     }
 
     public abstract class ModelNodesGeneratorUpdater<T> : Core.IModelNodesGeneratorUpdater where T : Core.ModelNodesGeneratorBase {

@@ -149,3 +149,13 @@ namespace DevExpress.ExpressApp.Model {
         IModelNavigationItems Items { get; }
     }
 }
+
+namespace DevExpress.ExpressApp.ViewVariantsModule {
+    using DevExpress.ExpressApp.Model;
+    public interface IModelViewVariants : IModelNode { IModelVariants Variants { get; } }
+    public interface IModelVariants : IModelNode, IModelList<IModelVariant> { IModelVariant Current { get; set; } }
+    public interface IModelVariant : IModelNode {
+        string Caption { get; set; }
+        IModelView View { get; set; }
+    }
+}

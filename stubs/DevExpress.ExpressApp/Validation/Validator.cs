@@ -25,7 +25,6 @@ namespace DevExpress.Persistent.Validation {
             Rule = rule; Target = target; State = state; ErrorMessage = errorMessage;
         }
         public RuleBaseAttribute Rule { get; }
-        public string RuleId => Rule.Id;
         public ValidationResultType ResultType => Rule.ResultType;
         public object Target { get; }
         public ValidationState State { get; }
@@ -55,9 +54,6 @@ namespace DevExpress.Persistent.Validation {
 
     // Rules come from the Rule*Attribute declarations of the target's class and properties.
     public class RuleSet {
-        public RuleSetValidationResult ValidateTarget(IObjectSpace objectSpace, object target, ContextIdentifier context) =>
-            ValidateAllTargets(objectSpace, new[] { target }, context);
-
         public RuleSetValidationResult ValidateAllTargets(IObjectSpace objectSpace, IEnumerable targets, ContextIdentifier context) {
             var result = new RuleSetValidationResult();
             foreach (object target in targets)
@@ -67,8 +63,6 @@ namespace DevExpress.Persistent.Validation {
                             result.Results.Add(Check(objectSpace, target, rule, declaring, property));
             return result;
         }
-
-        public void Validate(IObjectSpace objectSpace, object target, ContextIdentifier context) => ValidateAll(objectSpace, new[] { target }, context);
 
         public bool ValidateAll(IObjectSpace objectSpace, IEnumerable targets, ContextIdentifier context) {
             var result = ValidateAllTargets(objectSpace, targets, context);

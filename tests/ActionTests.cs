@@ -1,0 +1,307 @@
+using System;
+using System.IO;
+using System.Linq;
+using Brinerix.Module;
+using Brinerix.Module.Items;
+using Brinerix.Module.Measurements;
+using Brinerix.Module.Security;
+using Brinerix.Win;
+using DevExpress.Data.Filtering;
+using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Actions;
+using DevExpress.ExpressApp.Model;
+using DevExpress.ExpressApp.Security.Strategy;
+using DevExpress.ExpressApp.SystemModule;
+using DevExpress.ExpressApp.Templates;
+using DevExpress.ExpressApp.Win.Editors;
+using DevExpress.Persistent.BaseImpl.PermissionPolicy;
+using Xafari.Security.Xpo;
+using Xunit;
+
+namespace Brinerix.Tests {
+    public class ActionTests {
+        // Companies A (prefix "T") and B (prefix "B"), each with an employee "userA"/"userB" in role Users.
+        static BrinerixWindowsFormsApplication Create(string logon = "userA") {
+            var app = TestApplication.Create();
+            using (var os = app.CreateObjectSpace()) {
+                var users = os.FindObject<XafariSecuritySystemRole>(CriteriaOperator.Parse("Name = 'Users'"));
+                foreach (var name in new[] { "A", "B" }) {
+                    var c = os.CreateObject<Company>();
+                    c.Name = name; c.Config.TestNumberPrefix = name == "A" ? "T" : "B"; c.Config.UsePrefixInFormat = true;
+                    var e = os.CreateObject<Employee>();
+                    e.UserName = "user" + name; e.Company = c; e.Roles.Add(users);
+                }
+                os.CommitChanges();
+            }
+            if (logon != null) TestApplication.LogonAs(app, logon);
+            return app;
+        }
+
+        static T Add<T>(IObjectSpace os, Action<T> set = null) { var o = os.CreateObject<T>(); set?.Invoke(o); return o; }
+        static Company CompanyOf(IObjectSpace os, string name) => os.FindObject<Company>(CriteriaOperator.Parse("Name = ?", name));
+
+        static Window MainWindow(XafApplication app) => app.CreateWindow(TemplateContext.ApplicationWindow, null, true);
+
+        // Executes a navigation item of the main window, as the user clicks it, and shows the view.
+        static ListView Navigate(Window window, string itemId) {
+            var nav = window.GetController<ShowNavigationItemController>().ShowNavigationItemAction;
+            nav.DoExecute(nav.Items.FindItemByID(itemId));
+            window.View.CreateControls();
+            return (ListView)window.View;
+        }
+
+        static DetailView ShowDetail(XafApplication app, object obj, out Window window) {
+            var os = app.CreateObjectSpace();
+            var view = app.CreateDetailView(os, os.GetObject(obj));
+            window = app.CreateWindow(TemplateContext.View, null, false);
+            window.SetView(view);
+            view.CreateControls();
+            return view;
+        }
+
+        static void Select(ListView view, params object[] objects) {
+            var grid = ((GridListEditor)view.Editor).GridView;
+            grid.ClearSelection();
+            foreach (var o in objects) grid.SelectRow(grid.FindRow(view.ObjectSpace.GetObject(o)));
+        }
+
+        static ActionBase Action(Frame frame, string id) => frame.Actions.First(a => a.Id == id);
+        static bool Available(ActionBase a) => a.Active && a.Enabled;
+
+        [Fact]
+        public void J5_NumbersNewTestsPerCompanyPrefixFromRootViewsOnly() {
+            var app = Create();
+            var window = MainWindow(app);
+            var os = Navigate(window, "ItemTest_ListView").ObjectSpace;
+            var save = Action(window, "Save");
+            ItemTest New(Action<ItemTest> set = null) => Add(os, set);
+            var first = New(); var template = New(t => t.IsTemplate = true); var numbered = New(t => t.TestNumber = "X7");
+            save.DoExecute();
+            Assert.Equal("T1", first.TestNumber); Assert.Null(template.TestNumber); Assert.Equal("X7", numbered.TestNumber);
+            var other = CompanyOf(os, "B");
+            var b = New(t => t.Company = other); var second = New();
+            other.Config.UsePrefixInFormat = false;
+            save.DoExecute();
+            Assert.Equal("1", b.TestNumber); Assert.Equal("T2", second.TestNumber);
+            // A company without a Config fails the save; the numbers issued in it are rolled back.
+            New();
+            New(t => t.Company = Add<Company>(os, c => { c.Name = "C"; c.Config = null; }));
+            Assert.ThrowsAny<Exception>(() => save.DoExecute());
+            using (var check = app.CreateObjectSpace())
+                Assert.Equal(2, check.FindObject<Brinerix.Module.Core.Counter>(CriteriaOperator.Parse("Type = 'T'")).LastGeneratedNumber);
+            using (var plain = app.CreateObjectSpace()) {
+                var unnumbered = Add<ItemTest>(plain);
+                plain.CommitChanges();
+                Assert.Null(unnumbered.TestNumber);
+            }
+        }
+
+        [Fact]
+        public void J6_CopiesNewTypePropertiesToItemsInListAndDetail() {
+            var app = Create();
+            using (var os = app.CreateObjectSpace()) {
+                var type = Add<ItemType>(os, t => { t.Name = "t"; });
+                type.Properties.Add(Add<ItemPropertyType>(os, p => p.Name = "p1"));
+                Add<Item>(os, i => { i.Code = "i"; i.Type = type; });
+                os.CommitChanges();
+                type.Properties.Add(Add<ItemPropertyType>(os, p => p.Name = "p2"));
+                os.CommitChanges();
+            }
+            var window = MainWindow(app);
+            var list = Navigate(window, "ItemType_ListView");
+            var copy = Action(window, "CopyPropertyFromItemTypeToItems");
+            Select(list, list.CollectionSource.List[0]);
+            copy.DoExecute(); copy.DoExecute();
+            int Count() { using (var os = app.CreateObjectSpace()) return os.GetObjects<ItemProperty>().Count; }
+            Assert.Equal(2, Count());
+            ((ItemType)list.CollectionSource.List[0]).Name = "changed";
+            Assert.False(copy.Enabled);
+            var detail = ShowDetail(app, list.CollectionSource.List[0], out var detailWindow);
+            using (var os = app.CreateObjectSpace()) { os.GetObjects<ItemType>()[0].Properties.Add(Add<ItemPropertyType>(os, p => p.Name = "p3")); os.CommitChanges(); }
+            detail.ObjectSpace.Refresh();
+            Action(detailWindow, "CopyPropertyFromItemTypeToItems").DoExecute();
+            Assert.Equal(3, Count());
+        }
+
+        [Fact]
+        public void J7_J8_J9_TestActionsRunOnNonTemplatesOnly() {
+            var app = Create();
+            using (var os = app.CreateObjectSpace()) {
+                var type = Add<ItemType>(os, t => t.Name = "t");
+                var text = Add<Brinerix.Module.Core.DataType>(os, d => { d.TypeName = "Text"; d.NETType = "System.String"; });
+                type.Properties.Add(Add<ItemPropertyType>(os, p => { p.Name = "p1"; p.DataType = text; }));
+                var item = Add<Item>(os, i => { i.Code = "i"; i.Type = type; });
+                Add<ItemTest>(os, t => { t.Description = "test"; t.Item = item; });
+                Add<ItemTest>(os, t => { t.Description = "template"; t.IsTemplate = true; });
+                os.CommitChanges();
+                type.Properties.Add(Add<ItemPropertyType>(os, p => { p.Name = "p2"; p.DataType = text; }));
+                item.Type = null; item.Type = type;
+                os.CommitChanges();
+            }
+            var ids = new[] { "ImportMissingItemProperties", "RecalculateItemTest", "ResetTolerances" };
+            var window = MainWindow(app);
+            var templates = Navigate(window, "ItemTestTemplate");
+            Select(templates, templates.CollectionSource.List[0]);
+            Assert.All(ids, id => Assert.False(Available(Action(window, id))));
+            var tests = Navigate(window, "ItemTest_ListView");
+            var test = (ItemTest)tests.CollectionSource.List[0];
+            Select(tests, test);
+            Assert.All(ids, id => Assert.True(Available(Action(window, id))));
+            Assert.Single(test.ItemProperties);
+            foreach (var id in ids) Action(window, id).DoExecute();
+            Assert.Equal(new[] { "p1", "p2" }, test.ItemProperties.Select(p => p.Property.Name).OrderBy(n => n));
+            Assert.False(tests.ObjectSpace.IsModified);
+        }
+
+        [Fact]
+        public void J10_NavigationFiltersTemplatesAndCloneTemplateCopiesThem() {
+            var app = Create();
+            using (var os = app.CreateObjectSpace()) {
+                var reason = Add<ReasonForTestingType>(os, r => r.Name = "r");
+                var template = Add<ItemTest>(os, t => { t.Description = "tpl"; t.IsTemplate = true; });
+                Add<ItemTestReasonForTesting>(os, r => { r.ReasonForTesting = reason; r.ItemTest = template; });
+                Add<ItemTest>(os, t => { t.Description = "other"; t.IsTemplate = true; t.Company = CompanyOf(os, "B"); });
+                Add<ItemTest>(os, t => t.Description = "one");
+                Add<ItemTest>(os, t => t.Description = "two");
+                os.CommitChanges();
+            }
+            var window = MainWindow(app);
+            var templates = Navigate(window, "ItemTestTemplate");
+            Assert.Equal(new[] { "tpl" }, templates.CollectionSource.List.Cast<ItemTest>().Select(t => t.Description));
+            var list = Navigate(window, "ItemTest_ListView");
+            Assert.Equal(new[] { "one", "two" }, list.CollectionSource.List.Cast<ItemTest>().Select(t => t.Description).OrderBy(d => d));
+            var clone = (SingleChoiceAction)Action(window, "CloneTemplate");
+            Assert.Equal(new[] { "tpl" }, clone.Items.Select(i => i.Caption));
+            Select(list, list.CollectionSource.List.Cast<object>().ToArray());
+            clone.DoExecute(clone.Items[0]);
+            Assert.False(list.ObjectSpace.IsModified);
+            using (var os = app.CreateObjectSpace())
+                Assert.Equal(3, os.GetObjects<ItemTestReasonForTesting>().Count);
+            var detail = ShowDetail(app, list.CollectionSource.List[0], out var detailWindow);
+            ((ItemTest)detail.CurrentObject).ReasonsForTesting.Single().Delete();
+            ((SingleChoiceAction)Action(detailWindow, "CloneTemplate")).DoExecute(clone.Items[0]);
+            Assert.True(detail.ObjectSpace.IsModified);
+            Assert.Single(((ItemTest)detail.CurrentObject).ReasonsForTesting, r => !r.IsDeleted);
+        }
+
+        [Fact]
+        public void J18_ImportFromErpOnItemViewsReadsTheConfiguredFile() {
+            var app = Create(@"EXAMPLE\admin");
+            var window = MainWindow(app);
+            Navigate(window, "ItemType_ListView");
+            Assert.False(Action(window, "ImportDataFromERPController").Active);
+            var list = Navigate(window, "Item_ListView");
+            var import = Action(window, "ImportDataFromERPController");
+            string file = System.Configuration.ConfigurationManager.AppSettings["NavisionImportFile"];
+            File.Delete(file);
+            Add<Item>(list.ObjectSpace);
+            var error = Console.Error; var written = new StringWriter();
+            Console.SetError(written);
+            try { import.DoExecute(); } finally { Console.SetError(error); }
+            Assert.Contains(file, written.ToString());
+            Assert.False(list.ObjectSpace.IsModified);
+            File.WriteAllText(file, "E1;C1;First;X\nE2;C2;Second;X\n");
+            try { import.DoExecute(); } finally { File.Delete(file); }
+            Assert.Equal(new[] { "C1", "C2" }, list.CollectionSource.List.Cast<Item>().Select(i => i.Code).OrderBy(c => c));
+        }
+
+        [Fact]
+        public void J19_RemovesTargetlessPermissionsAndNewUserListsDerivedTypes() {
+            var app = Create(@"EXAMPLE\admin");
+            var role = (SecuritySystemRole)app.CreateObjectSpace().FindObject<XafariSecuritySystemRole>(CriteriaOperator.Parse("Name = 'Users'"));
+            var detail = ShowDetail(app, role, out var window);
+            var os = detail.ObjectSpace;
+            var current = (SecuritySystemRole)detail.CurrentObject;
+            current.TypePermissions.Add(Add<SecuritySystemTypePermissionObject>(os));
+            current.TypePermissions.Add(Add<SecuritySystemTypePermissionObject>(os));
+            os.CommitChanges();
+            var error = Assert.Throws<UserFriendlyException>(() => Action(window, "RemoveInvalidSecurityObjects").DoExecute());
+            Assert.Equal("Deleted 2 invalid references.", error.Message);
+            using (var check = app.CreateObjectSpace()) Assert.Equal(5, check.GetObjects<SecuritySystemTypePermissionObject>().Count);
+            window.SetView(app.CreateListView(app.CreateObjectSpace(), typeof(PermissionPolicyUser), true));
+            var newAction = window.GetController<NewObjectViewController>();
+            Assert.Equal(NewObjectActionItemListMode.ExcludeBaseType, newAction.NewObjectActionItemListMode);
+            Assert.Contains(newAction.NewObjectAction.Items, i => (Type)i.Data == typeof(Employee));
+            Assert.DoesNotContain(newAction.NewObjectAction.Items, i => (Type)i.Data == typeof(PermissionPolicyUser));
+        }
+
+        [Fact]
+        public void MeasurementSetDateTimeIsAnActionOnMeasurementViews() {
+            var app = Create(@"EXAMPLE\admin");
+            using (var os = app.CreateObjectSpace()) { Add<Measurement>(os, x => x.Date = new DateTime(2000, 1, 1)); os.CommitChanges(); }
+            var window = MainWindow(app);
+            var list = Navigate(window, "Measurement_ListView");
+            var m = (Measurement)list.CollectionSource.List[0];
+            Select(list, m);
+            var before = DateTime.Now;
+            Action(window, "Measurement.SetDateTime").DoExecute();
+            Assert.InRange(m.Date, before, DateTime.Now);
+        }
+
+        [Fact]
+        public void ActionsFollowSelectionViewTypeAndNesting() {
+            var app = Create(@"EXAMPLE\admin");
+            var window = MainWindow(app);
+            Navigate(window, "ItemType_ListView");
+            Assert.True(Action(window, "CopyPropertyFromItemTypeToItems").Active);
+            Assert.False(Action(window, "CopyPropertyFromItemTypeToItems").Enabled);
+            window.SetView(app.CreateListView(app.CreateObjectSpace(), typeof(XafariSecuritySystemRole), true));
+            Assert.False(Action(window, "RemoveInvalidSecurityObjects").Active);
+            using (var os = app.CreateObjectSpace()) { Add<Measurement>(os, x => x.Date = new DateTime(2000, 1, 1)); os.CommitChanges(); }
+            var measurements = Navigate(window, "Measurement_ListView");
+            Assert.False(Action(window, "AddNewCyclicMeasurement").Active);
+            Assert.False(Action(window, "Measurement.SetDateTime").Enabled);
+            Select(measurements, measurements.CollectionSource.List[0]);
+            Assert.True(Available(Action(window, "Measurement.SetDateTime")));
+        }
+
+        [Fact]
+        public void CollectionSourceCriteriaReplaceByKey() {
+            var app = Create();
+            using (var os = app.CreateObjectSpace()) {
+                Add<ItemTest>(os, t => { t.Description = "tpl"; t.IsTemplate = true; });
+                Add<ItemTest>(os, t => { t.Description = "b"; t.IsTemplate = true; t.Company = CompanyOf(os, "B"); });
+                Add<ItemTest>(os, t => t.Description = "test");
+                os.CommitChanges();
+            }
+            var list = Navigate(MainWindow(app), "ItemTest_ListView");
+            var criteria = list.CollectionSource.Criteria;
+            Assert.Equal(new[] { "FilteredByCompany", "IsTemplate" }, criteria.Keys.OrderBy(k => k));
+            criteria["IsTemplate"] = CriteriaOperator.Parse("IsTemplate = true");
+            Assert.Equal(2, criteria.Count);
+            Assert.Equal(new[] { "tpl" }, list.CollectionSource.List.Cast<ItemTest>().Select(t => t.Description));
+        }
+
+        [Fact]
+        public void ModelDefaultsComeFromDomainLogicAttributesAndXafml() {
+            var model = Create(null).Model;
+            var measurements = (IModelListView)model.Views["Measurement_ListView"];
+            Assert.True(measurements.AllowEdit);
+            Assert.Same(model.Views["Measurement_DetailView"], measurements.DetailView);
+            var dataTypes = (IModelListView)model.Views["DataType_ListView"];
+            Assert.Equal(DevExpress.Persistent.Base.NewItemRowPosition.Bottom, dataTypes.NewItemRowPosition);
+            Assert.Equal(".NET Type", dataTypes.Columns["NETType"].Caption);
+            Assert.False(((IModelListView)model.Views["ItemTest_ListView"]).AllowEdit);
+            Assert.Equal(MasterDetailMode.ListViewAndDetailView, ((IModelListView)model.Views["Item_ListView"]).MasterDetailMode);
+            Assert.Equal("ItemTest_ListView", model.NavigationItems.StartupNavigationItem.Id);
+            var templates = model.NavigationItems.Items["Brinerix"].Items["ItemTestTemplate"];
+            Assert.Equal("Item Test Templates", templates.Caption);
+            Assert.Same(model.Views["ItemTest_ListView"], templates.View);
+        }
+
+        [Fact]
+        public void J3_ListsShowOnlyTheUsersCompanyAndAllToAnAdministrator() {
+            var app = Create();
+            using (var os = app.CreateObjectSpace()) {
+                Add<ItemType>(os, t => { t.Name = "a"; t.Company = CompanyOf(os, "A"); });
+                Add<ItemType>(os, t => { t.Name = "b"; t.Company = CompanyOf(os, "B"); });
+                os.CommitChanges();
+            }
+            var list = Navigate(MainWindow(app), "ItemType_ListView");
+            Assert.Equal(new[] { "a" }, list.CollectionSource.List.Cast<ItemType>().Select(t => t.Name));
+            TestApplication.LogonAs(app, @"EXAMPLE\admin");
+            list = Navigate(MainWindow(app), "ItemType_ListView");
+            Assert.Equal(new[] { "a", "b" }, list.CollectionSource.List.Cast<ItemType>().Select(t => t.Name).OrderBy(n => n));
+        }
+    }
+}
