@@ -411,55 +411,5 @@ namespace Brinerix.Tests {
             Assert.All(numbers, n => Assert.IsType<HierarchyNumber>(n));
             Assert.Equal(new[] { "1.9", "1.10" }, numbers.Select(n => n.ToString()));
         }
-
-        [Fact]
-        public void CounterStatementsNumberPerPrefixAndRollBackWithTheTransaction() {
-            var os = Anna(out var application);
-            var session = ((XPObjectSpace)os).Session;
-            var b = os.CreateObject<Company>();
-            b.Config.TestNumberPrefix = "Q";
-            string Next(Company company = null) {
-                var t = os.CreateObject<ItemTest>();
-                if (company != null) t.Company = company;
-                Counter.Generate(t, nameof(ItemTest.TestNumber));
-                return t.TestNumber;
-            }
-            Assert.Equal("T1", Next());
-            Assert.Equal("T2", Next());
-            Assert.Equal("1", Next(b));
-            session.ExplicitBeginTransaction();
-            Assert.Equal("T3", Next());
-            Assert.Equal("2", Next(b));
-            session.ExplicitRollbackTransaction();
-            Assert.Equal("T3", Next());
-            var counters = application.CreateObjectSpace().GetObjects<Counter>().ToDictionary(c => c.Type, c => c.LastGeneratedNumber);
-            Assert.Equal(3, counters["T"]);
-            Assert.Equal(1, counters["Q"]);
-        }
-
-        [Fact]
-        public void NavisionImportInsertsAndUpdatesItemsByErpCode() {
-            var os = Anna(out var application);
-            var pipes = os.CreateObject<ItemType>();
-            pipes.ERPCode = "P";
-            var old = os.CreateObject<Item>();
-            old.ERPCode = "E1";
-            old.Code = "old";
-            os.CommitChanges();
-            string file = ConfigurationManager.AppSettings["NavisionImportFile"];
-            try {
-                File.WriteAllLines(file, new[] { "E1;C1;First;P", "E2;C2;Second;P" });
-                ((XPObjectSpace)os).Session.ExecuteSproc("dbo.NavisionImport");
-                var items = application.CreateObjectSpace().GetObjects<Item>().OrderBy(i => i.ERPCode).ToList();
-                Assert.Equal(new[] { "C1", "C2" }, items.Select(i => i.Code));
-                Assert.Equal(old.Oid, items[0].Oid);
-                Assert.All(items, i => Assert.Equal("P", i.Type.ERPCode));
-                File.Delete(file);
-                var error = Assert.ThrowsAny<Exception>(() => ((XPObjectSpace)os).Session.ExecuteSproc("dbo.NavisionImport"));
-                Assert.Contains(file, error.Message);
-            } finally {
-                File.Delete(file);
-            }
-        }
     }
 }

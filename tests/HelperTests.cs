@@ -3,6 +3,7 @@ using System.Linq;
 using Brinerix;
 using Brinerix.HierarchyNumbers;
 using Brinerix.Module;
+using DevExpress.ExpressApp.Xpo;
 using Soltador.Helpers;
 using Xunit;
 
@@ -77,6 +78,19 @@ namespace Brinerix.Tests {
             Assert.Null(MaskProviderHelper.ValueFromStorage(decimals, ""));
             Assert.Null(MaskProviderHelper.ValueFromStorage(decimals, "abc"));
             Assert.Null(MaskProviderHelper.ValueToStorage(new MaskInfo(null, null, null, false), 1));
+        }
+
+        [Fact]
+        public void J23_SessionHelper_GetListLoadsOncePerSession() {
+            var application = TestApplication.Create();
+            var session = ((XPObjectSpace)application.CreateObjectSpace()).Session;
+            var first = session.GetList<Company>();
+            var other = application.CreateObjectSpace();
+            other.CreateObject<Company>();
+            other.CommitChanges();
+            // The same session keeps its first list; another session sees the new row.
+            Assert.Same(first, session.GetList<Company>());
+            Assert.Equal(first.Count + 1, ((XPObjectSpace)application.CreateObjectSpace()).Session.GetList<Company>().Count);
         }
     }
 }

@@ -49,10 +49,6 @@ namespace Xafari.Security.Xpo {
 namespace Xafari.Security.Win {
     public sealed class XafariSecurityWinModule : ModuleBase { public XafariSecurityWinModule() { RequiredModuleTypes.Add(typeof(Xpo.XafariSecurityXpoModule)); } }
 }
-namespace Xafari.Security.Xpo.Model {
-    // The project only imports this namespace; the type keeps the namespace present.
-    public static class XafariSecurityModel { }
-}
 namespace Xafari.BC {
     // Item.CurrentStatus is typed by this enumeration.
     public enum StatusTypes { }

@@ -2,7 +2,6 @@ using System.Drawing;
 using DevExpress.Xpo;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
-using DevExpress.ExpressApp.Attributes;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.ExpressApp.Editors;

@@ -14,7 +14,6 @@ using Brinerix.Module.Projects;
 using Brinerix.Module.Tolerances;
 using Brinerix.Module.Helpers;
 using Brinerix.Module.Security;
-using Xafari.Security.Xpo.Model;
 using Soltador.Editors;
 
 namespace Brinerix.Module.Items {

@@ -1,6 +1,5 @@
 using System;
 using DevExpress.Xpo;
-using DevExpress.ExpressApp.Core;
 using DevExpress.ExpressApp.Xpo;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.Data.Filtering;

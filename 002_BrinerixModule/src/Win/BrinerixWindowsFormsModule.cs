@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Updating;
 using DevExpress.Persistent.BaseImpl;
-using DevExpress.ExpressApp.ApplicationBuilder;
 using System.ComponentModel;
 using Brinerix.Module;
 

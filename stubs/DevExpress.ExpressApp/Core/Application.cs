@@ -280,8 +280,3 @@ namespace DevExpress.ExpressApp.Updating {
         public virtual void UpdateDatabaseAfterUpdateSchema() { }
     }
 }
-
-// The project only imports these namespaces; each type keeps its namespace present.
-namespace DevExpress.ExpressApp.ApplicationBuilder { static class NamespaceMarker { } }
-namespace DevExpress.ExpressApp.Attributes { static class NamespaceMarker { } }
-namespace DevExpress.ExpressApp.Core { static class NamespaceMarker { } }
