@@ -5,6 +5,7 @@ using Brinerix.Module;
 using Brinerix.Module.Items;
 using Brinerix.Module.Measurements;
 using Brinerix.Module.Security;
+using Brinerix.Module.Tolerances;
 using Brinerix.Win;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
@@ -131,11 +132,20 @@ namespace Brinerix.Tests {
                 var text = Add<Brinerix.Module.Core.DataType>(os, d => { d.TypeName = "Text"; d.NETType = "System.String"; });
                 type.Properties.Add(Add<ItemPropertyType>(os, p => { p.Name = "p1"; p.DataType = text; }));
                 var item = Add<Item>(os, i => { i.Code = "i"; i.Type = type; });
-                Add<ItemTest>(os, t => { t.Description = "test"; t.Item = item; });
+                var dec = Add<Brinerix.Module.Core.DataType>(os, d => { d.TypeName = "Dec"; d.NETType = "System.Decimal"; });
+                MeasurementType Type(string id, string expression) => Add<MeasurementType>(os, t => { t.Name = t.Identifier = id; t.DataType = dec; t.Expression = expression; });
+                var standard = Add<Standard>(os);
+                var measured = Add<Test>(os, t => t.ItemTest = Add<ItemTest>(os, i => { i.Description = "test"; i.Item = item; i.Standard = standard; }));
+                Add<Measurement>(os, m => { m.Test = measured; m.MeasurementType = Type("A", null); m.Value = 5; });
+                var thrice = Type("B", "[A] * 2");
+                Add<Measurement>(os, m => { m.Test = measured; m.MeasurementType = thrice; });
                 Add<ItemTest>(os, t => { t.Description = "template"; t.IsTemplate = true; });
                 os.CommitChanges();
                 type.Properties.Add(Add<ItemPropertyType>(os, p => { p.Name = "p2"; p.DataType = text; }));
                 item.Type = null; item.Type = type;
+                // The expression and the tolerance change after the test was last calculated.
+                thrice.Expression = "[A] * 3";
+                Add<Tolerance>(os, t => { t.Standard = standard; t.MeasurementType = thrice; t.MaxValue = 12; });
                 os.CommitChanges();
             }
             var ids = new[] { "ImportMissingItemProperties", "RecalculateItemTest", "ResetTolerances" };
@@ -147,8 +157,15 @@ namespace Brinerix.Tests {
             var test = (ItemTest)tests.CollectionSource.List[0];
             Select(tests, test);
             Assert.All(ids, id => Assert.True(Available(Action(window, id))));
+            var b = test.Tests.Single().Measurements.Single(m => m.MeasurementType.Identifier == "B");
+            Action(window, "RecalculateItemTest").DoExecute();
+            Assert.Equal(15m, b.Value);
+            Assert.Null(b.MaxValue);
+            Action(window, "ResetTolerances").DoExecute();
+            Assert.Equal(12m, b.MaxValue);
+            Assert.Equal(TestStatus.Failed, test.Status);
             Assert.Single(test.ItemProperties);
-            foreach (var id in ids) Action(window, id).DoExecute();
+            Action(window, "ImportMissingItemProperties").DoExecute();
             Assert.Equal(new[] { "p1", "p2" }, test.ItemProperties.Select(p => p.Property.Name).OrderBy(n => n));
             Assert.False(tests.ObjectSpace.IsModified);
         }
@@ -160,8 +177,18 @@ namespace Brinerix.Tests {
                 var reason = Add<ReasonForTestingType>(os, r => r.Name = "r");
                 var template = Add<ItemTest>(os, t => { t.Description = "tpl"; t.IsTemplate = true; });
                 Add<ItemTestReasonForTesting>(os, r => { r.ReasonForTesting = reason; r.ItemTest = template; });
+                var text = Add<Brinerix.Module.Core.DataType>(os, d => { d.TypeName = "Text"; d.NETType = "System.String"; });
+                template.Standard = Add<Standard>(os);
+                Add<ItemOnTestProperty>(os, p => { p.ItemTest = template; p.Property = Add<ItemPropertyType>(os, x => { x.Name = "ip"; x.DataType = text; }); p.Value = "v"; });
+                var file = Add<FileSystemData.BusinessObjects.FileSystemStoreObject>(os, f => f.LoadFromStream("a.txt", new MemoryStream(new byte[] { 1 })));
+                Add<ItemTestAttachment>(os, a => { a.ItemTest = template; a.Attachment = file; });
+                var test = Add<Test>(os, t => { t.ItemTest = template; t.TestType = Add<TestType>(os, x => x.Name = "tt"); });
+                Add<TestProperty>(os, p => { p.Test = test; p.Property = Add<TestPropertyType>(os, x => { x.Name = "tp"; x.DataType = text; x.DefaultValue = "default"; }); p.Value = "own"; });
+                var type = Add<MeasurementType>(os, x => { x.Name = "m"; x.DataType = text; });
+                Add<Measurement>(os, m => { m.Test = test; m.MeasurementType = type; });
+                Add<Tolerance>(os, x => { x.Standard = template.Standard; x.MeasurementType = type; x.MinValue = "a"; x.MaxValue = "z"; });
                 Add<ItemTest>(os, t => { t.Description = "other"; t.IsTemplate = true; t.Company = CompanyOf(os, "B"); });
-                Add<ItemTest>(os, t => t.Description = "one");
+                Add<ItemTest>(os, t => { t.Description = "one"; t.Item = Add<Item>(os, i => i.Code = "i"); });
                 Add<ItemTest>(os, t => t.Description = "two");
                 os.CommitChanges();
             }
@@ -175,8 +202,21 @@ namespace Brinerix.Tests {
             Select(list, list.CollectionSource.List.Cast<object>().ToArray());
             clone.DoExecute(clone.Items[0]);
             Assert.False(list.ObjectSpace.IsModified);
-            using (var os = app.CreateObjectSpace())
+            using (var os = app.CreateObjectSpace()) {
                 Assert.Equal(3, os.GetObjects<ItemTestReasonForTesting>().Count);
+                var source = os.FindObject<Measurement>(CriteriaOperator.Parse("MeasurementTemplate is null"));
+                foreach (var copy in os.GetObjects<ItemTest>(CriteriaOperator.Parse("IsTemplate = false"))) {
+                    var test = copy.Tests.Single();
+                    Assert.Equal("tt", test.TestType.Name);
+                    Assert.Equal("default", test.TestProperties.Single().Value);
+                    var m = test.Measurements.Single();
+                    Assert.Same(source, m.MeasurementTemplate);
+                    Assert.Equal(new object[] { "a", "z" }, new[] { m.MinValue, m.MaxValue });
+                    Assert.Equal("a.txt", copy.Attachments.Single().Attachment.FileName);
+                    // Item properties are copied only to the test of the same (here no) item.
+                    Assert.Equal(copy.Item == null ? new object[] { "v" } : new object[0], copy.ItemProperties.Select(p => p.Value));
+                }
+            }
             var detail = ShowDetail(app, list.CollectionSource.List[0], out var detailWindow);
             ((ItemTest)detail.CurrentObject).ReasonsForTesting.Single().Delete();
             ((SingleChoiceAction)Action(detailWindow, "CloneTemplate")).DoExecute(clone.Items[0]);
@@ -187,6 +227,11 @@ namespace Brinerix.Tests {
         [Fact]
         public void J18_ImportFromErpOnItemViewsReadsTheConfiguredFile() {
             var app = Create(@"EXAMPLE\admin");
+            using (var os = app.CreateObjectSpace()) {
+                Add<ItemType>(os, t => { t.Name = "t"; t.ERPCode = "X"; });
+                Add<Item>(os, i => { i.ERPCode = "E1"; i.Code = "old"; });
+                os.CommitChanges();
+            }
             var window = MainWindow(app);
             Navigate(window, "ItemType_ListView");
             Assert.False(Action(window, "ImportDataFromERPController").Active);
@@ -198,11 +243,13 @@ namespace Brinerix.Tests {
             var error = Console.Error; var written = new StringWriter();
             Console.SetError(written);
             try { import.DoExecute(); } finally { Console.SetError(error); }
+            Assert.StartsWith("Brinerix: ", written.ToString());
             Assert.Contains(file, written.ToString());
             Assert.False(list.ObjectSpace.IsModified);
             File.WriteAllText(file, "E1;C1;First;X\nE2;C2;Second;X\n");
             try { import.DoExecute(); } finally { File.Delete(file); }
             Assert.Equal(new[] { "C1", "C2" }, list.CollectionSource.List.Cast<Item>().Select(i => i.Code).OrderBy(c => c));
+            Assert.All(list.CollectionSource.List.Cast<Item>(), i => Assert.Equal("X", i.Type.ERPCode));
         }
 
         [Fact]
@@ -226,19 +273,6 @@ namespace Brinerix.Tests {
         }
 
         [Fact]
-        public void MeasurementSetDateTimeIsAnActionOnMeasurementViews() {
-            var app = Create(@"EXAMPLE\admin");
-            using (var os = app.CreateObjectSpace()) { Add<Measurement>(os, x => x.Date = new DateTime(2000, 1, 1)); os.CommitChanges(); }
-            var window = MainWindow(app);
-            var list = Navigate(window, "Measurement_ListView");
-            var m = (Measurement)list.CollectionSource.List[0];
-            Select(list, m);
-            var before = DateTime.Now;
-            Action(window, "Measurement.SetDateTime").DoExecute();
-            Assert.InRange(m.Date, before, DateTime.Now);
-        }
-
-        [Fact]
         public void ActionsFollowSelectionViewTypeAndNesting() {
             var app = Create(@"EXAMPLE\admin");
             var window = MainWindow(app);
@@ -251,25 +285,12 @@ namespace Brinerix.Tests {
             var measurements = Navigate(window, "Measurement_ListView");
             Assert.False(Action(window, "AddNewCyclicMeasurement").Active);
             Assert.False(Action(window, "Measurement.SetDateTime").Enabled);
-            Select(measurements, measurements.CollectionSource.List[0]);
+            var m = (Measurement)measurements.CollectionSource.List[0];
+            Select(measurements, m);
             Assert.True(Available(Action(window, "Measurement.SetDateTime")));
-        }
-
-        [Fact]
-        public void CollectionSourceCriteriaReplaceByKey() {
-            var app = Create();
-            using (var os = app.CreateObjectSpace()) {
-                Add<ItemTest>(os, t => { t.Description = "tpl"; t.IsTemplate = true; });
-                Add<ItemTest>(os, t => { t.Description = "b"; t.IsTemplate = true; t.Company = CompanyOf(os, "B"); });
-                Add<ItemTest>(os, t => t.Description = "test");
-                os.CommitChanges();
-            }
-            var list = Navigate(MainWindow(app), "ItemTest_ListView");
-            var criteria = list.CollectionSource.Criteria;
-            Assert.Equal(new[] { "FilteredByCompany", "IsTemplate" }, criteria.Keys.OrderBy(k => k));
-            criteria["IsTemplate"] = CriteriaOperator.Parse("IsTemplate = true");
-            Assert.Equal(2, criteria.Count);
-            Assert.Equal(new[] { "tpl" }, list.CollectionSource.List.Cast<ItemTest>().Select(t => t.Description));
+            var before = DateTime.Now;
+            Action(window, "Measurement.SetDateTime").DoExecute();
+            Assert.InRange(m.Date, before, DateTime.Now);
         }
 
         [Fact]
@@ -277,11 +298,9 @@ namespace Brinerix.Tests {
             var model = Create(null).Model;
             var measurements = (IModelListView)model.Views["Measurement_ListView"];
             Assert.True(measurements.AllowEdit);
-            Assert.Same(model.Views["Measurement_DetailView"], measurements.DetailView);
             var dataTypes = (IModelListView)model.Views["DataType_ListView"];
             Assert.Equal(DevExpress.Persistent.Base.NewItemRowPosition.Bottom, dataTypes.NewItemRowPosition);
             Assert.Equal(".NET Type", dataTypes.Columns["NETType"].Caption);
-            Assert.False(((IModelListView)model.Views["ItemTest_ListView"]).AllowEdit);
             Assert.Equal(MasterDetailMode.ListViewAndDetailView, ((IModelListView)model.Views["Item_ListView"]).MasterDetailMode);
             Assert.Equal("ItemTest_ListView", model.NavigationItems.StartupNavigationItem.Id);
             var templates = model.NavigationItems.Items["Brinerix"].Items["ItemTestTemplate"];

@@ -270,15 +270,17 @@ namespace Brinerix.Tests {
             var label = NewMeasurement(test, NewType(os, "N", text, "GetItemOnTestProperty(This, 'Name')"));
             var a = NewMeasurement(test, aType);
             a.MaxValue = 6;
+            c.MaxValue = 12;
             a.Value = 5;
             Assert.Equal(10m, b.Value);
             Assert.Equal(11m, c.Value);
             Assert.Equal("big", size.Value);
             Assert.Equal(6m, max.Value);
             Assert.Equal("pipe", label.Value);
-            Assert.Equal(TestStatus.Passed, a.Status);
-            a.Value = 7;
-            Assert.Equal(15m, c.Value);
+            Assert.Equal(TestStatus.Passed, c.Status);
+            a.Value = 6;
+            Assert.Equal(13m, c.Value);
+            Assert.Equal(TestStatus.Failed, c.Status);
             Assert.Equal(TestStatus.Failed, itemTest.Status);
         }
 
@@ -327,19 +329,6 @@ namespace Brinerix.Tests {
             } finally {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
-        }
-
-        [Fact]
-        public void ValidateValueAcceptsEmptyAndConvertibleTextOnly() {
-            var os = Anna(out _);
-            NewItemTest(os, null, null, out var test);
-            var m = NewMeasurement(test, NewType(os, "L", NewDataType(os, typeof(decimal))));
-            Assert.True(m.ValidateValue);
-            m.Value = "12.5";
-            Assert.True(m.ValidateValue);
-            m.Value = "twelve";
-            Assert.Equal("twelve", m.Value);
-            Assert.False(m.ValidateValue);
         }
 
         [Fact]

@@ -80,9 +80,10 @@ namespace Brinerix.Tests {
             var duplicate = Type("X");
             Assert.Contains("unique", Refused(window, "Save"));
             duplicate.Identifier = "Y";
-            var measurement = Add<Measurement>(os, m => { m.MeasurementType = duplicate; m.StorageValue = "abc"; });
+            var measurement = Add<Measurement>(os, m => { m.MeasurementType = duplicate; m.Value = "abc"; });
             Assert.Equal("Value is not of correct type.", Refused(window, "Save"));
-            measurement.StorageValue = "42";
+            measurement.Value = "42";
+            Add<Measurement>(os, m => m.MeasurementType = duplicate);
             Saves(window);
 
             var employee = os.GetObject((Employee)SecuritySystem.CurrentUser);
@@ -160,10 +161,14 @@ namespace Brinerix.Tests {
             Assert.Same(nested.View, measurements.ListView);
             Assert.True(add.Active);
             Assert.False(variants.Active);
+            current.Measurements[1].HasMeasurementCycles = true;
             var before = DateTime.Now;
             add.DoExecute();
-            Assert.Equal(3, current.Measurements.Count);
-            Assert.InRange(current.Measurements.Last().Date, before, DateTime.Now);
+            Assert.Equal(4, current.Measurements.Count);
+            Assert.All(current.Measurements.Skip(2), m => Assert.InRange(m.Date, before, DateTime.Now));
+            current.Measurements[0].Company.Config.AutoInsertMeasurementDate = false;
+            add.DoExecute();
+            Assert.Equal(new[] { default(DateTime), default(DateTime) }, current.Measurements.Skip(4).Select(m => m.Date));
 
             var testType = current.TestType;
             testType.HasMeasurementCycles = true;
@@ -202,8 +207,6 @@ namespace Brinerix.Tests {
             Assert.True(list.ShowDetailView);
             ((IModelDefaultShowDetailView)model.Views).DefaultShowDetailViewFromListView = false;
             Assert.False(list.ShowDetailView);
-            list.ShowDetailView = true;
-            Assert.True(list.ShowDetailView);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Linq;
 using Brinerix.Module.Security;
 using DevExpress.Data.Filtering;
 using DevExpress.ExpressApp;
+using DevExpress.ExpressApp.Security.Strategy;
 using Xafari.Security.Xpo;
 using Xunit;
 
@@ -26,9 +27,13 @@ namespace Brinerix.Tests {
             var admin = os.GetObjects<Employee>(CriteriaOperator.Parse("UserName = ?", @"EXAMPLE\admin")).Single();
             var administrators = os.GetObjects<XafariSecuritySystemRole>(CriteriaOperator.Parse("Name = 'Administrators'")).Single();
             Assert.True(administrators.IsAdministrative);
-            Assert.Contains(administrators, admin.Roles.Cast<object>());
+            Assert.Equal(new object[] { administrators }, admin.Roles.Cast<object>());
             var users = os.GetObjects<XafariSecuritySystemRole>(CriteriaOperator.Parse("Name = 'Users'")).Single();
-            Assert.Equal(5, users.TypePermissions.Count);
+            var allows = users.TypePermissions.ToDictionary(p => p.TargetType, p => new[] { p.AllowRead, p.AllowWrite, p.AllowCreate, p.AllowDelete, p.AllowNavigate });
+            Assert.Equal(5, allows.Count);
+            Assert.Equal(Enumerable.Repeat(true, 5), allows[typeof(object)]);
+            foreach (var denied in new[] { typeof(Employee), typeof(XafariSecuritySystemRole), typeof(SecuritySystemTypePermissionsObjectBase), typeof(SecuritySystemTypePermissionsObjectOwner) })
+                Assert.Equal(new bool[5], allows[denied]);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
@@ -220,10 +219,10 @@ namespace Brinerix.Tests {
             // Read-only columns are left alone; leaving the new-item row commits it as a row.
             grid.FocusedRowHandle = 1;
             Assert.Equal(4, grid.DataRowCount);
-            grid.FocusedColumn = grid.Columns.First(c => !c.OptionsColumn.AllowEdit || c.ReadOnly);
-            var before = grid.GetRowCellValue(1, grid.FocusedColumn);
+            grid.SetRowCellValue(1, grid.FocusedColumn, "mine");
+            grid.FocusedColumn.OptionsColumn.AllowEdit = false;
             grid.PressKey(Keys.F8);
-            Assert.Equal(before, grid.GetRowCellValue(1, grid.FocusedColumn));
+            Assert.Equal("mine", Cycle(1));
         }
 
         [Fact]
@@ -368,20 +367,6 @@ namespace Brinerix.Tests {
             Assert.IsType<HierarchyNumber>(grid.ActiveEditor.EditValue);
             grid.CloseEditor();
             Assert.Equal("1.10", ((Measurement)grid.GetRow(0)).OrderNumber.ToString());
-        }
-
-        [Fact]
-        public void ImportDataShowsTheFailedImportsMessage() {
-            var application = TestApplication.Create();
-            var window = Open(application, "Item_ListView");
-            var error = new StringWriter();
-            var old = Console.Error;
-            Console.SetError(error);
-            try {
-                window.Actions.Single(a => a.Id == "ImportDataFromERPController").DoExecute();
-            } finally { Console.SetError(old); }
-            Assert.StartsWith("Brinerix: ", error.ToString());
-            Assert.Contains("NavisionImport.csv", error.ToString());
         }
     }
 }

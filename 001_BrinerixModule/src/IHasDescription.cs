@@ -5,7 +5,6 @@ using DevExpress.Data.Filtering;
 using DevExpress.Persistent.Base;
 using DevExpress.Persistent.Base.General;
 using DevExpress.ExpressApp.Model;
-using DevExpress.XtraEditors.Filtering;
 using DevExpress.Persistent.BaseImpl.PermissionPolicy;
 using DevExpress.ExpressApp.ConditionalAppearance;
 using DevExpress.ExpressApp.SystemModule;

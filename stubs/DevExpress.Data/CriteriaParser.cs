@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 
 namespace DevExpress.Data.Filtering
 {
@@ -68,7 +67,6 @@ namespace DevExpress.Data.Filtering
                 else if (Sym(">=")) t = BinaryOperatorType.GreaterOrEqual;
                 else if (Sym("<")) t = BinaryOperatorType.Less;
                 else if (Sym(">")) t = BinaryOperatorType.Greater;
-                else if (Word("Like")) t = BinaryOperatorType.Like;
                 else return l;
                 l = new BinaryOperator(l, Additive(), t);
             }
@@ -96,16 +94,7 @@ namespace DevExpress.Data.Filtering
         }
         CriteriaOperator Unary()
         {
-            if (Sym("-"))
-            {
-                var o = Unary();
-                if (o is OperandValue v && !(o is OperandParameter) && v.Value != null && !(v.Value is string) && !(v.Value is bool))
-                    return new OperandValue(CriteriaEvaluator.Binary(BinaryOperatorType.Minus, 0, v.Value));
-                return new UnaryOperator(UnaryOperatorType.Minus, o);
-            }
-            if (Sym("+")) return Unary();
-            if (Sym("!")) return new UnaryOperator(UnaryOperatorType.Not, Unary());
-            return Primary();
+            return Sym("-") ? new UnaryOperator(UnaryOperatorType.Minus, Unary()) : Primary();
         }
         CriteriaOperator Primary()
         {
@@ -125,25 +114,14 @@ namespace DevExpress.Data.Filtering
                 }
                 return new OperandValue(sb.ToString());
             }
-            if (c == '#')
-            {
-                int end = s.IndexOf('#', pos + 1); if (end < 0) throw Error("unterminated date");
-                var d = DateTime.Parse(s.Substring(pos + 1, end - pos - 1), CultureInfo.InvariantCulture); pos = end + 1; return new OperandValue(d);
-            }
             if (char.IsDigit(c) || (c == '.' && pos + 1 < s.Length && char.IsDigit(s[pos + 1]))) return Number();
             if (c == '[')
             {
                 int end = s.IndexOf(']', pos); if (end < 0) throw Error("']' expected");
                 string name = s.Substring(pos + 1, end - pos - 1).Trim(); pos = end + 1;
-                while (pos < s.Length && s[pos] == '.')
-                {
-                    pos++;
-                    if (pos < s.Length && s[pos] == '[') { end = s.IndexOf(']', pos); name += "." + s.Substring(pos + 1, end - pos - 1).Trim(); pos = end + 1; }
-                    else name += "." + Ident();
-                }
                 return new OperandProperty(name);
             }
-            if (char.IsLetter(c) || c == '_' || c == '^')
+            if (char.IsLetter(c) || c == '_')
             {
                 string id = Ident();
                 if (string.Equals(id, "true", StringComparison.OrdinalIgnoreCase)) return new OperandValue(true);
@@ -158,7 +136,7 @@ namespace DevExpress.Data.Filtering
         string Ident()
         {
             int st = pos;
-            while (pos < s.Length && (char.IsLetterOrDigit(s[pos]) || s[pos] == '_' || s[pos] == '^')) pos++;
+            while (pos < s.Length && (char.IsLetterOrDigit(s[pos]) || s[pos] == '_')) pos++;
             if (st == pos) throw Error("name expected");
             return s.Substring(st, pos - st);
         }
@@ -167,12 +145,8 @@ namespace DevExpress.Data.Filtering
             int st = pos; bool frac = false;
             while (pos < s.Length && (char.IsDigit(s[pos]) || (s[pos] == '.' && !frac && pos + 1 < s.Length && char.IsDigit(s[pos + 1])))) { if (s[pos] == '.') frac = true; pos++; }
             string t = s.Substring(st, pos - st); var ic = CultureInfo.InvariantCulture;
-            char suf = pos < s.Length ? char.ToLowerInvariant(s[pos]) : '\0';
-            if (suf == 'm') { pos++; return new OperandValue(decimal.Parse(t, ic)); }
-            if (suf == 'f') { pos++; return new OperandValue(float.Parse(t, ic)); }
-            if (suf == 'l') { pos++; return new OperandValue(long.Parse(t, ic)); }
             if (frac) return new OperandValue(double.Parse(t, ic));
-            return int.TryParse(t, NumberStyles.None, ic, out int i) ? new OperandValue(i) : new OperandValue(long.Parse(t, ic));
+            return int.TryParse(t, NumberStyles.None, ic, out int i) ? new OperandValue(i) : new OperandValue(decimal.Parse(t, ic));
         }
         CriteriaOperator Function(string name)
         {
@@ -182,8 +156,8 @@ namespace DevExpress.Data.Filtering
                 do args.Add(Or()); while (Sym(","));
                 if (!Sym(")")) throw Error("')' expected");
             }
-            if (Enum.TryParse(name, true, out FunctionOperatorType t) && t != FunctionOperatorType.Custom && t != FunctionOperatorType.None)
-                return new FunctionOperator(t, args);
+            if (Enum.TryParse(name, true, out FunctionOperatorType t) && t != FunctionOperatorType.Custom)
+                return new FunctionOperator(t, args.ToArray());
             var fn = CriteriaOperator.GetCustomFunction(name) ?? throw Error("unknown function '" + name + "'");
             if (fn is ICustomFunctionOperatorBrowsable b && !b.IsValidOperandCount(args.Count))
                 throw Error(string.Format("wrong number of operands ({0}) for function '{1}'", args.Count, name));

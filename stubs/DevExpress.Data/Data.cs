@@ -10,7 +10,6 @@ namespace DevExpress.Data
 
     public class CustomSummaryEventArgs : EventArgs
     {
-        public CustomSummaryEventArgs() { }
         public CustomSummaryEventArgs(int rowHandle, object fieldValue, object item, CustomSummaryProcess process)
         { RowHandle = rowHandle; FieldValue = fieldValue; Item = item; SummaryProcess = process; }
         public int RowHandle { get; set; }
@@ -19,6 +18,5 @@ namespace DevExpress.Data
         public CustomSummaryProcess SummaryProcess { get; set; }
         public object TotalValue { get; set; }
         public bool TotalValueReady { get; set; }
-        public bool IsTotalSummary { get; set; } = true;
     }
 }

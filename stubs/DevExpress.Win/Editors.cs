@@ -1,6 +1,5 @@
 // Stand-in for DevExpress WinForms editors (DevExpress.XtraEditors) and layout (DevExpress.XtraLayout): not served by any registry here.
 using System;
-using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
@@ -28,10 +27,6 @@ namespace DevExpress.XtraEditors.Controls {
     public delegate void ConvertEditValueEventHandler(object sender, ConvertEditValueEventArgs e);
 }
 
-namespace DevExpress.XtraEditors.Filtering {
-    public class FilterControl : Control { }
-}
-
 namespace DevExpress.XtraEditors.Container {
     public class EditorContainer : UserControl {
         public ToolTipController ToolTipController { get; set; }
@@ -43,20 +38,14 @@ namespace DevExpress.XtraEditors.Repository {
         public bool ReadOnly { get; set; }
         public string NullText { get; set; }
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
-        public virtual string EditorTypeName => "BaseEdit";
         public event ConvertEditValueEventHandler ParseEditValue;
-        public event ConvertEditValueEventHandler FormatEditValue;
         public object DoParseEditValue(object value) {
             var e = new ConvertEditValueEventArgs(value);
             ParseEditValue?.Invoke(this, e);
             return e.Handled ? e.Value : ParseValueCore(value);
         }
         protected virtual object ParseValueCore(object value) => value;
-        public virtual string GetDisplayText(object value) {
-            var e = new ConvertEditValueEventArgs(value);
-            FormatEditValue?.Invoke(this, e);
-            return e.Value == null ? (NullText ?? "") : DisplayFormat.GetDisplayText(e.Value);
-        }
+        public virtual string GetDisplayText(object value) => value == null ? (NullText ?? "") : DisplayFormat.GetDisplayText(value);
         protected virtual BaseEdit CreateEditorCore() => new BaseEdit();
         public BaseEdit CreateEditor() { var edit = CreateEditorCore(); edit.SetProperties(this); return edit; }
     }
@@ -64,26 +53,20 @@ namespace DevExpress.XtraEditors.Repository {
     public class RepositoryItemTextEdit : RepositoryItem {
         public MaskProperties Mask { get; } = new MaskProperties();
         public string EditMask { get => Mask.EditMask; set => Mask.EditMask = value; }
-        public override string EditorTypeName => "TextEdit";
         protected override BaseEdit CreateEditorCore() => new TextEdit();
     }
 
     public class RepositoryItemDateEdit : RepositoryItemTextEdit {
-        public override string EditorTypeName => "DateEdit";
-        protected override BaseEdit CreateEditorCore() => new DateEdit();
         protected override object ParseValueCore(object value) =>
             value is string s ? (string.IsNullOrEmpty(s) ? null : (object)DateTime.Parse(s, CultureInfo.CurrentCulture)) : value;
     }
 
     public class RepositoryItemCheckEdit : RepositoryItem {
-        public override string EditorTypeName => "CheckEdit";
-        protected override BaseEdit CreateEditorCore() => new CheckEdit();
         protected override object ParseValueCore(object value) => value is string s ? (object)(s.Length > 0 && bool.Parse(s)) : value;
     }
 
     public class RepositoryItemLookUpEdit : RepositoryItemTextEdit {
         public object DataSource { get; set; }
-        public override string EditorTypeName => "LookUpEdit";
         protected override BaseEdit CreateEditorCore() => new LookUpEdit();
     }
 }
@@ -107,14 +90,13 @@ namespace DevExpress.XtraEditors {
                 editValue = value;
                 syncing = true;
                 try { base.Text = Properties.GetDisplayText(value); } finally { syncing = false; }
-                OnEditValueChanged();
+                EditValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
         public override string Text {
             get => base.Text;
             set { base.Text = value; if (!syncing) EditValue = Properties.DoParseEditValue(value); }
         }
-        protected virtual void OnEditValueChanged() => EditValueChanged?.Invoke(this, EventArgs.Empty);
         public bool PressKey(Keys keyData) {
             var e = new KeyEventArgs(keyData);
             OnKeyDown(e);
@@ -142,25 +124,12 @@ namespace DevExpress.XtraEditors {
         public new RepositoryItemTextEdit Properties => (RepositoryItemTextEdit)base.Properties;
         protected override RepositoryItem CreateProperties() => new RepositoryItemTextEdit();
     }
-    public class DateEdit : TextEdit {
-        public new RepositoryItemDateEdit Properties => (RepositoryItemDateEdit)base.Properties;
-        protected override RepositoryItem CreateProperties() => new RepositoryItemDateEdit();
-        public DateTime DateTime { get => EditValue is DateTime d ? d : DateTime.MinValue; set => EditValue = value; }
-    }
-    public class CheckEdit : BaseEdit {
-        public new RepositoryItemCheckEdit Properties => (RepositoryItemCheckEdit)base.Properties;
-        protected override RepositoryItem CreateProperties() => new RepositoryItemCheckEdit();
-        public bool Checked { get => EditValue is bool b && b; set => EditValue = value; }
-    }
     public class LookUpEdit : TextEdit {
         public new RepositoryItemLookUpEdit Properties => (RepositoryItemLookUpEdit)base.Properties;
         protected override RepositoryItem CreateProperties() => new RepositoryItemLookUpEdit();
     }
 
     public static class XtraMessageBox {
-        public static DialogResult Show(string text) => Show(text, "", MessageBoxButtons.OK, MessageBoxIcon.None);
-        public static DialogResult Show(string text, string caption) => Show(text, caption, MessageBoxButtons.OK, MessageBoxIcon.None);
-        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons) => Show(text, caption, buttons, MessageBoxIcon.None);
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon) {
             Console.Error.WriteLine(caption + ": " + text);
             return DialogResult.OK;

@@ -7,31 +7,22 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Data;
-using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Container;
 using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Menu;
 using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraGrid.Views.Grid.ViewInfo;
 
 namespace DevExpress.XtraGrid {
     public class GridControl : EditorContainer {
         public const int InvalidRowHandle = int.MinValue;
         public const int NewItemRowHandle = int.MinValue + 1;
-        public const int AutoFilterRowHandle = int.MinValue + 2;
         readonly DataGridView table = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false };
         BaseView mainView;
         public GridControl() { Controls.Add(table); }
         public BaseView MainView {
             get => mainView;
             set { mainView = value; if (value != null) value.GridControl = this; Redraw(); }
-        }
-        public object DataSource {
-            get => mainView?.DataSource;
-            set { if (mainView == null) MainView = new GridView(); mainView.DataSource = value; }
         }
         public BaseView GetViewAt(Point point) => mainView;
         internal void Redraw() {
@@ -41,7 +32,7 @@ namespace DevExpress.XtraGrid {
             table.Rows.Clear();
             table.Columns.Clear();
             if (cols.Count == 0) return;
-            foreach (var c in cols) table.Columns.Add(c.FieldName, c.GetCaption());
+            foreach (var c in cols) table.Columns[table.Columns.Add(c.FieldName, c.GetCaption())].Width = c.Width;
             for (int i = 0; i < view.DataRowCount; i++)
                 table.Rows.Add(cols.Select(c => (object)view.GetRowCellDisplayText(i, c)).ToArray());
         }
@@ -249,7 +240,6 @@ namespace DevExpress.XtraGrid.Views.Base {
             CellValueChanged?.Invoke(this, new CellValueChangedEventArgs(rowHandle, column, value));
             GridControl?.Redraw();
         }
-        public void SetRowCellValue(int rowHandle, string fieldName, object value) => SetRowCellValue(rowHandle, Columns.ColumnByFieldName(fieldName), value);
         public void SetFocusedValue(object value) => SetRowCellValue(FocusedRowHandle, FocusedColumn, value);
 
         public virtual RepositoryItem GetRowCellEditor(int rowHandle, GridColumn column) => column?.ColumnEdit;
@@ -261,18 +251,17 @@ namespace DevExpress.XtraGrid.Views.Base {
             ActiveEditor.EditValue = GetRowCellValue(FocusedRowHandle, FocusedColumn);
             ShownEditor?.Invoke(this, EventArgs.Empty);
         }
-        public bool PostEditor() {
-            if (ActiveEditor == null) return false;
-            var value = EditValueConverter.To(ActiveEditor.EditValue, FocusedColumn.ColumnType);
-            if (!Equals(value, GetRowCellValue(FocusedRowHandle, FocusedColumn))) SetFocusedValue(value);
-            return true;
-        }
         public void HideEditor() {
             if (ActiveEditor == null) return;
             HiddenEditor?.Invoke(this, EventArgs.Empty);
             ActiveEditor = null;
         }
-        public void CloseEditor() { PostEditor(); HideEditor(); }
+        public void CloseEditor() {
+            if (ActiveEditor == null) return;
+            var value = EditValueConverter.To(ActiveEditor.EditValue, FocusedColumn.ColumnType);
+            if (!Equals(value, GetRowCellValue(FocusedRowHandle, FocusedColumn))) SetFocusedValue(value);
+            HideEditor();
+        }
 
         public void UpdateTotalSummary() {
             foreach (var column in Columns)

@@ -15,13 +15,11 @@ namespace DevExpress.XtraGrid {
 
     public class GridColumnSummaryItem {
         string fieldName;
-        public GridColumnSummaryItem() { }
         public GridColumnSummaryItem(SummaryItemType summaryType, string fieldName, string displayFormat) { SummaryType = summaryType; this.fieldName = fieldName; DisplayFormat = displayFormat ?? ""; }
         public GridColumn Column { get; internal set; }
-        public string FieldName { get => fieldName ?? Column?.FieldName; set => fieldName = value; }
+        public string FieldName => fieldName ?? Column?.FieldName;
         public SummaryItemType SummaryType { get; set; }
         public string DisplayFormat { get; set; } = "";
-        public object Tag { get; set; }
         public object SummaryValue { get; internal set; }
         public string SummaryText => SummaryValue == null ? "" : string.IsNullOrEmpty(DisplayFormat) ? SummaryValue.ToString() : string.Format(DisplayFormat, SummaryValue);
     }
@@ -57,7 +55,6 @@ namespace DevExpress.XtraGrid.Columns {
         public string Caption { get; set; }
         public string GetCaption() => string.IsNullOrEmpty(Caption) ? FieldName : Caption;
         public int Width { get; set; } = 75;
-        public object Tag { get; set; }
         public OptionsColumn OptionsColumn { get; } = new OptionsColumn();
         public bool ReadOnly { get => OptionsColumn.ReadOnly; set => OptionsColumn.ReadOnly = value; }
         public UnboundColumnType UnboundType { get; set; }
@@ -92,20 +89,14 @@ namespace DevExpress.XtraGrid.Columns {
             set { if (value != Visible) VisibleIndex = value ? int.MaxValue : -1; }
         }
         internal int TakePendingVisibleIndex() { var i = pendingVisibleIndex; pendingVisibleIndex = -1; return i; }
-        public override string ToString() => GetCaption();
     }
 
     public class GridColumnCollection : IEnumerable<GridColumn> {
         readonly List<GridColumn> list = new List<GridColumn>();
         readonly ColumnView view;
         internal GridColumnCollection(ColumnView view) { this.view = view; }
-        public int Count => list.Count;
-        public GridColumn this[int index] => list[index];
-        public GridColumn this[string fieldName] => ColumnByFieldName(fieldName);
         public GridColumn ColumnByFieldName(string fieldName) => list.FirstOrDefault(c => c.FieldName == fieldName);
-        public int IndexOf(GridColumn column) => list.IndexOf(column);
-        public GridColumn AddField(string fieldName) { var c = view.CreateColumn(); c.FieldName = fieldName; Add(c); return c; }
-        public GridColumn AddVisible(string fieldName) { var c = AddField(fieldName); c.Visible = true; return c; }
+        public GridColumn AddVisible(string fieldName) { var c = view.CreateColumn(); c.FieldName = fieldName; Add(c); c.Visible = true; return c; }
         public void Add(GridColumn column) {
             if (list.Contains(column)) return;
             list.Add(column);
@@ -120,7 +111,6 @@ namespace DevExpress.XtraGrid.Columns {
             column.View = null;
             view.OnColumnsChanged();
         }
-        public void Clear() { foreach (var c in list.ToList()) Remove(c); }
         public IEnumerator<GridColumn> GetEnumerator() => list.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => list.GetEnumerator();
     }
@@ -128,53 +118,27 @@ namespace DevExpress.XtraGrid.Columns {
 
 namespace DevExpress.XtraGrid.Views.BandedGrid {
     public class BandedGridColumn : GridColumn {
-        GridBand ownerBand;
-        public GridBand OwnerBand {
-            get => ownerBand;
-            set { ownerBand?.Columns.Remove(this); ownerBand = value; value?.Columns.Add(this); }
-        }
+        public GridBand OwnerBand { get; set; }
     }
 
     public class GridBand {
-        public GridBand() { Children = new GridBandCollection(this); }
         public string Caption { get; set; }
-        public string Name { get; set; }
-        public bool Visible { get; set; } = true;
-        public int Width { get; set; } = 75;
-        public object Tag { get; set; }
-        public GridBand ParentBand { get; internal set; }
-        public GridBandCollection Children { get; }
-        public List<BandedGridColumn> Columns { get; } = new List<BandedGridColumn>();
-        public override string ToString() => Caption;
     }
 
     public class GridBandCollection : List<GridBand> {
-        readonly GridBand owner;
-        public GridBandCollection() { }
-        internal GridBandCollection(GridBand owner) { this.owner = owner; }
         public GridBand AddBand(string caption) { var b = new GridBand { Caption = caption }; Add(b); return b; }
-        public new void Add(GridBand band) { band.ParentBand = owner; base.Add(band); }
     }
 
     public class BandedGridView : GridView {
-        public BandedGridView() { }
-        public BandedGridView(GridControl grid) : base(grid) { }
         public GridBandCollection Bands { get; } = new GridBandCollection();
         protected internal override GridColumn CreateColumn() => new BandedGridColumn();
     }
 }
 
 namespace DevExpress.XtraGrid.Menu {
-    public class GridViewMenu : DXPopupMenu {
-        public GridViewMenu(GridView view) { View = view; }
-        public GridView View { get; }
-        public virtual GridMenuType MenuType => GridMenuType.User;
-    }
-
-    public class GridViewColumnMenu : GridViewMenu {
-        public GridViewColumnMenu(GridView view, GridColumn column) : base(view) { Column = column; }
+    public class GridViewColumnMenu : DXPopupMenu {
+        public GridViewColumnMenu(GridColumn column) { Column = column; }
         public GridColumn Column { get; }
-        public override GridMenuType MenuType => GridMenuType.Column;
     }
 }
 
@@ -185,6 +149,5 @@ namespace DevExpress.XtraGrid.Views.Grid.ViewInfo {
         public GridHitTest HitTest { get; internal set; }
         public int RowHandle { get; internal set; } = GridControl.InvalidRowHandle;
         public GridColumn Column { get; internal set; }
-        public System.Drawing.Point HitPoint { get; internal set; }
     }
 }

@@ -28,18 +28,13 @@ namespace DevExpress.XtraGrid.Views.Grid {
     }
     public class GridOptionsBehavior {
         public bool Editable { get; set; } = true;
-        public bool ReadOnly { get; set; }
         public bool ImmediateUpdateRowPosition { get; set; } = true;
-    }
-    public class GridOptionsSelection {
-        public bool MultiSelect { get; set; }
     }
 
     public class PopupMenuShowingEventArgs : EventArgs {
-        public PopupMenuShowingEventArgs(GridMenuType menuType, GridViewMenu menu, GridHitInfo hitInfo) { MenuType = menuType; Menu = menu; HitInfo = hitInfo; }
+        public PopupMenuShowingEventArgs(GridMenuType menuType, DXPopupMenu menu) { MenuType = menuType; Menu = menu; }
         public GridMenuType MenuType { get; }
-        public GridViewMenu Menu { get; set; }
-        public GridHitInfo HitInfo { get; }
+        public DXPopupMenu Menu { get; set; }
         public bool Allow { get; set; } = true;
     }
     public delegate void PopupMenuShowingEventHandler(object sender, PopupMenuShowingEventArgs e);
@@ -55,20 +50,17 @@ namespace DevExpress.XtraGrid.Views.Grid {
     public class GridView : ColumnView {
         public const int HeaderHeight = 20, RowHeight = 20;
         readonly List<object> selection = new List<object>();
-        public GridView() { }
-        public GridView(GridControl grid) { grid.MainView = this; }
         public GridOptionsView OptionsView { get; } = new GridOptionsView();
         public GridOptionsNavigation OptionsNavigation { get; } = new GridOptionsNavigation();
         public GridOptionsBehavior OptionsBehavior { get; } = new GridOptionsBehavior();
-        public GridOptionsSelection OptionsSelection { get; } = new GridOptionsSelection();
         public event PopupMenuShowingEventHandler PopupMenuShowing;
         public event CustomRowCellEditEventHandler CustomRowCellEdit;
         public event KeyEventHandler KeyDown;
         public event EventHandler SelectionChanged;
 
-        protected internal override bool HasNewItemRow => OptionsView.NewItemRowPosition != NewItemRowPosition.None && OptionsBehavior.Editable && !OptionsBehavior.ReadOnly;
+        protected internal override bool HasNewItemRow => OptionsView.NewItemRowPosition != NewItemRowPosition.None && OptionsBehavior.Editable;
         protected internal override bool NewItemRowOnTop => OptionsView.NewItemRowPosition == NewItemRowPosition.Top;
-        protected override bool CanEdit(GridColumn column) => OptionsBehavior.Editable && !OptionsBehavior.ReadOnly && base.CanEdit(column);
+        protected override bool CanEdit(GridColumn column) => OptionsBehavior.Editable && base.CanEdit(column);
 
         public override RepositoryItem GetRowCellEditor(int rowHandle, GridColumn column) {
             var e = new CustomRowCellEditEventArgs(rowHandle, column, column?.ColumnEdit);
@@ -80,7 +72,6 @@ namespace DevExpress.XtraGrid.Views.Grid {
         public void SelectRow(int rowHandle) {
             var row = GetRow(rowHandle);
             if (row == null) return;
-            if (!OptionsSelection.MultiSelect) selection.Clear();
             if (!selection.Contains(row)) selection.Add(row);
             FocusedRowHandle = rowHandle;
             SelectionChanged?.Invoke(this, EventArgs.Empty);
@@ -89,7 +80,7 @@ namespace DevExpress.XtraGrid.Views.Grid {
         public void ClearSelection() { selection.Clear(); SelectionChanged?.Invoke(this, EventArgs.Empty); }
 
         public GridHitInfo CalcHitInfo(Point point) {
-            var hit = new GridHitInfo { HitPoint = point };
+            var hit = new GridHitInfo();
             int x = 0;
             foreach (var c in VisibleColumns) { if (point.X >= x && point.X < x + c.Width) { hit.Column = c; break; } x += c.Width; }
             if (point.Y < 0 || point.X < 0) return hit;
@@ -105,13 +96,13 @@ namespace DevExpress.XtraGrid.Views.Grid {
         }
 
         public GridViewColumnMenu ShowColumnMenu(GridColumn column) {
-            var menu = new GridViewColumnMenu(this, column);
+            var menu = new GridViewColumnMenu(column);
             if (column != null) {
                 menu.Items.Add(new DXMenuItem("Sort Ascending", (s, e) => SortBy(column, ColumnSortOrder.Ascending)));
                 menu.Items.Add(new DXMenuItem("Sort Descending", (s, e) => SortBy(column, ColumnSortOrder.Descending)));
                 menu.Items.Add(new DXMenuItem("Hide This Column", (s, e) => column.Visible = false) { BeginGroup = true });
             }
-            var args = new PopupMenuShowingEventArgs(GridMenuType.Column, menu, new GridHitInfo { HitTest = GridHitTest.Column, Column = column });
+            var args = new PopupMenuShowingEventArgs(GridMenuType.Column, menu);
             PopupMenuShowing?.Invoke(this, args);
             return args.Allow ? (GridViewColumnMenu)args.Menu : null;
         }

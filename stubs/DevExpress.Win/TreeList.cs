@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using DevExpress.ExpressApp;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
 using DevExpress.Utils.Menu;
@@ -13,20 +12,14 @@ namespace DevExpress.XtraTreeList.Columns {
     public class TreeListColumn {
         public string FieldName { get; set; }
         public string Caption { get; set; }
-        public bool Visible { get; set; } = true;
     }
 }
 
 namespace DevExpress.XtraTreeList.Menu {
     public enum TreeListMenuType { User, Column, Summary, Node }
     public class TreeListMenu : DXPopupMenu {
-        public TreeListMenu(TreeList treeList, TreeListMenuType menuType) { TreeList = treeList; MenuType = menuType; }
-        public TreeList TreeList { get; }
+        public TreeListMenu(TreeListMenuType menuType) { MenuType = menuType; }
         public TreeListMenuType MenuType { get; }
-    }
-    public class TreeListColumnMenu : TreeListMenu {
-        public TreeListColumnMenu(TreeList treeList, TreeListColumn column) : base(treeList, TreeListMenuType.Column) { Column = column; }
-        public TreeListColumn Column { get; }
     }
 }
 
@@ -44,10 +37,9 @@ namespace DevExpress.XtraTreeList {
     public class TreeList : UserControl {
         public TreeListOptionsView OptionsView { get; } = new TreeListOptionsView();
         public List<TreeListColumn> Columns { get; } = new List<TreeListColumn>();
-        public object DataSource { get; set; }
         public event PopupMenuShowingEventHandler PopupMenuShowing;
         public TreeListMenu ShowColumnMenu(TreeListColumn column) {
-            var e = new PopupMenuShowingEventArgs(new TreeListColumnMenu(this, column));
+            var e = new PopupMenuShowingEventArgs(new TreeListMenu(TreeListMenuType.Column));
             PopupMenuShowing?.Invoke(this, e);
             return e.Allow ? e.Menu : null;
         }
@@ -70,10 +62,10 @@ namespace DevExpress.ExpressApp.TreeListEditors.Win {
         protected override object CreateControlsCore() {
             TreeList = new TreeList();
             if (Model != null)
-                foreach (var c in Model.Columns) TreeList.Columns.Add(new TreeListColumn { FieldName = c.PropertyName, Caption = c.Caption, Visible = !(c.Index < 0) });
+                foreach (var c in Model.Columns) TreeList.Columns.Add(new TreeListColumn { FieldName = c.PropertyName, Caption = c.Caption });
             return TreeList;
         }
-        protected override void AssignDataSourceToControl(object dataSource) { if (TreeList != null) TreeList.DataSource = dataSource; }
+        protected override void AssignDataSourceToControl(object dataSource) { }
         public override void BreakLinksToControls() { TreeList = null; base.BreakLinksToControls(); }
     }
 }

@@ -7,10 +7,8 @@ using System.Windows.Forms;
 
 namespace DevExpress.Utils {
     public enum DefaultBoolean { True, False, Default }
-    public enum FormatType { None, Numeric, DateTime, Custom }
 
     public class FormatInfo {
-        public FormatType FormatType { get; set; }
         public string FormatString { get; set; } = "";
         public string GetDisplayText(object value) {
             if (value == null) return "";
@@ -30,20 +28,17 @@ namespace DevExpress.Utils {
     }
 
     public class ToolTipControllerGetActiveObjectInfoEventArgs : EventArgs {
-        public ToolTipControllerGetActiveObjectInfoEventArgs(Control control, object selectedObject, ToolTipControlInfo info, Point controlMousePosition) {
-            SelectedControl = control; SelectedObject = selectedObject; Info = info; ControlMousePosition = controlMousePosition;
+        public ToolTipControllerGetActiveObjectInfoEventArgs(Control control, ToolTipControlInfo info, Point controlMousePosition) {
+            SelectedControl = control; Info = info; ControlMousePosition = controlMousePosition;
         }
         public Control SelectedControl { get; }
-        public object SelectedObject { get; set; }
         public ToolTipControlInfo Info { get; set; }
         public Point ControlMousePosition { get; }
     }
 
     public class ToolTipControllerShowEventArgs : EventArgs {
-        public Control SelectedControl { get; set; }
         public object SelectedObject { get; set; }
         public string ToolTip { get; set; }
-        public string Title { get; set; }
         public bool Show { get; set; } = true;
     }
 
@@ -58,19 +53,18 @@ namespace DevExpress.Utils {
         public event ToolTipControllerGetActiveObjectInfoEventHandler GetActiveObjectInfo;
         public event ToolTipControllerBeforeShowEventHandler BeforeShow;
         public object ActiveObject { get; private set; }
-        public string ShownText { get; private set; }
 
         public string ShowHint(Control control, Point point) {
-            ActiveObject = null; ShownText = null;
-            var e = new ToolTipControllerGetActiveObjectInfoEventArgs(control, control, (control as IToolTipControlClient)?.GetObjectInfo(point), point);
+            ActiveObject = null;
+            var e = new ToolTipControllerGetActiveObjectInfoEventArgs(control, (control as IToolTipControlClient)?.GetObjectInfo(point), point);
             GetActiveObjectInfo?.Invoke(this, e);
             var info = e.Info;
             if (info == null) return null;
-            var show = new ToolTipControllerShowEventArgs { SelectedControl = control, SelectedObject = info.Object, ToolTip = info.Text };
+            var show = new ToolTipControllerShowEventArgs { SelectedObject = info.Object, ToolTip = info.Text };
             BeforeShow?.Invoke(this, show);
             if (!show.Show || string.IsNullOrEmpty(show.ToolTip)) return null;
             ActiveObject = info.Object;
-            return ShownText = show.ToolTip;
+            return show.ToolTip;
         }
     }
 }
@@ -82,18 +76,14 @@ namespace DevExpress.Utils.Menu {
         public DXMenuItem(string caption, EventHandler click) : this(caption) { if (click != null) Click += click; }
         public string Caption { get; set; }
         public bool BeginGroup { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
         public object Tag { get; set; }
         public event EventHandler Click;
-        public virtual void PerformClick() { if (Enabled && Visible) OnClick(); }
+        public void PerformClick() => OnClick();
         protected virtual void OnClick() => Click?.Invoke(this, EventArgs.Empty);
     }
 
     public class DXMenuCheckItem : DXMenuItem {
         bool isChecked;
-        public DXMenuCheckItem() { }
-        public DXMenuCheckItem(string caption) : base(caption) { }
         public DXMenuCheckItem(string caption, bool check) : base(caption) { isChecked = check; }
         public bool Checked {
             get => isChecked;
@@ -107,14 +97,7 @@ namespace DevExpress.Utils.Menu {
         public DXMenuItem this[string caption] => Find(i => i.Caption == caption);
     }
 
-    public class DXSubMenuItem : DXMenuItem {
-        public DXSubMenuItem() { }
-        public DXSubMenuItem(string caption) : base(caption) { }
+    public class DXPopupMenu : DXMenuItem {
         public DXMenuItemCollection Items { get; } = new DXMenuItemCollection();
-    }
-
-    public class DXPopupMenu : DXSubMenuItem {
-        public DXPopupMenu() { }
-        public DXPopupMenu(string caption) : base(caption) { }
     }
 }

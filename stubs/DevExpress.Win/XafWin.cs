@@ -1,30 +1,27 @@
 // Stand-in for DevExpress XAF for WinForms (DevExpress.ExpressApp.Win and its *.Win modules): not served by any registry here.
 using System;
 using System.Collections.Generic;
-using System.Drawing.Design;
 using System.Windows.Forms;
 using DevExpress.ExpressApp.Editors;
 using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.SystemModule;
 using DevExpress.ExpressApp.Templates;
 using DevExpress.XtraEditors;
-using DevExpress.XtraGrid.Views.Grid;
 using DevExpress.XtraLayout;
 
 namespace DevExpress.ExpressApp.Win {
     public class WinApplication : XafApplication {
         public Form MainForm { get; private set; }
         public override void Start() {
-            if (!IsSetup) Setup();
+            Setup();
             var window = CreateWindow(TemplateContext.ApplicationWindow, null, true);
             MainWindow = window;
             MainForm = new Form { Text = ApplicationName, Width = 1024, Height = 768 };
             window.ViewChanged += (s, e) => ShowView(window.View);
-            var start = Model?.NavigationItems?.StartupNavigationItem ?? FirstItem(Model?.NavigationItems?.Items);
-            var nav = window.GetController<ShowNavigationItemController>();
-            var item = start == null ? null : nav?.ShowNavigationItemAction.Items.FindItemByID(start.Id);
-            if (item != null) nav.ShowNavigationItemAction.DoExecute(item);
-            else if (start?.View != null) window.SetView(ProcessShortcut(new ViewShortcut(start.View.Id, start.ObjectKey)));
+            var start = Model.NavigationItems.StartupNavigationItem;
+            var nav = window.GetController<ShowNavigationItemController>().ShowNavigationItemAction;
+            var item = start == null ? null : nav.Items.FindItemByID(start.Id);
+            if (item != null) nav.DoExecute(item);
             MainForm.FormClosed += (s, e) => window.Close();
             System.Windows.Forms.Application.Run(MainForm);
             Exit();
@@ -34,14 +31,6 @@ namespace DevExpress.ExpressApp.Win {
             if (view == null) return;
             if (!view.IsControlCreated) view.CreateControls();
             if (view.Control is Control c) { c.Dock = DockStyle.Fill; MainForm.Controls.Add(c); }
-        }
-        static IModelNavigationItem FirstItem(IEnumerable<IModelNavigationItem> items) {
-            foreach (var i in items ?? new IModelNavigationItem[0]) {
-                if (!i.Visible) continue;
-                var found = i.View != null ? i : FirstItem(i.Items);
-                if (found != null) return found;
-            }
-            return null;
         }
         protected override DevExpress.ExpressApp.Layout.LayoutManager CreateLayoutManager(bool simple) => new DevExpress.ExpressApp.Win.Layout.WinLayoutManager();
         public override ListEditor CreateListEditor(IModelListView modelListView, CollectionSourceBase collectionSource) =>
@@ -69,10 +58,6 @@ namespace DevExpress.ExpressApp.Win.Core {
     public static class XtraGridUtils {
         public static object GetRow(CollectionSourceBase collectionSource, GridView view, int rowHandle) => view?.GetRow(rowHandle);
     }
-}
-
-namespace DevExpress.ExpressApp.Win.Core.ModelEditor {
-    public class CriteriaModelEditorControl : UITypeEditor { }
 }
 
 namespace DevExpress.ExpressApp.Win.Layout {

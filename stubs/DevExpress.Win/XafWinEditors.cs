@@ -18,7 +18,6 @@ using DevExpress.XtraGrid.Views.Grid;
 
 namespace DevExpress.ExpressApp.Win.Editors {
     public class RepositoryItemStringEdit : RepositoryItemTextEdit {
-        public override string EditorTypeName => "StringEdit";
         protected override BaseEdit CreateEditorCore() => new StringEdit();
     }
     public class RepositoryItemDecimalEdit : RepositoryItemTextEdit {
@@ -127,12 +126,9 @@ namespace DevExpress.ExpressApp.Win.Editors {
             return t.IsEnum || typeof(DevExpress.Xpo.PersistentBase).IsAssignableFrom(t) ? typeof(LookupPropertyEditor) : null;
         }
         public virtual RepositoryItem CreateRepositoryItem(bool readOnly, IModelMemberViewItem model, Type objectType) {
-            var editorType = model.PropertyEditorType;
-            var editor = editorType != null && typeof(DXPropertyEditor).IsAssignableFrom(editorType) && !editorType.IsAbstract
-                ? (DXPropertyEditor)Activator.CreateInstance(editorType, objectType, model)
-                : Application?.CreatePropertyEditor(objectType, model) as DXPropertyEditor;
+            var editor = Application?.CreatePropertyEditor(objectType, model) as DXPropertyEditor;
             if (editor == null) {
-                editorType = GetDefaultEditorType(model.ModelMember?.Type);
+                var editorType = GetDefaultEditorType(model.ModelMember?.Type);
                 if (editorType == null) return null;
                 editor = (DXPropertyEditor)Activator.CreateInstance(editorType, objectType, model);
             }
@@ -175,13 +171,8 @@ namespace DevExpress.ExpressApp.Win.Editors {
         public XafGridColumnWrapper(GridColumn column) { Column = column; }
         public GridColumn Column { get; }
         public string Id => Column.Name;
-        public string PropertyName => Column.FieldName;
         public string Caption { get => Column.Caption; set => Column.Caption = value; }
         public int VisibleIndex { get => Column.VisibleIndex; set => Column.VisibleIndex = value; }
-        public bool Visible => Column.Visible;
-        public int Width { get => Column.Width; set => Column.Width = value; }
-        public int SortIndex { get => Column.SortIndex; set => Column.SortIndex = value; }
-        public ColumnSortOrder SortOrder { get => Column.SortOrder; set => Column.SortOrder = value; }
         public bool ShowInCustomizationForm { get => Column.OptionsColumn.ShowInCustomizationForm; set => Column.OptionsColumn.ShowInCustomizationForm = value; }
         public bool AllowSortingChange { get => Column.OptionsColumn.AllowSort != DefaultBoolean.False; set => Column.OptionsColumn.AllowSort = value ? DefaultBoolean.True : DefaultBoolean.False; }
     }
@@ -189,21 +180,18 @@ namespace DevExpress.ExpressApp.Win.Editors {
     public class GridListEditor : ListEditor {
         readonly List<XafGridColumnWrapper> columns = new List<XafGridColumnWrapper>();
         public GridListEditor(IModelListView model) : base(model) { }
-        public GridListEditor() { }
         public GridControl Grid { get; private set; }
         public GridView GridView { get; private set; }
         public RepositoryEditorsFactory RepositoryFactory { get; set; }
         public bool ReadOnlyEditors { get; set; }
-        public IList<XafGridColumnWrapper> Columns => columns.AsReadOnly();
 
         public override void Setup(CollectionSourceBase collectionSource, XafApplication application) {
             base.Setup(collectionSource, application);
             RepositoryFactory = new RepositoryEditorsFactory(application, collectionSource?.ObjectSpace);
         }
-        protected virtual GridView CreateGridViewCore() => new GridView();
         protected override object CreateControlsCore() {
             Grid = new GridControl();
-            GridView = CreateGridViewCore();
+            GridView = new GridView();
             Grid.MainView = GridView;
             columns.Clear();
             if (Model != null) {
@@ -213,7 +201,6 @@ namespace DevExpress.ExpressApp.Win.Editors {
                 foreach (var c in Model.Columns.OrderBy(c => c.Index ?? int.MaxValue).ToList()) AddColumnCore(c);
             }
             GridView.OptionsBehavior.Editable = AllowEdit;
-            GridView.OptionsSelection.MultiSelect = true;
             if (CollectionSource?.ObjectSpace != null) GridView.NewRowSource = () => CollectionSource.ObjectSpace.CreateObject(CollectionSource.ObjectType);
             GridView.SelectionChanged += (s, e) => OnSelectionChanged();
             GridView.FocusedRowChanged += (s, e) => { OnFocusedObjectChanged(); OnSelectionChanged(); };
@@ -223,16 +210,16 @@ namespace DevExpress.ExpressApp.Win.Editors {
 
         protected virtual XafGridColumnWrapper AddColumnCore(IModelColumn columnInfo) {
             var column = GridView.CreateColumn();
-            new GridColumnModelSynchronizer(columnInfo, Model?.ModelClass?.TypeInfo).ApplyModel(column);
+            var synchronizer = new GridColumnModelSynchronizer(columnInfo, Model?.ModelClass?.TypeInfo);
+            synchronizer.ApplyModel(column);
             GridView.Columns.Add(column);
             column.VisibleIndex = columnInfo.Index < 0 ? -1 : GridView.VisibleColumns.Count;
             if (RepositoryFactory != null)
-                column.ColumnEdit = new RepositoryItemCreator(RepositoryFactory, AllowEdit, ReadOnlyEditors).CreateItem(new GridColumnModelSynchronizer(columnInfo, Model?.ModelClass?.TypeInfo));
+                column.ColumnEdit = new RepositoryItemCreator(RepositoryFactory, AllowEdit, ReadOnlyEditors).CreateItem(synchronizer);
             var wrapper = new XafGridColumnWrapper(column);
             columns.Add(wrapper);
             return wrapper;
         }
-        public XafGridColumnWrapper AddColumn(IModelColumn columnInfo) => AddColumnCore(columnInfo);
         public XafGridColumnWrapper FindColumn(string id) => columns.FirstOrDefault(c => c.Id == id);
         public void RemoveColumn(XafGridColumnWrapper column) {
             if (column == null) return;

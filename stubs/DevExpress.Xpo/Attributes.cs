@@ -17,7 +17,6 @@ namespace DevExpress.Xpo
     public sealed class SizeAttribute : Attribute
     {
         public const int Unlimited = -1;
-        public const int DefaultStringMappingFieldSize = 100;
         public SizeAttribute(int size) { Size = size; }
         public int Size { get; }
     }
@@ -26,11 +25,9 @@ namespace DevExpress.Xpo
     {
         public AssociationAttribute() { }
         public AssociationAttribute(string name) { Name = name; }
-        public AssociationAttribute(string name, Type elementType) { Name = name; ElementType = elementType; }
         public AssociationAttribute(Type elementType) { ElementType = elementType; }
         public string Name { get; }
         public Type ElementType { get; }
-        public bool UseAssociationNameAsIntermediateTableName { get; set; }
     }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class AggregatedAttribute : Attribute { }
@@ -41,16 +38,7 @@ namespace DevExpress.Xpo
         public string AliasExpression { get; }
     }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-    public sealed class DelayedAttribute : Attribute
-    {
-        public DelayedAttribute() { }
-        public DelayedAttribute(bool updateModifiedOnly) { UpdateModifiedOnly = updateModifiedOnly; }
-        public DelayedAttribute(string groupName) { GroupName = groupName; }
-        public DelayedAttribute(string fieldName, bool updateModifiedOnly) { FieldName = fieldName; UpdateModifiedOnly = updateModifiedOnly; }
-        public string GroupName { get; }
-        public string FieldName { get; }
-        public bool UpdateModifiedOnly { get; }
-    }
+    public sealed class DelayedAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class KeyAttribute : Attribute
     {
@@ -59,14 +47,7 @@ namespace DevExpress.Xpo
         public bool AutoGenerate { get; set; }
     }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-    public sealed class IndexedAttribute : Attribute
-    {
-        public IndexedAttribute() { }
-        public IndexedAttribute(params string[] additionalFields) { AdditionalFields = additionalFields; }
-        public string[] AdditionalFields { get; } = new string[0];
-        public bool Unique { get; set; }
-        public string Name { get; set; }
-    }
+    public sealed class IndexedAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class ValueConverterAttribute : Attribute
     {

@@ -10,31 +10,23 @@ using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo
 {
-    public enum XPCollectionChangedType { BeforeAdd, AfterAdd, BeforeRemove, AfterRemove }
+    public enum XPCollectionChangedType { AfterAdd, AfterRemove }
     public class XPCollectionChangedEventArgs : EventArgs
     {
-        public XPCollectionChangedEventArgs(XPCollectionChangedType type, object changedObject, int newIndex = -1)
-        { CollectionChangedType = type; ChangedObject = changedObject; NewIndex = newIndex; }
+        public XPCollectionChangedEventArgs(XPCollectionChangedType type) { CollectionChangedType = type; }
         public XPCollectionChangedType CollectionChangedType { get; }
-        public object ChangedObject { get; }
-        public int NewIndex { get; }
     }
-    public delegate void XPCollectionChangedEventHandler(object sender, XPCollectionChangedEventArgs e);
 
     public abstract class XPBaseCollection : IBindingList
     {
         readonly List<object> items = new List<object>();
         readonly List<object> added = new List<object>();
-        CriteriaOperator filter, criteria;
-        protected XPBaseCollection(Session session, Type objectType, object owner = null, XPMemberInfo member = null)
-        { Session = session; ObjectType = objectType; Owner = owner as PersistentBase; Member = member; }
-        public Session Session { get; }
-        public Type ObjectType { get; }
-        public PersistentBase Owner { get; }
-        public XPMemberInfo Member { get; }
+        CriteriaOperator filter;
+        readonly Session Session; readonly Type ObjectType; readonly PersistentBase Owner; readonly XPMemberInfo Member;
+        protected XPBaseCollection(Session session, Type objectType, PersistentBase owner = null, XPMemberInfo member = null)
+        { Session = session; ObjectType = objectType; Owner = owner; Member = member; }
         public CriteriaOperator Filter { get => filter; set { filter = value; RaiseReset(); } }
-        public CriteriaOperator Criteria { get => criteria; set { criteria = value; RaiseReset(); } }
-        public event XPCollectionChangedEventHandler CollectionChanged;
+        public event EventHandler<XPCollectionChangedEventArgs> CollectionChanged;
         public event ListChangedEventHandler ListChanged;
 
         // The contents are recomputed from the session on every read; the earlier order is kept.
@@ -45,7 +37,7 @@ namespace DevExpress.Xpo
             {
                 if (Member != null && ReferenceEquals(filter, null) && version == Session.Version) return items;
                 IEnumerable<object> source;
-                if (Member == null) source = Session.GetObjects(ObjectType, criteria).Concat(added.Where(a => !((PersistentBase)a).IsDeleted));
+                if (Member == null) source = Session.GetObjects(ObjectType).Concat(added.Where(a => !((PersistentBase)a).IsDeleted));
                 else if (Member.IsManyToMany) source = Session.GetLinked(Owner, Member);
                 else
                 {
@@ -62,32 +54,29 @@ namespace DevExpress.Xpo
         protected void BaseAdd(object obj)
         {
             if (obj == null || Items.Contains(obj)) return;
-            CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.BeforeAdd, obj));
             var p = (PersistentBase)obj;
             if (Member == null) added.Add(obj);
             else if (Member.IsManyToMany) Session.Link(Owner, Member, p, true);
             else Member.GetAssociatedMember().SetValue(p, Owner);
             int index = Items.IndexOf(obj);
             if (index < 0) { items.Add(obj); index = items.Count - 1; }
-            CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.AfterAdd, obj, index));
+            CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.AfterAdd));
             ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemAdded, index));
         }
         protected bool BaseRemove(object obj)
         {
             int index = Items.IndexOf(obj);
             if (index < 0) return false;
-            CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.BeforeRemove, obj));
             var p = (PersistentBase)obj;
             if (Member == null) added.Remove(obj);
             else if (Member.IsManyToMany) Session.Link(Owner, Member, p, false);
             else Member.GetAssociatedMember().SetValue(p, null);
             items.Remove(obj);
-            CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.AfterRemove, obj, index));
+            CollectionChanged?.Invoke(this, new XPCollectionChangedEventArgs(XPCollectionChangedType.AfterRemove));
             ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
             return true;
         }
         void RaiseReset() { version = -1; ListChanged?.Invoke(this, new ListChangedEventArgs(ListChangedType.Reset, -1)); }
-        public void Reload() { items.Clear(); RaiseReset(); }
 
         public int Count => Items.Count;
         object IList.this[int index] { get => Items[index]; set => throw new NotSupportedException(); }
@@ -125,8 +114,7 @@ namespace DevExpress.Xpo
     public class XPCollection<T> : XPBaseCollection, IList<T>
     {
         public XPCollection(Session session) : base(session, typeof(T)) { }
-        public XPCollection(Session session, CriteriaOperator criteria) : base(session, typeof(T)) { Criteria = criteria; }
-        internal XPCollection(Session session, object owner, XPMemberInfo member) : base(session, typeof(T), owner, member) { }
+        internal XPCollection(Session session, PersistentBase owner, XPMemberInfo member) : base(session, typeof(T), owner, member) { }
         public T this[int index] { get => (T)Items[index]; set => throw new NotSupportedException(); }
         public void Add(T item) => BaseAdd(item);
         public void AddRange(IEnumerable<T> items) { foreach (var i in items.ToList()) BaseAdd(i); }
@@ -143,8 +131,7 @@ namespace DevExpress.Xpo
     public class XPQuery<T> : IOrderedQueryable<T>
     {
         readonly IQueryable<T> inner;
-        public XPQuery(Session session) { Session = session; inner = new XtraReports.Native.Data.SessionObjectsSource<T>(session).AsQueryable(); }
-        public Session Session { get; }
+        public XPQuery(Session session) { inner = new XtraReports.Native.Data.SessionObjectsSource<T>(session).AsQueryable(); }
         public Type ElementType => typeof(T);
         public Expression Expression => inner.Expression;
         public IQueryProvider Provider => inner.Provider;

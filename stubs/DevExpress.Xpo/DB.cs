@@ -9,24 +9,7 @@ namespace DevExpress.Xpo.DB
 {
     public class QueryParameterCollection : List<OperandValue>
     {
-        public QueryParameterCollection() { }
         public QueryParameterCollection(params OperandValue[] parameters) : base(parameters) { }
-    }
-
-    public class SelectStatementResultRow
-    {
-        public SelectStatementResultRow(object[] values) { Values = values; }
-        public object[] Values { get; }
-    }
-    public class SelectStatementResult
-    {
-        public SelectStatementResult(params SelectStatementResultRow[] rows) { Rows = rows; }
-        public SelectStatementResultRow[] Rows { get; }
-    }
-    public class SelectedData
-    {
-        public SelectedData(params SelectStatementResult[] resultSet) { ResultSet = resultSet; }
-        public SelectStatementResult[] ResultSet { get; }
     }
 
     public class InMemoryDataStore
@@ -80,10 +63,5 @@ namespace DevExpress.Xpo.DB.Helpers
 namespace DevExpress.Xpo.DB.Exceptions
 {
     public class LockingException : Exception { public LockingException() : base("Cannot persist the object. It was modified or deleted (purged) by another application.") { } }
-    public class SqlExecutionErrorException : Exception
-    {
-        public SqlExecutionErrorException(string sql, string parameters, Exception innerException) : base(innerException.Message, innerException) { Sql = sql; Parameters = parameters; }
-        public string Sql { get; }
-        public string Parameters { get; }
-    }
+    public class SqlExecutionErrorException : Exception { public SqlExecutionErrorException(string message) : base(message) { } }
 }

@@ -7,7 +7,7 @@ using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo
 {
-    public abstract class PersistentBase : INotifyPropertyChanged
+    public abstract class PersistentBase
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         readonly Dictionary<string, XPBaseCollection> collections = new Dictionary<string, XPBaseCollection>();
@@ -24,34 +24,19 @@ namespace DevExpress.Xpo
         }
         [Browsable(false)] public Session Session { get; }
         [Browsable(false)] public XPClassInfo ClassInfo => classInfo ?? (classInfo = Session.GetClassInfo(GetType()));
-        [Browsable(false)] public PersistentBase This => this;
         [Browsable(false)] public bool IsLoading { get; internal set; }
         [Browsable(false)] public bool IsSaving { get; internal set; }
         [Browsable(false)] public bool IsDeleted { get; internal set; }
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public virtual void AfterConstruction() { }
-        protected virtual void OnLoading() { }
         protected virtual void OnLoaded() { }
         protected virtual void OnSaving() { }
-        protected virtual void OnSaved() { }
-        protected virtual void OnDeleting() { }
-        protected virtual void OnDeleted() { }
-        internal void Fire(ObjectEvent e)
-        {
-            switch (e)
-            {
-                case ObjectEvent.Loading: OnLoading(); break; case ObjectEvent.Loaded: OnLoaded(); break;
-                case ObjectEvent.Saving: OnSaving(); break; case ObjectEvent.Saved: OnSaved(); break;
-                case ObjectEvent.Deleting: OnDeleting(); break; default: OnDeleted(); break;
-            }
-        }
+        internal void FireLoaded() => OnLoaded();
+        internal void FireSaving() => OnSaving();
 
         protected virtual void OnChanged(string propertyName, object oldValue, object newValue)
         {
-            if (IsLoading) return;
-            Session.OnObjectChanged(this, propertyName, oldValue, newValue);
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            if (!IsLoading) Session.OnObjectChanged(this, propertyName, oldValue, newValue);
         }
         protected void OnChanged(string propertyName) => OnChanged(propertyName, null, null);
         internal void RaiseChanged(string propertyName, object oldValue, object newValue) => OnChanged(propertyName, oldValue, newValue);
@@ -72,10 +57,8 @@ namespace DevExpress.Xpo
             OnChanged(propertyName, old, newValue);
             return true;
         }
-        protected object GetPropertyValue(string propertyName) => GetCustomValue(propertyName);
         protected T GetPropertyValue<T>(string propertyName) => values.TryGetValue(propertyName, out var v) && v != null ? (T)v : default(T);
         protected T GetDelayedPropertyValue<T>(string propertyName) => GetPropertyValue<T>(propertyName);
-        protected object GetDelayedPropertyValue(string propertyName) => GetCustomValue(propertyName);
         protected bool SetDelayedPropertyValue<T>(string propertyName, T newValue) => SetPropertyValue(propertyName, newValue);
         protected bool SetDelayedPropertyValue(string propertyName, object newValue) => SetPropertyValue(propertyName, newValue);
 
@@ -94,13 +77,12 @@ namespace DevExpress.Xpo
                 collections[propertyName] = c = new XPCollection<T>(Session, this, ClassInfo.GetMember(propertyName));
             return (XPCollection<T>)c;
         }
-        protected XPBaseCollection GetCollection(string propertyName) => (XPBaseCollection)GetMemberValue(propertyName);
 
         public object GetMemberValue(string propertyName)
         {
             var m = ClassInfo.FindMember(propertyName);
             if (m != null) return m.GetValue(this);
-            if (propertyName.Contains(".")) return CriteriaOperator.Parse("[" + propertyName + "]").Evaluate(this);
+            if (propertyName.Contains(".")) return new OperandProperty(propertyName).Evaluate(this);
             return GetCustomValue(propertyName);
         }
         public void SetMemberValue(string propertyName, object newValue)
@@ -108,21 +90,16 @@ namespace DevExpress.Xpo
             var m = ClassInfo.FindMember(propertyName);
             if (m != null) m.SetValue(this, newValue); else SetCustomValue(propertyName, newValue);
         }
-        public object Evaluate(string expression) => Evaluate(CriteriaOperator.Parse(expression));
-        public object Evaluate(CriteriaOperator criteria) => ReferenceEquals(criteria, null) ? null : criteria.Evaluate(this);
+        public object Evaluate(string expression) => CriteriaOperator.Parse(expression)?.Evaluate(this);
 
-        public virtual void Save() => Session.Save(this);
         public virtual void Delete() => Session.Delete(this);
-        public void Reload() => Session.Reload(this);
     }
 
     public static class XpoDefault
     {
         static Session session;
-        public static Session Session { get => session ?? (session = new Session()); set => session = value; }
+        public static Session Session => session ?? (session = new Session());
     }
-
-    enum ObjectEvent { Loading, Loaded, Saving, Saved, Deleting, Deleted }
 
     public abstract class XPBaseObject : PersistentBase
     {
@@ -150,16 +127,14 @@ namespace DevExpress.Xpo
 
     public class ObjectManipulationEventArgs : EventArgs
     {
-        public ObjectManipulationEventArgs(Session session, object obj) { Session = session; Object = obj; }
-        public Session Session { get; }
+        public ObjectManipulationEventArgs(object obj) { Object = obj; }
         public object Object { get; }
     }
 
     public class ObjectChangeEventArgs : EventArgs
     {
-        public ObjectChangeEventArgs(Session session, object obj, string propertyName, object oldValue, object newValue)
-        { Session = session; Object = obj; PropertyName = propertyName; OldValue = oldValue; NewValue = newValue; }
-        public Session Session { get; }
+        public ObjectChangeEventArgs(object obj, string propertyName, object oldValue, object newValue)
+        { Object = obj; PropertyName = propertyName; OldValue = oldValue; NewValue = newValue; }
         public object Object { get; }
         public string PropertyName { get; }
         public object OldValue { get; }

@@ -28,14 +28,12 @@ namespace DevExpress.Xpo
         public Session() : this(new InMemoryDataStore()) { }
         public Session(InMemoryDataStore dataStore) { DataStore = dataStore; }
         public InMemoryDataStore DataStore { get; }
-        public XPDictionary Dictionary => XPDictionary.Default;
         public bool IsObjectsLoading => loadingDepth > 0;
-        public bool IsDisposed { get; private set; }
+        bool disposed;
         public event EventHandler<ObjectChangeEventArgs> ObjectChanged;
         public event EventHandler Disposed;
 
-        public XPClassInfo GetClassInfo(Type classType) => Dictionary.GetClassInfo(classType);
-        public XPClassInfo GetClassInfo(object theObject) => Dictionary.GetClassInfo(theObject.GetType());
+        public XPClassInfo GetClassInfo(Type classType) => XPDictionary.Default.GetClassInfo(classType);
 
         internal void RegisterNewObject(PersistentBase obj)
         {
@@ -46,11 +44,9 @@ namespace DevExpress.Xpo
         {
             Map.Version++;
             if (obj.ClassInfo.IsPersistent && !obj.IsDeleted && !NewObjects.Contains(obj) && !ModifiedObjects.Contains(obj)) ModifiedObjects.Add(obj);
-            ObjectChanged?.Invoke(this, new ObjectChangeEventArgs(this, obj, propertyName, oldValue, newValue));
+            ObjectChanged?.Invoke(this, new ObjectChangeEventArgs(obj, propertyName, oldValue, newValue));
         }
         public bool IsNewObject(object theObject) => theObject is PersistentBase p && NewObjects.Contains(p);
-        public bool IsObjectToSave(object theObject) => theObject is PersistentBase p && (NewObjects.Contains(p) || ModifiedObjects.Contains(p));
-        public bool IsObjectToDelete(object theObject) => theObject is PersistentBase p && DeletedObjects.Contains(p);
         public ICollection GetObjectsToSave() => NewObjects.Concat(ModifiedObjects).Where(o => !o.IsDeleted).ToList();
         public ICollection GetObjectsToDelete() => DeletedObjects.ToList();
         public object GetKeyValue(object theObject) => theObject is PersistentBase p ? p.ClassInfo.KeyProperty?.GetValue(p) : null;
@@ -78,7 +74,7 @@ namespace DevExpress.Xpo
                             Map.Add(obj);
                             created.Add(new KeyValuePair<PersistentBase, Dictionary<string, object>>(obj, row));
                         }
-                foreach (var p in created) { p.Key.Fire(ObjectEvent.Loading); ApplyRow(p.Key, p.Value); }
+                foreach (var p in created) ApplyRow(p.Key, p.Value);
                 pendingLoaded.AddRange(created.Select(p => p.Key));
             }
             finally { loadingDepth--; }
@@ -90,7 +86,7 @@ namespace DevExpress.Xpo
             {
                 var list = pendingLoaded.ToList(); pendingLoaded.Clear();
                 foreach (var o in list) o.IsLoading = false;
-                foreach (var o in list) o.Fire(ObjectEvent.Loaded);
+                foreach (var o in list) o.FireLoaded();
             }
         }
         static Type RowType(DB.Helpers.DataStoreTable table, Dictionary<string, object> row)
@@ -125,7 +121,6 @@ namespace DevExpress.Xpo
             EnsureLoaded(classType);
             return Map.Find(GetClassInfo(classType), id);
         }
-        public object GetObjectByKey(XPClassInfo classInfo, object id) => GetObjectByKey(classInfo.ClassType, id);
         public T GetObjectByKey<T>(object id) => (T)GetObjectByKey(typeof(T), id);
 
         public IEnumerable<object> GetObjects(Type type, CriteriaOperator criteria = null)
@@ -133,9 +128,7 @@ namespace DevExpress.Xpo
             EnsureLoaded(type);
             return Map.Objects.Where(o => type.IsInstanceOfType(o) && !o.IsDeleted && (ReferenceEquals(criteria, null) || criteria.Fit(o))).ToList();
         }
-        public ICollection GetObjects(XPClassInfo classInfo, CriteriaOperator criteria) => GetObjects(classInfo.ClassType, criteria).ToList();
         public object FindObject(Type classType, CriteriaOperator criteria) => GetObjects(classType, criteria).FirstOrDefault();
-        public T FindObject<T>(CriteriaOperator criteria) => (T)FindObject(typeof(T), criteria);
         public void PreFetch(XPClassInfo classInfo, IEnumerable objects, params string[] propertyPaths)
         {
             foreach (var o in objects.OfType<PersistentBase>())
@@ -188,12 +181,11 @@ namespace DevExpress.Xpo
             owner.RaiseChanged(collection.Name, null, item);
         }
 
-        public virtual void Delete(object theObject)
+        public void Delete(object theObject)
         {
             if (theObject is IEnumerable list && !(theObject is PersistentBase)) { foreach (var o in list.Cast<object>().ToList()) Delete(o); return; }
             var p = theObject as PersistentBase;
             if (p == null || p.IsDeleted) return;
-            p.Fire(ObjectEvent.Deleting);
             foreach (var m in p.ClassInfo.Members.ToList())
             {
                 if (m.IsAssociationList)
@@ -209,11 +201,6 @@ namespace DevExpress.Xpo
             Map.Version++;
             ModifiedObjects.Remove(p);
             if (NewObjects.Remove(p)) Map.Remove(p); else if (p.ClassInfo.IsPersistent) DeletedObjects.Add(p);
-            p.Fire(ObjectEvent.Deleted);
-        }
-        public virtual void Save(object theObject)
-        {
-            if (theObject is PersistentBase p) Commit(new[] { p }, new PersistentBase[0]);
         }
 
         // Writing: keys are numbered by the store on the first save, rows carry the class and GCRecord.
@@ -221,14 +208,13 @@ namespace DevExpress.Xpo
         internal void PrepareSave(PersistentBase o, bool deleted)
         {
             o.IsSaving = true;
-            ObjectSaving?.Invoke(this, new ObjectManipulationEventArgs(this, o));
-            if (!deleted) o.Fire(ObjectEvent.Saving);
+            ObjectSaving?.Invoke(this, new ObjectManipulationEventArgs(o));
+            if (!deleted) o.FireSaving();
         }
-        internal void Commit(IList<PersistentBase> toSave, IList<PersistentBase> toDelete, bool prepared = false)
+        internal void Commit(IList<PersistentBase> toSave, IList<PersistentBase> toDelete)
         {
             try
             {
-                if (!prepared) { foreach (var o in toSave) PrepareSave(o, false); foreach (var o in toDelete) PrepareSave(o, true); }
                 lock (DataStore.SyncRoot)
                 {
                     bool own = !DataStore.InTransaction;
@@ -252,7 +238,6 @@ namespace DevExpress.Xpo
             finally { foreach (var o in toSave.Concat(toDelete)) o.IsSaving = false; }
             foreach (var o in toSave) { NewObjects.Remove(o); ModifiedObjects.Remove(o); }
             foreach (var o in toDelete) { DeletedObjects.Remove(o); Map.Remove(o); }
-            foreach (var o in toSave) o.Fire(ObjectEvent.Saved);
         }
         void AssignKey(PersistentBase o)
         {
@@ -269,7 +254,6 @@ namespace DevExpress.Xpo
                 t.LastIdentity = (int)Math.Max(t.LastIdentity, max) + 1;
                 nk = ConvertTo(t.LastIdentity, km.MemberType);
             }
-            else if (km.MemberType == typeof(Guid) && (Guid)key == Guid.Empty) nk = Guid.NewGuid();
             if (nk == null) return;
             bool loading = o.IsLoading; o.IsLoading = true;
             try { km.SetValue(o, nk); } finally { o.IsLoading = loading; }
@@ -306,16 +290,15 @@ namespace DevExpress.Xpo
         }
 
         // Re-reading: unsaved changes are dropped and every loaded object takes its row again.
-        public void Reload(object theObject)
+        void Reload(PersistentBase p)
         {
-            if (!(theObject is PersistentBase p)) return;
             var row = FindRow(p); if (row == null) return;
             loadingDepth++; p.IsLoading = true;
             try { ApplyRow(p, row); pendingLoaded.Add(p); } finally { loadingDepth--; }
             ModifiedObjects.Remove(p);
             if (loadingDepth == 0) FireLoaded();
         }
-        public virtual void DropChanges()
+        internal void DropChanges()
         {
             foreach (var o in NewObjects.ToList()) { o.IsDeleted = true; Map.Remove(o); }
             NewObjects.Clear();
@@ -324,7 +307,7 @@ namespace DevExpress.Xpo
             Links.RemoveAll(l => l.Added); foreach (var l in Links) l.Removed = false;
             foreach (var o in changed) { o.IsDeleted = false; Reload(o); }
         }
-        public virtual void Refresh()
+        public void Refresh()
         {
             DropChanges();
             foreach (var o in Map.Objects.ToList())
@@ -334,30 +317,26 @@ namespace DevExpress.Xpo
         }
 
         // SQL goes to the SQL Server stand-in, which runs it on the store's tables.
-        public object ExecuteScalar(string sql, QueryParameterCollection parameters = null)
-            => SqlServer.SqlEngine.ExecuteScalar(DataStore, sql, parameters?.Select(p => p.Value).ToArray());
-        public int ExecuteNonQuery(string sql, QueryParameterCollection parameters = null)
-            => SqlServer.SqlEngine.ExecuteNonQuery(DataStore, sql, parameters?.Select(p => p.Value).ToArray());
-        public SelectedData ExecuteSproc(string sprocName, params OperandValue[] parameters)
-            => SqlServer.SqlEngine.ExecuteSproc(DataStore, sprocName, parameters.Select(p => p.Value).ToArray());
+        public object ExecuteScalar(string sql, QueryParameterCollection parameters)
+            => SqlServer.SqlEngine.ExecuteScalar(DataStore, sql, parameters.Select(p => p.Value).ToArray());
+        public int ExecuteNonQuery(string sql, QueryParameterCollection parameters)
+            => SqlServer.SqlEngine.ExecuteNonQuery(DataStore, sql, parameters.Select(p => p.Value).ToArray());
+        public void ExecuteSproc(string sprocName) => SqlServer.SqlEngine.ExecuteSproc(DataStore, sprocName);
         public void ExplicitBeginTransaction() { lock (DataStore.SyncRoot) DataStore.BeginTransaction(); }
         public void ExplicitCommitTransaction() { lock (DataStore.SyncRoot) DataStore.CommitTransaction(); }
         public void ExplicitRollbackTransaction() { lock (DataStore.SyncRoot) DataStore.RollbackTransaction(); }
-        public bool InTransaction => DataStore.InTransaction;
 
         public void Dispose()
         {
-            if (IsDisposed) return;
-            IsDisposed = true;
+            if (disposed) return;
+            disposed = true;
             Disposed?.Invoke(this, EventArgs.Empty);
         }
     }
 
     public class UnitOfWork : Session
     {
-        public UnitOfWork() { }
         public UnitOfWork(InMemoryDataStore dataStore) : base(dataStore) { }
-        public override void Save(object theObject) { }
         public virtual void CommitChanges()
         {
             var toSave = new List<PersistentBase>(); var toDelete = new List<PersistentBase>();
@@ -373,7 +352,7 @@ namespace DevExpress.Xpo
                 }
             }
             catch { foreach (var o in toSave.Concat(toDelete)) o.IsSaving = false; throw; }
-            Commit(toSave.Where(o => !o.IsDeleted).ToList(), toDelete, true);
+            Commit(toSave.Where(o => !o.IsDeleted).ToList(), toDelete);
         }
         public void RollbackTransaction() => DropChanges();
     }

@@ -9,7 +9,7 @@ using DevExpress.Xpo;
 namespace FileSystemData.BusinessObjects {
     // The content lives in a file: Folder\FileName, or FileData\<Oid>-FileName beside the program without a folder.
     [DefaultProperty(nameof(FileName))]
-    public class FileSystemStoreObject : BaseObject, IFileData, IEmptyCheckable {
+    public class FileSystemStoreObject : BaseObject, IEmptyCheckable {
         static readonly string defaultLocation = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FileData");
         string fileName, folder; int size; byte[] pending;
         public FileSystemStoreObject(Session session) : base(session) { }
@@ -26,26 +26,16 @@ namespace FileSystemData.BusinessObjects {
                 OnChanged(nameof(Folder));
             }
         }
-        [NonPersistent]
-        public string RealFileName => string.IsNullOrEmpty(FileName) ? null
+        string RealFileName => string.IsNullOrEmpty(FileName) ? null
             : string.IsNullOrEmpty(Folder) ? Path.Combine(defaultLocation, Oid + "-" + FileName) : Path.Combine(Folder, FileName);
-        [NonPersistent]
-        public byte[] Content {
-            get { return pending ?? (RealFileName != null && File.Exists(RealFileName) ? File.ReadAllBytes(RealFileName) : null); }
-            set { pending = value; Size = value?.Length ?? 0; }
-        }
         public bool IsEmpty => string.IsNullOrEmpty(FileName);
         public void LoadFromStream(string fileName, Stream stream) {
             var buffer = new MemoryStream();
             stream.CopyTo(buffer);
             FileName = fileName;
-            Content = buffer.ToArray();
+            pending = buffer.ToArray();
+            Size = pending.Length;
         }
-        public void SaveToStream(Stream stream) {
-            byte[] content = Content;
-            if (content != null) stream.Write(content, 0, content.Length);
-        }
-        public void Clear() { FileName = null; Content = null; }
         protected override void OnSaving() {
             base.OnSaving();
             string path = RealFileName;

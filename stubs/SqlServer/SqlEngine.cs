@@ -23,26 +23,21 @@ namespace SqlServer
         }
         public static int ExecuteNonQuery(InMemoryDataStore store, string sql, object[] parameters) => Run(store, sql, parameters).Affected;
 
-        public static SelectedData ExecuteSproc(InMemoryDataStore store, string name, object[] parameters)
+        public static void ExecuteSproc(InMemoryDataStore store, string name)
         {
-            string n = Unquote(name);
-            if (string.Equals(n, "NavisionImport", StringComparison.OrdinalIgnoreCase))
-            {
-                int count; lock (store.SyncRoot) { count = NavisionImport(store); store.Version++; }
-                return new SelectedData(new SelectStatementResult(new SelectStatementResultRow(new object[] { count })));
-            }
-            throw new SqlExecutionErrorException(name, "", new InvalidOperationException("Could not find stored procedure '" + name + "'."));
+            if (!string.Equals(Unquote(name), "NavisionImport", StringComparison.OrdinalIgnoreCase))
+                throw new SqlExecutionErrorException("Could not find stored procedure '" + name + "'.");
+            lock (store.SyncRoot) { NavisionImport(store); store.Version++; }
         }
 
         // The ERP stand-in: each line "ERPCode;Code;Description;ItemType ERPCode" inserts or updates an Item by ERPCode.
-        static int NavisionImport(InMemoryDataStore store)
+        static void NavisionImport(InMemoryDataStore store)
         {
             string file = ConfigurationManager.AppSettings["NavisionImportFile"];
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
-                throw new SqlExecutionErrorException("dbo.NavisionImport", "", new FileNotFoundException("Cannot bulk load. The file \"" + file + "\" does not exist."));
+                throw new SqlExecutionErrorException("Cannot bulk load. The file \"" + file + "\" does not exist.");
             var items = Table(store, "Item"); var types = Table(store, "ItemType");
             var ci = XPDictionary.Default.QueryClassInfo(items.ClassType);
-            int count = 0;
             foreach (var line in File.ReadAllLines(file))
             {
                 var f = line.Split(';');
@@ -64,23 +59,21 @@ namespace SqlServer
                 var typeRow = types.Rows.FirstOrDefault(r => Get(r, InMemoryDataStore.GCRecordColumn) == null && Equals(Get(r, "ERPCode"), f[3].Trim()));
                 var typeKey = XPDictionary.Default.QueryClassInfo(types.ClassType)?.KeyProperty?.MappingField ?? "Oid";
                 row["Type"] = typeRow == null ? null : Get(typeRow, typeKey);
-                count++;
             }
-            return count;
         }
 
         class Result { public int Affected; public List<object> Output = new List<object>(); }
 
         static Result Run(InMemoryDataStore store, string sql, object[] parameters)
         {
-            var p = new Parser(sql, parameters ?? new object[0]);
+            var p = new Parser(sql, parameters);
             lock (store.SyncRoot)
             {
                 store.Version++;
                 if (p.Word("update")) return Update(store, p);
                 if (p.Word("insert")) return Insert(store, p);
             }
-            throw new SqlExecutionErrorException(sql, "", new NotSupportedException("Statement not supported: " + sql));
+            throw new SqlExecutionErrorException("Statement not supported: " + sql);
         }
 
         static Result Update(InMemoryDataStore store, Parser p)
@@ -88,13 +81,9 @@ namespace SqlServer
             var table = Table(store, p.Name());
             if (p.Word("with")) { p.Expect("("); while (!p.Sym(")")) p.Next(); }
             p.ExpectWord("set");
-            var sets = new List<Tuple<string, string, Func<Dictionary<string, object>, object>>>();
-            do
-            {
-                string col = p.Name(); string op = p.Sym("+=") ? "+=" : p.Sym("-=") ? "-=" : null;
-                if (op == null) { p.Expect("="); op = "="; }
-                sets.Add(Tuple.Create(col, op, p.Expr()));
-            } while (p.Sym(","));
+            string col = p.Name(); bool add = p.Sym("+=");
+            if (!add) p.Expect("=");
+            var value = p.Term();
             string output = null;
             if (p.Word("output")) { p.ExpectWord("inserted"); p.Expect("."); output = p.Name(); }
             var where = p.Word("where") ? p.Condition() : (r => true);
@@ -102,13 +91,8 @@ namespace SqlServer
             var res = new Result();
             foreach (var row in table.Rows.Where(where).ToList())
             {
-                var values = sets.Select(s => s.Item3(row)).ToList();
-                for (int i = 0; i < sets.Count; i++)
-                {
-                    object v = values[i], old = Get(row, sets[i].Item1);
-                    if (sets[i].Item2 != "=") v = Arith(sets[i].Item2[0], old, v);
-                    row[sets[i].Item1] = v;
-                }
+                object v = value(row);
+                row[col] = add ? Add(Get(row, col), v) : v;
                 res.Affected++;
                 if (output != null) res.Output.Add(Get(row, output));
             }
@@ -123,9 +107,9 @@ namespace SqlServer
             p.Expect("("); do cols.Add(p.Name()); while (p.Sym(",")); p.Expect(")");
             p.ExpectWord("values");
             var vals = new List<Func<Dictionary<string, object>, object>>();
-            p.Expect("("); do vals.Add(p.Expr()); while (p.Sym(",")); p.Expect(")");
+            p.Expect("("); do vals.Add(p.Term()); while (p.Sym(",")); p.Expect(")");
             p.End();
-            if (cols.Count != vals.Count) throw new SqlExecutionErrorException("insert", "", new InvalidOperationException("There are fewer columns in the INSERT statement than values specified in the VALUES clause."));
+            if (cols.Count != vals.Count) throw new SqlExecutionErrorException("There are fewer columns in the INSERT statement than values specified in the VALUES clause.");
             var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < cols.Count; i++) row[cols[i]] = vals[i](row);
             if (!row.ContainsKey(InMemoryDataStore.GCRecordColumn)) row[InMemoryDataStore.GCRecordColumn] = null;
@@ -134,14 +118,8 @@ namespace SqlServer
         }
 
         static object Get(Dictionary<string, object> row, string col) => row.TryGetValue(col, out var v) ? v : null;
-        static object Arith(char op, object a, object b)
-        {
-            if (a == null || b == null) return null;
-            if (a is string || b is string) return op == '+' ? string.Concat(a, b) : throw new InvalidOperationException("Operand type clash.");
-            if (a is int && b is int) return op == '+' ? (int)a + (int)b : (int)a - (int)b;
-            decimal x = Convert.ToDecimal(a, CultureInfo.InvariantCulture), y = Convert.ToDecimal(b, CultureInfo.InvariantCulture);
-            return op == '+' ? x + y : x - y;
-        }
+        static object Add(object a, object b)
+            => a == null || b == null ? null : a is int x && b is int y ? x + y : (object)(Convert.ToDecimal(a, CultureInfo.InvariantCulture) + Convert.ToDecimal(b, CultureInfo.InvariantCulture));
         static string Unquote(string name)
         {
             var parts = name.Split('.').Select(s => s.Trim().Trim('[', ']')).ToArray();
@@ -155,7 +133,7 @@ namespace SqlServer
             if (t != null) return t;
             var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } })
                 .FirstOrDefault(x => typeof(PersistentBase).IsAssignableFrom(x) && !x.IsAbstract && XPDictionary.Default.QueryClassInfo(x) is XPClassInfo ci && ci.IsPersistent && ci.TableMapType == ci && string.Equals(ci.TableName, name, StringComparison.OrdinalIgnoreCase));
-            if (type == null) throw new SqlExecutionErrorException(name, "", new InvalidOperationException("Invalid object name '" + name + "'."));
+            if (type == null) throw new SqlExecutionErrorException("Invalid object name '" + name + "'.");
             return store.GetTable(XPDictionary.Default.GetClassInfo(type).TableName, type);
         }
 
@@ -165,10 +143,10 @@ namespace SqlServer
             public Parser(string sql, object[] parameters)
             {
                 this.sql = sql; prms = parameters;
-                foreach (Match m in Regex.Matches(sql, @"N?'(?:[^']|'')*'|@\w+|\[[^\]]*\]|[A-Za-z_][\w]*|\d+(?:\.\d+)?|\+=|-=|<>|!=|<=|>=|\S"))
+                foreach (Match m in Regex.Matches(sql, @"'(?:[^']|'')*'|@\w+|\[[^\]]*\]|[A-Za-z_][\w]*|\d+(?:\.\d+)?|\+=|<>|\S"))
                     tokens.Add(m.Value);
             }
-            Exception Error() => new SqlExecutionErrorException(sql, "", new InvalidOperationException("Incorrect syntax near '" + (pos < tokens.Count ? tokens[pos] : "end") + "'."));
+            Exception Error() => new SqlExecutionErrorException("Incorrect syntax near '" + (pos < tokens.Count ? tokens[pos] : "end") + "'.");
             string Peek => pos < tokens.Count ? tokens[pos] : null;
             public string Next() => pos < tokens.Count ? tokens[pos++] : throw Error();
             public bool Word(string w) { if (Peek != null && string.Equals(Peek, w, StringComparison.OrdinalIgnoreCase)) { pos++; return true; } return false; }
@@ -182,30 +160,18 @@ namespace SqlServer
                 while (Sym(".")) n = Next().Trim('[', ']');
                 return n;
             }
-            public Func<Dictionary<string, object>, object> Expr()
-            {
-                var l = Term();
-                while (Peek == "+" || Peek == "-")
-                {
-                    char op = Next()[0]; var a = l; var b = Term();
-                    l = r => Arith(op, a(r), b(r));
-                }
-                return l;
-            }
-            Func<Dictionary<string, object>, object> Term()
+            public Func<Dictionary<string, object>, object> Term()
             {
                 string t = Next();
-                if (t == "(") { var e = Expr(); Expect(")"); return e; }
-                if (t.StartsWith("'") || t.StartsWith("N'")) { string s = t.Substring(t.IndexOf('\'') + 1); s = s.Substring(0, s.Length - 1).Replace("''", "'"); return r => s; }
+                if (t.StartsWith("'")) { string s = t.Substring(1, t.Length - 2).Replace("''", "'"); return r => s; }
                 if (t.StartsWith("@"))
                 {
-                    if (!int.TryParse(t.Substring(2), out int i) || i >= prms.Length) throw new SqlExecutionErrorException(sql, "", new InvalidOperationException("Must declare the scalar variable \"" + t + "\"."));
+                    if (!int.TryParse(t.Substring(2), out int i) || i >= prms.Length) throw new SqlExecutionErrorException("Must declare the scalar variable \"" + t + "\".");
                     var v = prms[i]; return r => v;
                 }
                 if (char.IsDigit(t[0])) { object v = t.Contains(".") ? (object)decimal.Parse(t, CultureInfo.InvariantCulture) : int.Parse(t, CultureInfo.InvariantCulture); return r => v; }
                 if (string.Equals(t, "null", StringComparison.OrdinalIgnoreCase)) return r => null;
                 if (string.Equals(t, "newid", StringComparison.OrdinalIgnoreCase)) { Expect("("); Expect(")"); return r => Guid.NewGuid(); }
-                if (t == "-") { var e = Term(); return r => Arith('-', 0, e(r)); }
                 pos--; string col = Name();
                 return r => Get(r, col);
             }
@@ -217,19 +183,13 @@ namespace SqlServer
             }
             Func<Dictionary<string, object>, bool> Comparison()
             {
-                if (Sym("(")) { var c = Condition(); Expect(")"); return c; }
-                var left = Expr();
+                var left = Term();
                 if (Word("is")) { bool not = Word("not"); ExpectWord("null"); return r => (left(r) == null) != not; }
-                string op = Next();
-                var right = Expr();
-                switch (op)
-                {
-                    case "=": return r => { var a = left(r); var b = right(r); return a != null && b != null && SessionIdentityMapEquals(a, b); };
-                    case "<>": case "!=": return r => { var a = left(r); var b = right(r); return a != null && b != null && !SessionIdentityMapEquals(a, b); };
-                }
-                throw Error();
+                bool equal = Sym("=");
+                if (!equal && !Sym("<>")) throw Error();
+                var right = Term();
+                return r => { var a = left(r); var b = right(r); return a != null && b != null && DevExpress.Xpo.Helpers.SessionIdentityMap.KeyEquals(a, b) == equal; };
             }
-            static bool SessionIdentityMapEquals(object a, object b) => DevExpress.Xpo.Helpers.SessionIdentityMap.KeyEquals(a, b) || string.Equals(a.ToString(), b.ToString(), StringComparison.Ordinal);
         }
     }
 }

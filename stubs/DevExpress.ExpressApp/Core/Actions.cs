@@ -10,20 +10,13 @@ using DevExpress.ExpressApp.Templates;
 namespace DevExpress.ExpressApp.Utils {
     public class BoolList {
         readonly Dictionary<string, bool> items = new Dictionary<string, bool>();
-        readonly bool emptyValue;
-        public BoolList() : this(true) { }
-        public BoolList(bool emptyValue) { this.emptyValue = emptyValue; }
         public event EventHandler<EventArgs> Changed;
         public bool this[string key] {
-            get => items.TryGetValue(key, out var v) ? v : emptyValue;
+            get => !items.TryGetValue(key, out var v) || v;
             set { if (items.TryGetValue(key, out var old) && old == value) return; bool before = ResultValue; items[key] = value; if (before != ResultValue) Changed?.Invoke(this, EventArgs.Empty); }
         }
-        public bool ResultValue => items.Count == 0 ? emptyValue : items.Values.All(v => v);
-        public bool Contains(string key) => items.ContainsKey(key);
-        public void RemoveItem(string key) { bool before = ResultValue; if (items.Remove(key) && before != ResultValue) Changed?.Invoke(this, EventArgs.Empty); }
-        public void Clear() { bool before = ResultValue; items.Clear(); if (before != ResultValue) Changed?.Invoke(this, EventArgs.Empty); }
+        public bool ResultValue => items.Values.All(v => v);
         public static implicit operator bool(BoolList list) => list.ResultValue;
-        public override string ToString() => string.Join(", ", items.Select(p => p.Key + "=" + p.Value));
     }
 }
 
@@ -58,9 +51,8 @@ namespace DevExpress.ExpressApp.Actions {
 
     public abstract class ActionBase : Component {
         string criteria;
-        protected ActionBase() { Active.Changed += (s, e) => Changed?.Invoke(this, EventArgs.Empty); Enabled.Changed += (s, e) => Changed?.Invoke(this, EventArgs.Empty); }
-        protected ActionBase(IContainer container) : this() { container?.Add(this); }
-        protected ActionBase(Controller owner, string id, string category) : this() {
+        protected ActionBase(IContainer container) { container?.Add(this); }
+        protected ActionBase(Controller owner, string id, string category) {
             Id = id; Caption = id; Category = category;
             owner?.Actions.Add(this);
         }
@@ -72,16 +64,11 @@ namespace DevExpress.ExpressApp.Actions {
         public string ImageName { get; set; }
         public ActionItemPaintStyle PaintStyle { get; set; }
         public Type TargetObjectType { get; set; }
-        public ViewType TargetViewType { get; set; }
-        public Nesting TargetViewNesting { get; set; }
-        public string TargetViewId { get; set; }
         public string TargetObjectsCriteria { get => criteria; set { criteria = value; UpdateState(); } }
         public SelectionDependencyType SelectionDependencyType { get; set; }
-        public BoolList Active { get; } = new BoolList(true);
-        public BoolList Enabled { get; } = new BoolList(true);
+        public BoolList Active { get; } = new BoolList();
+        public BoolList Enabled { get; } = new BoolList();
         public Controller Controller { get; internal set; }
-        public object Tag { get; set; }
-        public event EventHandler<EventArgs> Changed;
         public event EventHandler<ActionBaseEventArgs> Executed;
         protected object CurrentObject => (Controller as ViewController)?.View?.CurrentObject;
         public IList SelectionContextObjects => (Controller as ViewController)?.View?.SelectedObjects ?? new object[0];
@@ -89,9 +76,6 @@ namespace DevExpress.ExpressApp.Actions {
         internal void UpdateState() {
             var view = (Controller as ViewController)?.View;
             Active["TargetObjectType"] = TargetObjectType == null || view is ObjectView ov && ov.ObjectTypeInfo != null && TargetObjectType.IsAssignableFrom(ov.ObjectTypeInfo.Type);
-            Active["TargetViewType"] = TargetViewType == ViewType.Any || TargetViewType == ViewType.ListView && view is ListView || TargetViewType == ViewType.DetailView && view is DetailView;
-            Active["TargetViewNesting"] = TargetViewNesting == Nesting.Any || view != null && (TargetViewNesting == Nesting.Root) == view.IsRoot;
-            Active["TargetViewId"] = string.IsNullOrEmpty(TargetViewId) || view != null && TargetViewId.Split(';').Select(s => s.Trim()).Contains(view.Id);
             var sel = SelectionContextObjects.Cast<object>().ToList();
             bool dep = SelectionDependencyType == SelectionDependencyType.Independent
                 || SelectionDependencyType == SelectionDependencyType.RequireSingleObject && sel.Count == 1
@@ -118,7 +102,6 @@ namespace DevExpress.ExpressApp.Actions {
     }
 
     public class SimpleAction : ActionBase {
-        public SimpleAction() { }
         public SimpleAction(IContainer container) : base(container) { }
         public SimpleAction(Controller owner, string id, string category) : base(owner, id, category) { }
         public SimpleAction(Controller owner, string id, DevExpress.Persistent.Base.PredefinedCategory category) : base(owner, id, category.ToString()) { }
@@ -127,16 +110,11 @@ namespace DevExpress.ExpressApp.Actions {
     }
 
     public class ChoiceActionItem {
-        public ChoiceActionItem() { }
         public ChoiceActionItem(string caption, object data) : this(caption, caption, data) { }
         public ChoiceActionItem(string id, string caption, object data) { Id = id; Caption = caption; Data = data; }
         public string Id { get; set; }
         public string Caption { get; set; }
         public object Data { get; set; }
-        public string ImageName { get; set; }
-        public bool BeginGroup { get; set; }
-        public BoolList Active { get; } = new BoolList(true);
-        public BoolList Enabled { get; } = new BoolList(true);
         public ChoiceActionItemCollection Items { get; } = new ChoiceActionItemCollection();
         public override string ToString() => Caption;
     }
@@ -148,9 +126,6 @@ namespace DevExpress.ExpressApp.Actions {
     }
 
     public class SingleChoiceAction : ActionBase {
-        int updating;
-        public SingleChoiceAction() { }
-        public SingleChoiceAction(IContainer container) : base(container) { }
         public SingleChoiceAction(Controller owner, string id, string category) : base(owner, id, category) { }
         public SingleChoiceAction(Controller owner, string id, DevExpress.Persistent.Base.PredefinedCategory category) : base(owner, id, category.ToString()) { }
         public ChoiceActionItemCollection Items { get; } = new ChoiceActionItemCollection();
@@ -160,9 +135,8 @@ namespace DevExpress.ExpressApp.Actions {
         public SingleChoiceActionItemType ItemType { get; set; }
         public bool ShowItemsOnClick { get; set; }
         public event SingleChoiceActionExecuteEventHandler Execute;
-        public event EventHandler<EventArgs> ItemsChanged;
-        public void BeginUpdate() => updating++;
-        public void EndUpdate() { if (--updating == 0) ItemsChanged?.Invoke(this, EventArgs.Empty); }
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
         public void DoExecute(ChoiceActionItem item) {
             ExecuteCore(sel => {
                 if (ItemType == SingleChoiceActionItemType.ItemIsMode) SelectedItem = item;

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data;
 using System.Linq;
 using System.Reflection;
 using DevExpress.ExpressApp.DC;
@@ -26,65 +25,44 @@ namespace DevExpress.ExpressApp {
         public ModelStoreBase Store { get; set; }
         public bool Handled { get; set; }
     }
-    public class CreateCustomObjectSpaceProviderEventArgs : EventArgs {
-        public CreateCustomObjectSpaceProviderEventArgs(string connectionString, IDbConnection connection) { ConnectionString = connectionString; Connection = connection; }
-        public string ConnectionString { get; }
-        public IDbConnection Connection { get; }
-        public IObjectSpaceProvider ObjectSpaceProvider { get; set; }
-    }
-    public class ViewCreatedEventArgs : EventArgs {
-        public ViewCreatedEventArgs(View view) { View = view; }
-        public View View { get; }
-    }
 
     public class ModuleTypeList : List<Type> {
         public ModuleTypeList(params Type[] types) : base(types) { }
         public new void Add(Type type) { if (type != null && !Contains(type)) base.Add(type); }
     }
-    public class ModuleList : List<ModuleBase> {
-        public ModuleBase FindModule(Type type) => this.FirstOrDefault(m => m.GetType() == type);
-        public T FindModule<T>() where T : ModuleBase => (T)FindModule(typeof(T));
-    }
-    public class ExportedTypeCollection : List<Type> {
-        public new void Add(Type type) { if (type != null && !Contains(type)) base.Add(type); }
-    }
+    public class ModuleList : List<ModuleBase> { }
 
     public class ModuleBase : Component {
         public ModuleTypeList RequiredModuleTypes { get; } = new ModuleTypeList();
-        public ExportedTypeCollection AdditionalExportedTypes { get; } = new ExportedTypeCollection();
-        public XafApplication Application { get; private set; }
-        public string Name => GetType().Name;
+        public List<Type> AdditionalExportedTypes { get; } = new List<Type>();
         protected virtual ModuleTypeList GetRequiredModuleTypesCore() => new ModuleTypeList(RequiredModuleTypes.ToArray());
         internal ModuleTypeList GetRequiredModuleTypes() => GetRequiredModuleTypesCore();
         public virtual IEnumerable<ModuleUpdater> GetModuleUpdaters(IObjectSpace objectSpace, Version versionFromDB) => ModuleUpdater.EmptyModuleUpdaters;
-        public virtual void Setup(XafApplication application) { Application = application; }
+        public virtual void Setup(XafApplication application) { }
         public virtual void CustomizeTypesInfo(ITypesInfo typesInfo) { }
         public virtual void ExtendModelInterfaces(ModelInterfaceExtenders extenders) { }
         public virtual void AddGeneratorUpdaters(ModelNodesGeneratorUpdaters updaters) { }
         public virtual void AddModelNodeUpdaters(IModelNodeUpdaterRegistrator updaterRegistrator) { }
         bool OwnAssembly => GetType().Assembly != typeof(ModuleBase).Assembly;
-        protected virtual IEnumerable<Type> GetDeclaredExportedTypes() =>
-            OwnAssembly ? GetType().Assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && typeof(DevExpress.Xpo.PersistentBase).IsAssignableFrom(t)) : Type.EmptyTypes;
         protected virtual IEnumerable<Type> GetDeclaredControllerTypes() =>
             OwnAssembly ? GetType().Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && typeof(Controller).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) : Type.EmptyTypes;
-        public IEnumerable<Type> GetExportedTypes() => GetDeclaredExportedTypes().Concat(AdditionalExportedTypes).Distinct();
-        public IEnumerable<Type> GetControllerTypes() => GetDeclaredControllerTypes();
+        internal IEnumerable<Type> GetExportedTypes() =>
+            (OwnAssembly ? GetType().Assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && typeof(DevExpress.Xpo.PersistentBase).IsAssignableFrom(t)) : Type.EmptyTypes).Concat(AdditionalExportedTypes);
+        internal IEnumerable<Type> GetControllerTypes() => GetDeclaredControllerTypes();
         internal static IEnumerable<Type> GetEditorTypes(Assembly assembly) =>
             assembly.GetTypes().Where(t => !t.IsAbstract && (t.IsDefined(typeof(ListEditorAttribute), false) || t.IsDefined(typeof(PropertyEditorAttribute), false)));
     }
 
-    public class XafApplication : Component {
+    public abstract class XafApplication : Component {
         public ModuleList Modules { get; } = new ModuleList();
         public ITypesInfo TypesInfo => XafTypesInfo.Instance;
         public IModelApplication Model { get; protected set; }
         public ISecurityStrategyBase Security { get; set; }
         public string ApplicationName { get; set; }
-        public string Title { get; set; }
         public string ConnectionString { get; set; }
-        public IDbConnection Connection { get; set; }
         public IObjectSpaceProvider ObjectSpaceProvider { get; protected set; }
         public Window MainWindow { get; protected set; }
-        public bool IsSetup { get; private set; }
+        bool isSetup;
         public List<Type> ControllerTypes { get; } = new List<Type>();
         public List<Type> EditorTypes { get; } = new List<Type>();
         public List<Type> ExportedTypes { get; } = new List<Type>();
@@ -92,10 +70,6 @@ namespace DevExpress.ExpressApp {
         public event EventHandler<ObjectSpaceCreatedEventArgs> ObjectSpaceCreated;
         public event EventHandler<CreateCustomModelDifferenceStoreEventArgs> CreateCustomModelDifferenceStore;
         public event EventHandler<CreateCustomModelDifferenceStoreEventArgs> CreateCustomUserModelDifferenceStore;
-        public event EventHandler<CreateCustomObjectSpaceProviderEventArgs> CreateCustomObjectSpaceProvider;
-        public event EventHandler<EventArgs> SetupComplete;
-        public event EventHandler<EventArgs> LoggedOn;
-        public event EventHandler<ViewCreatedEventArgs> ViewCreated;
 
         public ModelStoreBase GetModelDifferenceStore() => RaiseStore(CreateCustomModelDifferenceStore);
         public ModelStoreBase GetUserModelDifferenceStore() => RaiseStore(CreateCustomUserModelDifferenceStore);
@@ -106,7 +80,7 @@ namespace DevExpress.ExpressApp {
         }
 
         public virtual void Setup() {
-            if (IsSetup) return;
+            if (isSetup) return;
             var ordered = new ModuleList();
             var added = Modules.ToList();
             foreach (var m in added.ToList()) AddModule(m, ordered, added);
@@ -117,16 +91,12 @@ namespace DevExpress.ExpressApp {
             }
             foreach (var a in Modules.Select(m => m.GetType().Assembly).Distinct()) EditorTypes.AddRange(ModuleBase.GetEditorTypes(a).Where(t => !EditorTypes.Contains(t)));
             foreach (var t in ExportedTypes) TypesInfo.FindTypeInfo(t);
-            var args = new CreateCustomObjectSpaceProviderEventArgs(ConnectionString, Connection);
-            CreateCustomObjectSpaceProvider?.Invoke(this, args);
-            if (args.ObjectSpaceProvider == null) CreateDefaultObjectSpaceProvider(args);
-            ObjectSpaceProvider = args.ObjectSpaceProvider;
+            ObjectSpaceProvider = new DevExpress.ExpressApp.Xpo.XPObjectSpaceProvider(ConnectionString, null);
             foreach (var m in Modules) m.Setup(this);
             foreach (var m in Modules) m.CustomizeTypesInfo(TypesInfo);
             Model = DevExpress.ExpressApp.Model.Core.ModelBuilder.Build(this);
-            if (DatabaseUpdateMode != DatabaseUpdateMode.Never) UpdateDatabase();
-            IsSetup = true;
-            SetupComplete?.Invoke(this, EventArgs.Empty);
+            UpdateDatabase();
+            isSetup = true;
             if (Security != null) Logon();
         }
         static void AddModule(ModuleBase module, ModuleList ordered, List<ModuleBase> added) {
@@ -139,10 +109,7 @@ namespace DevExpress.ExpressApp {
             }
             if (!ordered.Any(m => m.GetType() == module.GetType())) ordered.Add(module);
         }
-        protected virtual void CreateDefaultObjectSpaceProvider(CreateCustomObjectSpaceProviderEventArgs args) {
-            args.ObjectSpaceProvider = new DevExpress.ExpressApp.Xpo.XPObjectSpaceProvider(args.ConnectionString, args.Connection);
-        }
-        protected virtual void UpdateDatabase() {
+        void UpdateDatabase() {
             using (var os = ObjectSpaceProvider.CreateUpdatingObjectSpace(true)) {
                 var updaters = Modules.SelectMany(m => m.GetModuleUpdaters(os, new Version(0, 0, 0, 0)) ?? ModuleUpdater.EmptyModuleUpdaters).ToList();
                 foreach (var u in updaters) u.UpdateDatabaseBeforeUpdateSchema();
@@ -152,18 +119,11 @@ namespace DevExpress.ExpressApp {
         }
         public virtual void Logon() {
             Security.Logon(CreateObjectSpace());
-            if (Model != null) DevExpress.ExpressApp.Model.Core.ModelBuilder.LoadUserDifferences(this);
-            LoggedOn?.Invoke(this, EventArgs.Empty);
+            DevExpress.ExpressApp.Model.Core.ModelBuilder.LoadUserDifferences(this);
         }
-        public virtual void Start() {
-            if (!IsSetup) Setup();
-            var nav = CreateWindow(TemplateContext.ApplicationWindow, null, true).GetController<DevExpress.ExpressApp.SystemModule.ShowNavigationItemController>();
-            var start = Model?.NavigationItems?.StartupNavigationItem;
-            var item = start == null ? null : nav?.ShowNavigationItemAction.Items.FindItemByID(start.Id);
-            if (item != null) nav.ShowNavigationItemAction.DoExecute(item);
-        }
+        public abstract void Start();
         public virtual void Exit() {
-            if (Model != null) DevExpress.ExpressApp.Model.Core.ModelBuilder.SaveUserDifferences(this);
+            DevExpress.ExpressApp.Model.Core.ModelBuilder.SaveUserDifferences(this);
         }
 
         public IObjectSpace CreateObjectSpace() {
@@ -171,8 +131,6 @@ namespace DevExpress.ExpressApp {
             ObjectSpaceCreated?.Invoke(this, new ObjectSpaceCreatedEventArgs(os));
             return os;
         }
-        public IObjectSpace CreateObjectSpace(Type objectType) => CreateObjectSpace();
-        public DatabaseUpdateMode DatabaseUpdateMode { get; set; } = DatabaseUpdateMode.UpdateDatabaseAlways;
 
         public string FindListViewId(Type objectType) => objectType.Name + "_ListView";
         public string FindDetailViewId(Type objectType) => objectType.Name + "_DetailView";
@@ -184,7 +142,6 @@ namespace DevExpress.ExpressApp {
             var model = Model?.Views?[listViewId] as IModelListView;
             var view = new ListView(model, collectionSource, CreateListEditor(model, collectionSource), isRoot, this);
             if (model == null) view.Id = listViewId;
-            OnViewCreated(view);
             return view;
         }
         public ListView CreateListView(IObjectSpace objectSpace, Type objectType, bool isRoot) =>
@@ -194,7 +151,6 @@ namespace DevExpress.ExpressApp {
             var view = new DetailView(model, objectSpace, obj, this, isRoot) { LayoutManager = CreateLayoutManager(false) };
             if (model == null) view.Id = detailViewId;
             CreateDetailViewItems(view);
-            OnViewCreated(view);
             return view;
         }
         protected internal virtual void CreateDetailViewItems(DetailView view) {
@@ -211,17 +167,9 @@ namespace DevExpress.ExpressApp {
         public DetailView CreateDetailView(IObjectSpace objectSpace, object obj, bool isRoot = true) => CreateDetailView(objectSpace, FindDetailViewId(obj.GetType()), isRoot, obj);
         protected virtual DevExpress.ExpressApp.Layout.LayoutManager CreateLayoutManager(bool simple) => null;
         public virtual View ProcessShortcut(ViewShortcut shortcut) {
-            var model = Model?.Views?[shortcut.ViewId] as IModelObjectView;
-            var type = model?.ModelClass?.TypeInfo?.Type;
-            if (type == null) throw new ArgumentException("Cannot find the view '" + shortcut.ViewId + "'.");
-            var os = CreateObjectSpace(type);
-            if (model is IModelListView) return CreateListView(shortcut.ViewId, CreateCollectionSource(os, type, shortcut.ViewId), true);
-            var obj = string.IsNullOrEmpty(shortcut.ObjectKey) ? os.CreateObject(type) : os.GetObjectByKey(type, ConvertKey(type, shortcut.ObjectKey));
-            return CreateDetailView(os, shortcut.ViewId, true, obj);
-        }
-        object ConvertKey(Type type, string key) {
-            var kt = TypesInfo.FindTypeInfo(type).KeyMember?.MemberType;
-            return kt == typeof(Guid) ? (object)new Guid(key) : kt == null ? key : Convert.ChangeType(key, kt, System.Globalization.CultureInfo.InvariantCulture);
+            var type = (Model?.Views?[shortcut.ViewId] as IModelListView)?.ModelClass?.TypeInfo?.Type
+                ?? throw new ArgumentException("Cannot find the list view '" + shortcut.ViewId + "'.");
+            return CreateListView(shortcut.ViewId, CreateCollectionSource(CreateObjectSpace(), type, shortcut.ViewId), true);
         }
         static int Depth(Type t) { int d = 0; while (t != null) { d++; t = t.BaseType; } return d; }
         Type FindEditorType<TAttr>(Func<TAttr, bool> fits, Func<TAttr, Type> dataType) where TAttr : Attribute =>
@@ -247,35 +195,28 @@ namespace DevExpress.ExpressApp {
             return editorType == null ? null : (PropertyEditor)Activator.CreateInstance(editorType, objectType, item);
         }
         public virtual Window CreateWindow(TemplateContext context, ICollection<Controller> controllers, bool isMain) {
-            var window = new Window(this, context, controllers ?? CreateControllers(), isMain);
+            var window = new Window(this, controllers ?? CreateControllers(), isMain);
             if (isMain) MainWindow = window;
             return window;
         }
         public virtual NestedFrame CreateNestedFrame(ViewItem viewItem, TemplateContext context) =>
-            new NestedFrame(this, context, viewItem, CreateControllers());
+            new NestedFrame(this, viewItem, CreateControllers());
         public virtual List<Controller> CreateControllers() =>
             ControllerTypes.Select(t => (Controller)Activator.CreateInstance(t)).ToList();
-        protected void OnViewCreated(View view) => ViewCreated?.Invoke(this, new ViewCreatedEventArgs(view));
     }
 
-    public enum DatabaseUpdateMode { Never, UpdateOldDatabase, UpdateDatabaseAlways }
-
-    public class ViewShortcut : Dictionary<string, string> {
-        public ViewShortcut() { }
-        public ViewShortcut(string viewId, string objectKey) { ViewId = viewId; ObjectKey = objectKey; }
-        public string ViewId { get => Get("ViewID"); set => this["ViewID"] = value; }
-        public string ObjectKey { get => Get("ObjectKey"); set => this["ObjectKey"] = value; }
-        public string ObjectClassName { get => Get("ObjectClassName"); set => this["ObjectClassName"] = value; }
-        string Get(string k) => TryGetValue(k, out var v) ? v : null;
+    // Only list views are reached through shortcuts here (navigation items and the project's view resets).
+    public class ViewShortcut {
+        public ViewShortcut(string viewId) { ViewId = viewId; }
+        public string ViewId { get; }
     }
 }
 
 namespace DevExpress.ExpressApp.Updating {
     public class ModuleUpdater {
         public static readonly ModuleUpdater[] EmptyModuleUpdaters = new ModuleUpdater[0];
-        public ModuleUpdater(IObjectSpace objectSpace, Version currentDBVersion) { ObjectSpace = objectSpace; CurrentDBVersion = currentDBVersion; }
+        public ModuleUpdater(IObjectSpace objectSpace, Version currentDBVersion) { ObjectSpace = objectSpace; }
         public IObjectSpace ObjectSpace { get; }
-        public Version CurrentDBVersion { get; }
         public virtual void UpdateDatabaseBeforeUpdateSchema() { }
         public virtual void UpdateDatabaseAfterUpdateSchema() { }
     }

@@ -8,8 +8,6 @@ using DevExpress.ExpressApp.Model;
 using DevExpress.ExpressApp.Utils;
 
 namespace DevExpress.ExpressApp.Editors {
-    public enum SelectionType { None, FocusedObject, MultipleSelection, Full }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class ListEditorAttribute : Attribute {
         public ListEditorAttribute(Type listElementType) : this(listElementType, true) { }
@@ -33,8 +31,6 @@ namespace DevExpress.ExpressApp.Editors {
         public const string DateTimePropertyEditor = "DateTimePropertyEditor";
         public const string BooleanPropertyEditor = "BooleanPropertyEditor";
         public const string LookupPropertyEditor = "LookupPropertyEditor";
-        public const string ListPropertyEditor = "ListPropertyEditor";
-        public const string DetailPropertyEditor = "DetailPropertyEditor";
     }
 
     public abstract class ViewItem : IDisposable {
@@ -42,25 +38,21 @@ namespace DevExpress.ExpressApp.Editors {
         protected ViewItem(Type objectType, string id) { ObjectType = objectType; Id = id; }
         public string Id { get; }
         public Type ObjectType { get; }
-        public string Caption { get; set; }
         public View View { get; private set; }
         public XafApplication Application { get; private set; }
         public virtual object CurrentObject { get; set; }
         public object Control => control;
         public bool IsControlCreated => control != null;
-        public event EventHandler ControlCreated;
         public void SetView(View view) { View = view; }
         public virtual void Setup(XafApplication application) { Application = application; }
         public void CreateControl() {
             if (control != null) BreakLinksToControl();
             control = CreateControlCore();
             OnControlCreated();
-            ControlCreated?.Invoke(this, EventArgs.Empty);
         }
         protected abstract object CreateControlCore();
         protected virtual void OnControlCreated() { }
         public virtual void BreakLinksToControl() { control = null; }
-        public virtual void Refresh() { }
         public virtual void Dispose() { BreakLinksToControl(); }
         public override string ToString() => Id;
     }
@@ -71,12 +63,11 @@ namespace DevExpress.ExpressApp.Editors {
             Model = model;
             PropertyName = model?.PropertyName;
             MemberInfo = string.IsNullOrEmpty(PropertyName) || objectType == null ? null : XafTypesInfo.Instance.FindTypeInfo(objectType).FindMember(PropertyName);
-            Caption = model?.Caption;
         }
         public IModelMemberViewItem Model { get; }
         public string PropertyName { get; }
         public IMemberInfo MemberInfo { get; }
-        public BoolList AllowEdit { get; } = new BoolList(true);
+        public BoolList AllowEdit { get; } = new BoolList();
         public string DisplayFormat => Model?.DisplayFormat;
         public string EditMask => Model?.EditMask;
         public override object CurrentObject { get => currentObject; set { currentObject = value; if (IsControlCreated) ReadValue(); } }
@@ -84,20 +75,16 @@ namespace DevExpress.ExpressApp.Editors {
             get => currentObject == null || MemberInfo == null ? null : MemberInfo.GetValue(currentObject);
             set { if (currentObject != null && MemberInfo != null) MemberInfo.SetValue(currentObject, value); }
         }
-        public object ControlValue => GetControlValueCore();
-        public event EventHandler ControlValueChanged;
         public void ReadValue() => ReadValueCore();
-        public void WriteValue() => WriteValueCore();
         protected virtual void ReadValueCore() { }
-        protected virtual void WriteValueCore() => PropertyValue = GetControlValueCore();
         protected virtual object GetControlValueCore() => PropertyValue;
-        protected virtual void OnControlValueChanged() => ControlValueChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnControlValueChanged() { }
         protected override void OnControlCreated() { base.OnControlCreated(); ReadValue(); }
     }
 
     public class ListPropertyEditor : PropertyEditor {
         public ListPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
-        public ListView ListView { get; protected internal set; }
+        public ListView ListView => Frame?.View as ListView;
         public NestedFrame Frame { get; protected set; }
         public override object CurrentObject {
             get => base.CurrentObject;
@@ -108,17 +95,17 @@ namespace DevExpress.ExpressApp.Editors {
             var os = View.ObjectSpace;
             string viewId = Model.View?.Id ?? ObjectType.Name + "_" + PropertyName + "_ListView";
             var cs = Application.CreatePropertyCollectionSource(os, ObjectType, CurrentObject, MemberInfo, viewId, false, CollectionSourceMode.Normal);
-            ListView = Application.CreateListView(viewId, cs, false);
-            Frame.SetView(ListView);
-            ListView.CreateControls();
-            return ListView.Control;
+            var listView = Application.CreateListView(viewId, cs, false);
+            Frame.SetView(listView);
+            listView.CreateControls();
+            return listView.Control;
         }
-        public override void BreakLinksToControl() { Frame?.SetView(null); ListView = null; base.BreakLinksToControl(); }
+        public override void BreakLinksToControl() { Frame?.SetView(null); base.BreakLinksToControl(); }
     }
 
     public class DetailPropertyEditor : PropertyEditor {
         public DetailPropertyEditor(Type objectType, IModelMemberViewItem model) : base(objectType, model) { }
-        public DetailView DetailView { get; protected set; }
+        public DetailView DetailView => Frame?.View as DetailView;
         public NestedFrame Frame { get; protected set; }
         public override object CurrentObject {
             get => base.CurrentObject;
@@ -129,41 +116,35 @@ namespace DevExpress.ExpressApp.Editors {
             var value = PropertyValue;
             var id = Model.View?.Id ?? Application.FindDetailViewId(value?.GetType() ?? MemberInfo?.MemberType ?? typeof(object));
             bool modelled = Application.Model?.Views?[id] is IModelDetailView;
-            DetailView = Application.CreateDetailView(View.ObjectSpace, id, false, modelled ? value : null);
-            Frame.SetView(DetailView);
-            DetailView.CreateControls();
-            return DetailView.Control;
+            var detailView = Application.CreateDetailView(View.ObjectSpace, id, false, modelled ? value : null);
+            Frame.SetView(detailView);
+            detailView.CreateControls();
+            return detailView.Control;
         }
-        public override void BreakLinksToControl() { Frame?.SetView(null); DetailView = null; base.BreakLinksToControl(); }
+        public override void BreakLinksToControl() { Frame?.SetView(null); base.BreakLinksToControl(); }
     }
 
     public abstract class ListEditor : IDisposable {
         object control, dataSource;
         protected ListEditor(IModelListView model) { Model = model; }
-        protected ListEditor() { }
         public IModelListView Model { get; protected set; }
         public CollectionSourceBase CollectionSource { get; private set; }
         public XafApplication Application { get; private set; }
         public object Control => control;
         public bool AllowEdit { get; set; }
-        public string Name { get; set; }
-        public virtual SelectionType SelectionType => SelectionType.Full;
         public virtual object FocusedObject { get; set; }
         public virtual IList GetSelectedObjects() => FocusedObject == null ? new object[0] : new[] { FocusedObject };
         public event EventHandler SelectionChanged;
         public event EventHandler FocusedObjectChanged;
-        public event EventHandler ControlsCreated;
-        public event EventHandler DataSourceChanged;
         public object DataSource {
             get => dataSource;
-            set { dataSource = value; if (control != null) AssignDataSourceToControl(value); DataSourceChanged?.Invoke(this, EventArgs.Empty); }
+            set { dataSource = value; if (control != null) AssignDataSourceToControl(value); }
         }
         public virtual void Setup(CollectionSourceBase collectionSource, XafApplication application) { CollectionSource = collectionSource; Application = application; }
         public object CreateControls() {
             control = CreateControlsCore();
             if (dataSource != null) AssignDataSourceToControl(dataSource);
             OnControlsCreated();
-            ControlsCreated?.Invoke(this, EventArgs.Empty);
             return control;
         }
         protected abstract object CreateControlsCore();

@@ -9,30 +9,18 @@ using DevExpress.ExpressApp.Templates;
 using DevExpress.ExpressApp.Utils;
 
 namespace DevExpress.ExpressApp {
-    public class Frame : IDisposable {
-        readonly List<Controller> controllers = new List<Controller>();
-        public Frame(XafApplication application, TemplateContext context, IEnumerable<Controller> controllers) {
-            Application = application; Context = context;
-            if (controllers != null) foreach (var c in controllers) RegisterController(c);
+    public class Frame {
+        internal readonly List<Controller> controllers = new List<Controller>();
+        public Frame(XafApplication application, IEnumerable<Controller> controllers) {
+            Application = application;
+            foreach (var c in controllers.Distinct()) { this.controllers.Add(c); c.SetFrame(this); }
         }
-        public Frame(XafApplication application, TemplateContext context, params Controller[] controllers) : this(application, context, (IEnumerable<Controller>)controllers) { }
         public XafApplication Application { get; }
-        public TemplateContext Context { get; set; }
         public View View { get; private set; }
-        public IList<Controller> Controllers => controllers.AsReadOnly();
-        public event EventHandler ViewChanging;
         public event EventHandler ViewChanged;
-        public event EventHandler Disposing;
-        public void RegisterController(Controller controller) {
-            if (controllers.Contains(controller)) return;
-            controllers.Add(controller);
-            controller.SetFrame(this);
-        }
         public T GetController<T>() where T : Controller => controllers.OfType<T>().FirstOrDefault();
         public bool SetView(View view) => SetView(view, true, null);
-        public bool SetView(View view, Frame sourceFrame) => SetView(view, true, sourceFrame);
         public virtual bool SetView(View view, bool updateControllers, Frame sourceFrame) {
-            ViewChanging?.Invoke(this, EventArgs.Empty);
             var old = View;
             if (old != null) {
                 if (old != view) old.BreakLinksToControls();
@@ -62,44 +50,31 @@ namespace DevExpress.ExpressApp {
             foreach (var c in controllers.OfType<ViewController>().Where(c => c.Active).ToList()) c.RaiseViewControlsDestroying();
         }
         public IEnumerable<ActionBase> Actions => controllers.SelectMany(c => c.Actions);
-        public virtual void Dispose() {
-            Disposing?.Invoke(this, EventArgs.Empty);
-            SetView(null);
-            foreach (var c in controllers) c.Dispose();
-            controllers.Clear();
-        }
     }
 
     public class Window : Frame {
-        public Window(XafApplication application, TemplateContext context, IEnumerable<Controller> controllers, bool isMain) : base(application, context, controllers) {
+        public Window(XafApplication application, IEnumerable<Controller> controllers, bool isMain) : base(application, controllers) {
             IsMain = isMain;
-            foreach (var c in Controllers.OfType<WindowController>()) c.Activate();
+            foreach (var c in this.controllers.OfType<WindowController>()) c.Activate();
         }
         public bool IsMain { get; }
-        public event EventHandler Closed;
-        public virtual bool Close() { SetView(null); Closed?.Invoke(this, EventArgs.Empty); return true; }
+        public virtual bool Close() { SetView(null); return true; }
     }
 
     public class NestedFrame : Frame {
-        public NestedFrame(XafApplication application, TemplateContext context, ViewItem viewItem, IEnumerable<Controller> controllers) : base(application, context, controllers) { ViewItem = viewItem; }
+        public NestedFrame(XafApplication application, ViewItem viewItem, IEnumerable<Controller> controllers) : base(application, controllers) { ViewItem = viewItem; }
         public ViewItem ViewItem { get; }
     }
 
     public class Controller : Component {
         bool activated;
         internal bool updating;
-        string id;
         public Controller() { Actions = new ActionList(this); Active.Changed += (s, e) => UpdateActivation(); }
-        public string Id { get => id ?? GetType().FullName; set => id = value; }
         public ActionList Actions { get; }
-        public BoolList Active { get; } = new BoolList(true);
+        public BoolList Active { get; } = new BoolList();
         public Frame Frame { get; private set; }
         public XafApplication Application => Frame?.Application;
-        public event EventHandler Activated;
-        public event EventHandler Deactivated;
-        public event EventHandler FrameAssigned;
-        internal void SetFrame(Frame frame) { Frame = frame; OnFrameAssigned(); FrameAssigned?.Invoke(this, EventArgs.Empty); UpdateActivation(); }
-        protected virtual void OnFrameAssigned() { }
+        internal void SetFrame(Frame frame) { Frame = frame; UpdateActivation(); }
         protected virtual void OnActivated() { }
         protected virtual void OnDeactivated() { }
         internal bool IsActivated => activated;
@@ -109,8 +84,8 @@ namespace DevExpress.ExpressApp {
             if (should == activated) return;
             activated = should;
             foreach (var a in Actions) a.Active["Controller active"] = should;
-            if (should) { OnActivated(); foreach (var a in Actions) a.UpdateState(); Activated?.Invoke(this, EventArgs.Empty); }
-            else { OnDeactivated(); Deactivated?.Invoke(this, EventArgs.Empty); }
+            if (should) { OnActivated(); foreach (var a in Actions) a.UpdateState(); }
+            else OnDeactivated();
         }
     }
 
@@ -134,9 +109,7 @@ namespace DevExpress.ExpressApp {
         public View View => view;
         public IObjectSpace ObjectSpace => view?.ObjectSpace;
         public Type TargetObjectType { get; set; }
-        public ViewType TargetViewType { get; set; }
         public Nesting TargetViewNesting { get; set; }
-        public string TargetViewId { get; set; }
         protected virtual Type RequiredViewType => typeof(View);
         internal void SetView(View newView) {
             if (view != null) {
@@ -149,10 +122,8 @@ namespace DevExpress.ExpressApp {
             view = newView;
             Active["View assigned"] = view != null;
             if (view != null) {
-                Active["ViewType"] = RequiredViewType.IsInstanceOfType(view)
-                    && !(TargetViewType == ViewType.ListView && !(view is ListView) || TargetViewType == ViewType.DetailView && !(view is DetailView));
+                Active["ViewType"] = RequiredViewType.IsInstanceOfType(view);
                 Active["Nesting"] = TargetViewNesting == Nesting.Any || (TargetViewNesting == Nesting.Root) == view.IsRoot;
-                Active["ViewId"] = string.IsNullOrEmpty(TargetViewId) || TargetViewId.Split(';').Select(s => s.Trim()).Contains(view.Id);
                 var t = (view as ObjectView)?.ObjectTypeInfo?.Type;
                 Active["ObjectType"] = TargetObjectType == null || t != null && TargetObjectType.IsAssignableFrom(t);
                 view.SelectionChanged += View_SelectionChanged;

@@ -12,11 +12,9 @@ using DevExpress.Xpo;
 
 namespace DevExpress.ExpressApp {
     public static class SecuritySystem {
-        public static ISecurityStrategyBase Instance { get; private set; }
-        public static void SetInstance(ISecurityStrategyBase instance) { Instance = instance; }
+        public static ISecurityStrategyBase Instance { get; internal set; }
         public static object CurrentUser => Instance?.User;
         public static object CurrentUserId => Instance?.UserId;
-        public static Type UserType => Instance?.UserType;
     }
 }
 
@@ -24,26 +22,13 @@ namespace DevExpress.ExpressApp.Security {
     public interface ISecurityStrategyBase {
         object User { get; }
         object UserId { get; }
-        string UserName { get; }
-        Type UserType { get; }
-        object LogonParameters { get; }
-        bool IsAuthenticated { get; }
         void Logon(IObjectSpace objectSpace);
-        void Logoff();
     }
     public interface IAuthenticationStandardUser {
-        string UserName { get; }
-        bool ChangePasswordOnFirstLogon { get; set; }
         bool ComparePassword(string password);
         void SetPassword(string password);
     }
-    public class AuthenticationException : UserFriendlyException {
-        public AuthenticationException(string userName, string message) : base(message) { UserName = userName; }
-        public string UserName { get; }
-    }
     public class AuthenticationStandardLogonParameters {
-        public AuthenticationStandardLogonParameters() { }
-        public AuthenticationStandardLogonParameters(string userName, string password) { UserName = userName; Password = password; }
         public string UserName { get; set; }
         public string Password { get; set; }
     }
@@ -54,43 +39,33 @@ namespace DevExpress.ExpressApp.Security {
     }
     public class AuthenticationStandard : AuthenticationBase {
         readonly AuthenticationStandardLogonParameters parameters = new AuthenticationStandardLogonParameters();
-        public AuthenticationStandard() { }
-        public AuthenticationStandard(Type userType, Type logonParametersType) { UserType = userType; }
         public override object LogonParameters => parameters;
         public override object Authenticate(IObjectSpace objectSpace) {
             string name = parameters.UserName;
             if (string.IsNullOrEmpty(name)) throw new ArgumentException("The user name must not be empty.");
             var user = objectSpace.FindObject(UserType, new BinaryOperator("UserName", name)) as IAuthenticationStandardUser;
             if (user == null || !user.ComparePassword(parameters.Password ?? "") || (user is SecuritySystemUser u && !u.IsActive))
-                throw new AuthenticationException(name, $"Login failed for '{name}'. Make sure your user name is correct and retype the password in the correct case.");
+                throw new UserFriendlyException($"Login failed for '{name}'. Make sure your user name is correct and retype the password in the correct case.");
             return user;
         }
     }
     public abstract class SecurityStrategy : ISecurityStrategyBase {
         protected SecurityStrategy(Type userType, AuthenticationBase authentication) {
-            UserType = userType; Authentication = authentication;
-            if (authentication != null && authentication.UserType == null) authentication.UserType = userType;
+            Authentication = authentication;
+            if (authentication.UserType == null) authentication.UserType = userType;
         }
         public AuthenticationBase Authentication { get; set; }
-        public Type UserType { get; set; }
         public object User { get; private set; }
         public object UserId { get; private set; }
-        public string UserName => (User as IAuthenticationStandardUser)?.UserName;
-        public object LogonParameters => Authentication?.LogonParameters;
-        public bool IsAuthenticated => User != null;
-        public IObjectSpace LogonObjectSpace { get; private set; }
         public virtual void Logon(IObjectSpace objectSpace) {
             User = Authentication.Authenticate(objectSpace);
             UserId = objectSpace.GetKeyValue(User);
-            LogonObjectSpace = objectSpace;
-            SecuritySystem.SetInstance(this);
+            SecuritySystem.Instance = this;
         }
-        public virtual void Logoff() { User = null; UserId = null; LogonObjectSpace = null; }
+        public virtual void Logoff() { User = null; UserId = null; }
     }
     public class SecurityStrategyComplex : SecurityStrategy {
-        public SecurityStrategyComplex() : base(null, null) { }
-        public SecurityStrategyComplex(Type userType, Type roleType, AuthenticationBase authentication) : base(userType, authentication) { RoleType = roleType; }
-        public Type RoleType { get; set; }
+        public SecurityStrategyComplex(Type userType, Type roleType, AuthenticationBase authentication) : base(userType, authentication) { }
     }
 }
 
@@ -100,11 +75,9 @@ namespace DevExpress.ExpressApp.Security.Strategy {
     // Counts as a PermissionPolicyUser, so controllers aimed at users reach its descendants.
     public class SecuritySystemUser : DevExpress.Persistent.BaseImpl.PermissionPolicy.PermissionPolicyUser, IAuthenticationStandardUser {
         string storedPassword;
-        bool changePasswordOnFirstLogon;
         public SecuritySystemUser(Session session) : base(session) { }
         [Browsable(false), Size(256)]
         public string StoredPassword { get => storedPassword; set => SetPropertyValue(nameof(StoredPassword), ref storedPassword, value); }
-        public bool ChangePasswordOnFirstLogon { get => changePasswordOnFirstLogon; set => SetPropertyValue(nameof(ChangePasswordOnFirstLogon), ref changePasswordOnFirstLogon, value); }
         [Association("Users-Roles")]
         public XPCollection<SecuritySystemRole> Roles => GetCollection<SecuritySystemRole>(nameof(Roles));
         static string Hash(string p) => Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(p ?? "")));
@@ -120,11 +93,10 @@ namespace DevExpress.ExpressApp.Security.Strategy {
 
     public class SecuritySystemRole : SecuritySystemTypePermissionsObjectOwner {
         string name;
-        bool isAdministrative, canEditModel;
+        bool isAdministrative;
         public SecuritySystemRole(Session session) : base(session) { }
         public string Name { get => name; set => SetPropertyValue(nameof(Name), ref name, value); }
         public bool IsAdministrative { get => isAdministrative; set => SetPropertyValue(nameof(IsAdministrative), ref isAdministrative, value); }
-        public bool CanEditModel { get => canEditModel; set => SetPropertyValue(nameof(CanEditModel), ref canEditModel, value); }
         [Association("Users-Roles")]
         public XPCollection<SecuritySystemUser> Users => GetCollection<SecuritySystemUser>(nameof(Users));
         public SecuritySystemTypePermissionObject SetTypePermissionsRecursively<T>(string operations, SecuritySystemModifier modifier) {

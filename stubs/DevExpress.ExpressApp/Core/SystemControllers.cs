@@ -21,7 +21,7 @@ namespace DevExpress.ExpressApp.SystemModule {
         public SingleChoiceAction NewObjectAction { get; }
         public NewObjectActionItemListMode NewObjectActionItemListMode { get; set; }
         protected override void OnViewControllersActivated() { base.OnViewControllersActivated(); UpdateItems(); }
-        public void UpdateItems() {
+        void UpdateItems() {
             NewObjectAction.Items.Clear();
             var baseType = View?.ObjectTypeInfo;
             if (baseType == null) return;
@@ -71,8 +71,6 @@ namespace DevExpress.ExpressApp.SystemModule {
                     foreach (var o in e.SelectedObjects.Cast<object>().ToList()) m.Invoke(o, null);
                     if (a.AutoCommit) ObjectSpace.CommitChanges();
                 };
-                action.Active["Controller active"] = true;
-                action.UpdateState();
                 created.Add(action);
             }
         }
@@ -88,9 +86,7 @@ namespace DevExpress.ExpressApp.SystemModule {
             TargetWindowType = TargetWindowType.Main;
             ShowNavigationItemAction = new SingleChoiceAction(this, "ShowNavigationItem", "ViewsNavigation") { ItemType = SingleChoiceActionItemType.ItemIsMode };
             ShowNavigationItemAction.Execute += (s, e) => {
-                var item = e.SelectedChoiceActionItem;
-                var shortcut = item?.Data as ViewShortcut ?? new ViewShortcut(item?.Data as string ?? item?.Id, null);
-                Frame.SetView(Application.ProcessShortcut(shortcut));
+                if (e.SelectedChoiceActionItem?.Data is ViewShortcut shortcut) Frame.SetView(Application.ProcessShortcut(shortcut));
             };
         }
         public SingleChoiceAction ShowNavigationItemAction { get; }
@@ -103,7 +99,7 @@ namespace DevExpress.ExpressApp.SystemModule {
         static void Fill(IEnumerable<DevExpress.ExpressApp.Model.IModelNavigationItem> nodes, ChoiceActionItemCollection items) {
             foreach (var n in nodes) {
                 if (!n.Visible) continue;
-                var item = new ChoiceActionItem(n.Id, n.Caption ?? n.Id, n.View == null ? null : new ViewShortcut(n.View.Id, n.ObjectKey));
+                var item = new ChoiceActionItem(n.Id, n.Caption ?? n.Id, n.View == null ? null : new ViewShortcut(n.View.Id));
                 items.Add(item);
                 if (n.Items != null) Fill(n.Items, item.Items);
             }
@@ -112,35 +108,12 @@ namespace DevExpress.ExpressApp.SystemModule {
 }
 
 namespace DevExpress.ExpressApp.ConditionalAppearance {
-    public enum AppearanceItemType { ViewItem, Action, LayoutItem }
-    public class CollectAppearanceRulesEventArgs : EventArgs {
-        public CollectAppearanceRulesEventArgs(string name, string type, object contextObject) { Name = name; ItemType = type; ContextObject = contextObject; }
-        public string Name { get; }
-        public string ItemType { get; }
-        public object ContextObject { get; }
-        public List<object> AppearanceRules { get; } = new List<object>();
-    }
-    public class ApplyAppearanceEventArgs : EventArgs {
-        public ApplyAppearanceEventArgs(object item, string itemName, string itemType, object[] contextObjects) { Item = item; ItemName = itemName; ItemType = itemType; ContextObjects = contextObjects; }
-        public object Item { get; }
-        public string ItemName { get; }
-        public string ItemType { get; }
-        public object[] ContextObjects { get; }
-        public bool Handled { get; set; }
-    }
+    // The project's handlers read nothing from these arguments, and no appearance rule is applied here.
+    public class CollectAppearanceRulesEventArgs : EventArgs { }
+    public class ApplyAppearanceEventArgs : EventArgs { }
     public class AppearanceController : ViewController {
         public event EventHandler<CollectAppearanceRulesEventArgs> CollectAppearanceRules;
         public event EventHandler<ApplyAppearanceEventArgs> CustomApplyAppearance;
-        public List<object> CollectRules(string name, string type, object contextObject) {
-            var e = new CollectAppearanceRulesEventArgs(name, type, contextObject);
-            CollectAppearanceRules?.Invoke(this, e);
-            return e.AppearanceRules;
-        }
-        public bool ApplyAppearance(object item, string name, string type, params object[] contextObjects) {
-            var e = new ApplyAppearanceEventArgs(item, name, type, contextObjects);
-            CustomApplyAppearance?.Invoke(this, e);
-            return e.Handled;
-        }
     }
 }
 
@@ -153,8 +126,7 @@ namespace DevExpress.ExpressApp.ViewVariantsModule {
         public override string ToString() => Caption;
     }
     public class VariantsInfo {
-        public VariantsInfo(string rootViewId, string currentVariantId, IEnumerable<VariantInfo> items) { RootViewId = rootViewId; CurrentVariantId = currentVariantId; Items = items.ToList(); }
-        public string RootViewId { get; }
+        public VariantsInfo(string currentVariantId, IEnumerable<VariantInfo> items) { CurrentVariantId = currentVariantId; Items = items.ToList(); }
         public string CurrentVariantId { get; set; }
         public IList<VariantInfo> Items { get; }
         public VariantInfo FindById(string id) => Items.FirstOrDefault(v => v.Id == id);
@@ -165,17 +137,12 @@ namespace DevExpress.ExpressApp.ViewVariantsModule {
         public VariantsInfo Variants { get; set; }
         public void RefreshVariants() {
             var view = owner.View;
-            var node = view?.Model?.GetNode("Variants");
+            var node = (view?.Model as IModelViewVariants)?.Variants;
             Variants = null;
-            if (node == null || node.NodeCount == 0) return;
-            var items = new List<VariantInfo>();
-            for (int i = 0; i < node.NodeCount; i++) {
-                var v = node.GetNode(i);
-                var viewId = v.GetValue<DevExpress.ExpressApp.Model.IModelView>("View")?.Id ?? v.Id;
-                items.Add(new VariantInfo(v.Id, viewId, v.GetValue<string>("Caption") ?? v.Id));
-            }
+            if (node == null || node.Count == 0) return;
+            var items = node.Select(v => new VariantInfo(v.Id, v.View?.Id ?? v.Id, v.Caption ?? v.Id)).ToList();
             var current = items.FirstOrDefault(i => i.ViewID == view.Id)?.Id ?? items[0].Id;
-            Variants = new VariantsInfo(view.Id, current, items);
+            Variants = new VariantsInfo(current, items);
             owner.FillItems();
         }
         public void ChangeToVariant(VariantInfo variant) {
@@ -192,7 +159,6 @@ namespace DevExpress.ExpressApp.ViewVariantsModule {
             Variants.CurrentVariantId = variant.Id;
             var newView = app.CreateListView(variant.ViewID, cs, view.IsRoot);
             frame.SetView(newView, true, frame);
-            if (frame is NestedFrame nf && nf.ViewItem is DevExpress.ExpressApp.Editors.ListPropertyEditor lpe) lpe.ListView = newView;
             if (created) newView.CreateControls();
             owner.ChangeVariantAction.SelectedItem = owner.ChangeVariantAction.Items.FirstOrDefault(i => i.Data == variant);
         }

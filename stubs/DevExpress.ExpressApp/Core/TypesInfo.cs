@@ -10,8 +10,6 @@ namespace DevExpress.ExpressApp.DC {
     public interface ITypesInfo {
         ITypeInfo FindTypeInfo(Type type);
         ITypeInfo FindTypeInfo(string typeName);
-        IEnumerable<ITypeInfo> PersistentTypes { get; }
-        void RefreshInfo(Type type);
     }
     public interface ITypeInfo {
         Type Type { get; }
@@ -24,12 +22,8 @@ namespace DevExpress.ExpressApp.DC {
         IEnumerable<IMemberInfo> Members { get; }
         IEnumerable<IMemberInfo> OwnMembers { get; }
         IEnumerable<ITypeInfo> Descendants { get; }
-        IMemberInfo KeyMember { get; }
-        IMemberInfo DefaultMember { get; }
         IMemberInfo FindMember(string name);
         IMemberInfo CreateMember(string memberName, Type memberType);
-        bool IsAssignableFrom(ITypeInfo typeInfo);
-        bool Implements<T>();
         T FindAttribute<T>() where T : Attribute;
         IEnumerable<T> FindAttributes<T>() where T : Attribute;
     }
@@ -48,8 +42,6 @@ namespace DevExpress.ExpressApp.DC {
         bool IsReadOnly { get; }
         bool IsVisible { get; }
         bool IsKey { get; }
-        bool IsAggregated { get; }
-        bool IsAssociation { get; }
         object GetValue(object obj);
         void SetValue(object obj, object value);
         T FindAttribute<T>() where T : Attribute;
@@ -59,7 +51,6 @@ namespace DevExpress.ExpressApp.DC {
     public static class XafTypesInfo {
         static ITypesInfo instance;
         public static ITypesInfo Instance => instance ?? (instance = new TypesInfo());
-        public static void Reset() { instance = null; }
     }
 
     public class TypesInfo : ITypesInfo {
@@ -78,8 +69,6 @@ namespace DevExpress.ExpressApp.DC {
             return FindTypeInfo(t);
         }
         internal IEnumerable<TypeInfo> Known { get { lock (types) return types.Values.ToList(); } }
-        public IEnumerable<ITypeInfo> PersistentTypes => Known.Where(t => t.IsPersistent);
-        public void RefreshInfo(Type type) { }
     }
 
     public class TypeInfo : ITypeInfo {
@@ -114,13 +103,6 @@ namespace DevExpress.ExpressApp.DC {
             }
         }
         public IEnumerable<ITypeInfo> Descendants => owner.Known.Where(t => t.Type != Type && Type.IsAssignableFrom(t.Type));
-        public IMemberInfo KeyMember => Members.FirstOrDefault(m => m.IsKey) ?? FindMember("Oid");
-        public IMemberInfo DefaultMember {
-            get {
-                var a = Type.GetCustomAttributes(typeof(System.ComponentModel.DefaultPropertyAttribute), true).OfType<System.ComponentModel.DefaultPropertyAttribute>().FirstOrDefault();
-                return a != null ? FindMember(a.Name) : null;
-            }
-        }
         public IMemberInfo FindMember(string name) {
             if (string.IsNullOrEmpty(name)) return null;
             int dot = name.IndexOf('.');
@@ -135,8 +117,6 @@ namespace DevExpress.ExpressApp.DC {
             custom.Add(m);
             return m;
         }
-        public bool IsAssignableFrom(ITypeInfo typeInfo) => typeInfo != null && Type.IsAssignableFrom(typeInfo.Type);
-        public bool Implements<T>() => typeof(T).IsAssignableFrom(Type);
         public T FindAttribute<T>() where T : Attribute => FindAttributes<T>().FirstOrDefault();
         public IEnumerable<T> FindAttributes<T>() where T : Attribute => Type.GetCustomAttributes(typeof(T), true).OfType<T>();
         public override string ToString() => FullName;
@@ -172,8 +152,6 @@ namespace DevExpress.ExpressApp.DC {
         public bool IsReadOnly => property != null && (property.GetSetMethod() == null) && !IsList;
         public bool IsVisible => FindAttribute<System.ComponentModel.BrowsableAttribute>()?.Browsable ?? true;
         public bool IsKey => FindAttribute<DevExpress.Xpo.KeyAttribute>() != null;
-        public bool IsAggregated => FindAttribute<DevExpress.Xpo.AggregatedAttribute>() != null;
-        public bool IsAssociation => FindAttribute<DevExpress.Xpo.AssociationAttribute>() != null;
         public bool IsPersistent {
             get {
                 if (!Owner.IsPersistent || property == null || IsList) return false;
@@ -212,8 +190,6 @@ namespace DevExpress.ExpressApp.DC {
         public bool IsReadOnly => true;
         public bool IsVisible => last.IsVisible;
         public bool IsKey => false;
-        public bool IsAggregated => false;
-        public bool IsAssociation => false;
         public object GetValue(object obj) { var o = first.GetValue(obj); return o == null ? null : last.GetValue(o); }
         public void SetValue(object obj, object value) { var o = first.GetValue(obj); if (o != null) last.SetValue(o, value); }
         public T FindAttribute<T>() where T : Attribute => last.FindAttribute<T>();

@@ -10,7 +10,6 @@ using DevExpress.ExpressApp.Layout;
 using DevExpress.ExpressApp.Model;
 
 namespace DevExpress.ExpressApp {
-    public enum ViewType { Any, ListView, DetailView, DashboardView }
     public enum Nesting { Any, Root, Nested }
     public enum MasterDetailMode { ListViewOnly, ListViewAndDetailView }
     public enum CollectionSourceMode { Normal, Proxy }
@@ -19,14 +18,13 @@ namespace DevExpress.ExpressApp {
         object control;
         protected View(bool isRoot) { IsRoot = isRoot; }
         public string Id { get; set; }
-        public string Caption { get; set; }
         public bool IsRoot { get; }
         IModelView model;
         public IModelView Model => model;
         protected void SetModel(IModelView value) { model = value; Id = value?.Id ?? Id; }
         public IObjectSpace ObjectSpace { get; protected set; }
         public XafApplication Application { get; protected set; }
-        public bool IsDisposed { get; private set; }
+        bool disposed;
         public virtual object CurrentObject { get; set; }
         public virtual IList SelectedObjects => CurrentObject == null ? new object[0] : new[] { CurrentObject };
         public object Control => control;
@@ -35,9 +33,6 @@ namespace DevExpress.ExpressApp {
         public event EventHandler ControlsDestroying;
         public event EventHandler CurrentObjectChanged;
         public event EventHandler SelectionChanged;
-        public event EventHandler Closing;
-        public event EventHandler Closed;
-        public event EventHandler Disposing;
         public void CreateControls() {
             if (control != null) return;
             control = CreateControlsCore();
@@ -55,18 +50,15 @@ namespace DevExpress.ExpressApp {
         protected void OnSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
         public virtual void LoadModel(bool refresh) { if (refresh && control != null) { BreakLinksToControls(); CreateControls(); } }
         public virtual void Refresh() => ObjectSpace?.Refresh();
-        public virtual ViewShortcut CreateShortcut() => new ViewShortcut(Id, null);
+        public virtual ViewShortcut CreateShortcut() => new ViewShortcut(Id);
         public bool Close() {
-            Closing?.Invoke(this, EventArgs.Empty);
             BreakLinksToControls();
-            Closed?.Invoke(this, EventArgs.Empty);
             Dispose();
             return true;
         }
         public void Dispose() {
-            if (IsDisposed) return;
-            IsDisposed = true;
-            Disposing?.Invoke(this, EventArgs.Empty);
+            if (disposed) return;
+            disposed = true;
             if (IsRoot) ObjectSpace?.Dispose();
         }
         public override string ToString() => Id;
@@ -76,7 +68,6 @@ namespace DevExpress.ExpressApp {
         protected ObjectView(bool isRoot) : base(isRoot) { }
         public ITypeInfo ObjectTypeInfo { get; protected set; }
         public new IModelObjectView Model => (IModelObjectView)base.Model;
-        public bool AllowEdit { get; set; } = true;
     }
 
     public class ListView : ObjectView {
@@ -140,7 +131,6 @@ namespace DevExpress.ExpressApp {
             get => TryGetValue(key, out var v) ? v : null;
             set { base[key] = value; Changed?.Invoke(this, EventArgs.Empty); }
         }
-        public new bool Remove(string key) { bool r = base.Remove(key); if (r) Changed?.Invoke(this, EventArgs.Empty); return r; }
         public CriteriaOperator GetTotal() => Values.Where(c => !ReferenceEquals(c, null)).Aggregate((CriteriaOperator)null, (a, c) => ReferenceEquals(a, null) ? c : CriteriaOperator.And(a, c));
     }
 
@@ -158,7 +148,6 @@ namespace DevExpress.ExpressApp {
         public Type ObjectType => ObjectTypeInfo?.Type;
         public CriteriaDictionary Criteria { get; } = new CriteriaDictionary();
         public IList List => list ?? (list = CreateList());
-        public object Collection => List;
         public event EventHandler CollectionChanged;
         protected abstract IList CreateList();
         public virtual void Add(object obj) { if (!List.Contains(obj)) List.Add(obj); }
@@ -172,10 +161,7 @@ namespace DevExpress.ExpressApp {
 
     public class CollectionSource : CollectionSourceBase {
         readonly ITypeInfo typeInfo;
-        public CollectionSource(IObjectSpace objectSpace, Type objectType) : this(objectSpace, objectType, false, CollectionSourceMode.Normal) { }
-        public CollectionSource(IObjectSpace objectSpace, Type objectType, bool isServerMode, CollectionSourceMode mode) : base(objectSpace, mode) {
-            typeInfo = XafTypesInfo.Instance.FindTypeInfo(objectType); IsServerMode = isServerMode;
-        }
+        public CollectionSource(IObjectSpace objectSpace, Type objectType) : base(objectSpace) { typeInfo = XafTypesInfo.Instance.FindTypeInfo(objectType); }
         public override ITypeInfo ObjectTypeInfo => typeInfo;
         protected override IList CreateList() => ObjectSpace.GetObjects(ObjectType, Criteria.GetTotal());
     }
@@ -184,7 +170,6 @@ namespace DevExpress.ExpressApp {
         public PropertyCollectionSource(IObjectSpace objectSpace, Type masterObjectType, object masterObject, IMemberInfo memberInfo, bool isServerMode, CollectionSourceMode mode) : base(objectSpace, mode) {
             MasterObjectType = masterObjectType; MasterObject = masterObject; MemberInfo = memberInfo; IsServerMode = isServerMode;
         }
-        public PropertyCollectionSource(IObjectSpace objectSpace, Type masterObjectType, object masterObject, IMemberInfo memberInfo, CollectionSourceMode mode) : this(objectSpace, masterObjectType, masterObject, memberInfo, false, mode) { }
         public Type MasterObjectType { get; }
         public object MasterObject { get; private set; }
         public IMemberInfo MemberInfo { get; }

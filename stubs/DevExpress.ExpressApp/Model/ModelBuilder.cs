@@ -24,20 +24,17 @@ namespace DevExpress.ExpressApp.Model.Core {
                 c.ExtendModelInterfaces(ctx.Extenders);
                 (c as IDisposable)?.Dispose();
             }
-            var updaters = ctx.GeneratorUpdaters;
-            foreach (var m in modules) m.AddGeneratorUpdaters(updaters);
+            foreach (var m in modules) m.AddGeneratorUpdaters(ctx.GeneratorUpdaters);
             var registrator = new Registrator(ctx);
             foreach (var m in modules) m.AddModelNodeUpdaters(registrator);
 
             var app = ctx.Create(typeof(IModelApplication), null, "Application", false);
-            app.Values["Title"] = application.ApplicationName;
-            Generate(app, application, updaters);
+            Generate(app, application);
             foreach (var asm in modules.Select(m => m.GetType().Assembly).Distinct())
                 foreach (var res in asm.GetManifestResourceNames().Where(r => r.EndsWith(".xafml", StringComparison.OrdinalIgnoreCase)))
                     using (var reader = new StreamReader(asm.GetManifestResourceStream(res))) ApplyXml(app, XElement.Parse(reader.ReadToEnd()));
             ctx.RunNodeUpdaters(app);
             LoadStore(app, application.GetModelDifferenceStore());
-            LoadStore(app, ctx.UserStore = application.GetUserModelDifferenceStore());
             new NodeState(app, true);
             return (IModelApplication)app;
         }
@@ -49,7 +46,7 @@ namespace DevExpress.ExpressApp.Model.Core {
         }
         public static void SaveUserDifferences(XafApplication application) {
             var app = (ModelNode)application.Model;
-            if (app?.Ctx.UserStore != null && !app.Ctx.UserStore.ReadOnly) app.Ctx.UserStore.SaveDifference(app);
+            app.Ctx.UserStore?.SaveDifference(app);
         }
 
         static void LoadStore(ModelNode app, ModelStoreBase store) {
@@ -75,11 +72,7 @@ namespace DevExpress.ExpressApp.Model.Core {
             }
         }
 
-        static void Update(ModelNodesGeneratorUpdaters updaters, Type generator, ModelNode node) {
-            foreach (var u in updaters.Where(u => u.GeneratorType == generator)) u.UpdateNode(node);
-        }
-
-        static void Generate(ModelNode app, XafApplication application, ModelNodesGeneratorUpdaters updaters) {
+        static void Generate(ModelNode app, XafApplication application) {
             var bo = app.Child("BOModel");
             var types = new List<Type>();
             foreach (var t in application.ExportedTypes)
@@ -90,8 +83,6 @@ namespace DevExpress.ExpressApp.Model.Core {
                 var c = bo.Add(typeof(IModelClass), type.FullName);
                 c.Values["TypeInfo"] = ti;
                 c.Values["Caption"] = ti.FindAttribute<XafDisplayNameAttribute>()?.DisplayName ?? ti.FindAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName ?? Split(ti.Name);
-                var image = ti.FindAttribute<ImageNameAttribute>();
-                if (image != null) c.Values["ImageName"] = image.ImageName;
                 var options = ti.FindAttribute<DefaultListViewOptionsAttribute>();
                 if (options != null) {
                     c.Values["DefaultListViewMasterDetailMode"] = options.MasterDetailMode;
@@ -105,22 +96,14 @@ namespace DevExpress.ExpressApp.Model.Core {
                     m.Values["MemberInfo"] = mi;
                     m.Values["Caption"] = mi.FindAttribute<XafDisplayNameAttribute>()?.DisplayName ?? (mi.DisplayName != mi.Name ? mi.DisplayName : Split(mi.Name));
                     m.Values["Size"] = mi.FindAttribute<SizeAttribute>()?.Size ?? (mi.MemberType == typeof(string) ? 100 : 0);
-                    var source = mi.FindAttribute<DataSourcePropertyAttribute>();
-                    if (source != null) m.Values["DataSourceProperty"] = source.DataSourceProperty;
-                    var criteria = mi.FindAttribute<DataSourceCriteriaAttribute>();
-                    if (criteria != null) m.Values["DataSourceCriteria"] = criteria.DataSourceCriteria;
-                    var post = mi.FindAttribute<ImmediatePostDataAttribute>();
-                    if (post != null) m.Values["ImmediatePostData"] = post.Value;
                     Defaults(m, mi.FindAttributes<ModelDefaultAttribute>());
                 }
             }
-            Update(updaters, typeof(ModelBOModelClassNodesGenerator), bo);
 
             var views = app.Child("Views");
             var boModel = (IModelBOModel)bo;
             foreach (IModelClass c in boModel) {
-                AddListView(views, c.ShortName + "_ListView", c, false);
-                AddListView(views, c.ShortName + "_LookupListView", c, true);
+                AddListView(views, c.ShortName + "_ListView", c);
                 if (views.Child(c.ShortName + "_DetailView") == null) {
                     var dv = views.Add(typeof(IModelDetailView), c.ShortName + "_DetailView");
                     dv.Values["ModelClass"] = c;
@@ -128,10 +111,9 @@ namespace DevExpress.ExpressApp.Model.Core {
                 }
                 foreach (var m in c.AllMembers.Where(m => m.MemberInfo.IsList)) {
                     var element = boModel.GetClass(m.MemberInfo.ListElementType);
-                    if (element != null) AddListView(views, c.ShortName + "_" + m.Name + "_ListView", element, false);
+                    if (element != null) AddListView(views, c.ShortName + "_" + m.Name + "_ListView", element);
                 }
             }
-            Update(updaters, typeof(ModelViewsNodesGenerator), views);
 
             var navigation = app.Child("NavigationItems").Child("Items");
             foreach (IModelClass c in boModel) {
@@ -142,17 +124,16 @@ namespace DevExpress.ExpressApp.Model.Core {
                 var item = g.Child("Items").Add(typeof(IModelNavigationItem), c.DefaultListView.Id);
                 item.Values["View"] = c.DefaultListView;
             }
-            Update(updaters, typeof(ModelNavigationItemNodesGenerator), navigation);
         }
 
-        static void AddListView(ModelNode views, string id, IModelClass c, bool lookup) {
+        static void AddListView(ModelNode views, string id, IModelClass c) {
             if (views.Child(id) != null) return;
             var lv = views.Add(typeof(IModelListView), id);
             lv.Values["ModelClass"] = c;
-            GenerateColumns(lv, lookup);
+            GenerateColumns(lv);
         }
 
-        static void GenerateColumns(ModelNode lv, bool lookup) {
+        static void GenerateColumns(ModelNode lv) {
             var c = ((IModelListView)lv).ModelClass;
             var columns = lv.Child("Columns");
             if (c == null || columns.Nodes.Count > 0) return;
@@ -160,14 +141,11 @@ namespace DevExpress.ExpressApp.Model.Core {
             foreach (var m in NaturalMembers(c)) {
                 var mi = m.MemberInfo;
                 if (mi.IsList || !mi.IsPublic || !mi.IsVisible) continue;
-                bool show = lookup
-                    ? mi.FindAttribute<VisibleInLookupListViewAttribute>()?.Value ?? c.TypeInfo.DefaultMember?.Name == mi.Name
-                    : mi.FindAttribute<VisibleInListViewAttribute>()?.Value ?? !mi.IsKey;
-                if (lookup && !show) continue;
+                bool show = mi.FindAttribute<VisibleInListViewAttribute>()?.Value ?? !mi.IsKey;
                 var col = columns.Add(typeof(IModelColumn), m.Name);
                 col.Values["PropertyName"] = m.Name; col.Values["ModelMember"] = m; col.Values["Index"] = show ? i++ : -1;
             }
-            Update(lv.Ctx.GeneratorUpdaters, typeof(ModelListViewColumnsNodesGenerator), columns);
+            foreach (var u in lv.Ctx.GeneratorUpdaters.Where(u => u.GeneratorType == typeof(ModelListViewColumnsNodesGenerator))) u.UpdateNode(columns);
         }
 
         // Inherited members first, each class in declaration order.
@@ -186,7 +164,6 @@ namespace DevExpress.ExpressApp.Model.Core {
                 var item = items.Add(typeof(IModelPropertyEditor), m.Name);
                 item.Values["PropertyName"] = m.Name; item.Values["ModelMember"] = m; item.Values["Index"] = i++;
             }
-            Update(dv.Ctx.GeneratorUpdaters, typeof(ModelDetailViewItemsNodesGenerator), items);
         }
 
         static readonly Dictionary<string, Type> ElementTypes = new Dictionary<string, Type> {
@@ -194,7 +171,7 @@ namespace DevExpress.ExpressApp.Model.Core {
         };
 
         static readonly Dictionary<string, string> Aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
-            ["ViewId"] = "View", ["ClassName"] = "ModelClass", ["DetailViewId"] = "DetailView", ["EditorTypeName"] = "EditorType"
+            ["ViewId"] = "View", ["ClassName"] = "ModelClass"
         };
 
         internal static void ApplyXml(ModelNode node, XElement e, bool created = false) {
@@ -202,7 +179,7 @@ namespace DevExpress.ExpressApp.Model.Core {
                 var name = a.Name.LocalName;
                 if (name != "Id" && name != "Removed") node.Write(Aliases.TryGetValue(name, out var real) ? real : name, a.Value);
             }
-            if (created && node is IModelListView) GenerateColumns(node, false);
+            if (created && node is IModelListView) GenerateColumns(node);
             if (created && node is IModelDetailView) GenerateItems(node);
             foreach (var ce in e.Elements()) {
                 var name = ce.Name.LocalName;
@@ -221,7 +198,7 @@ namespace DevExpress.ExpressApp.Model.Core {
         }
 
         static string ElementName(ModelNode n) =>
-            n.IsProp ? n.NodeId : ElementTypes.FirstOrDefault(p => p.Value == n.NodeType).Key ?? Regex.Replace(n.NodeType.Name, "^I(Model)?", "");
+            n.IsProp ? n.NodeId : Regex.Replace(n.NodeType.Name, "^I(Model)?", "");
 
         internal static XElement Diff(ModelNode n, NodeState s) {
             var e = new XElement(n.Owner == null ? "Application" : ElementName(n));
@@ -242,11 +219,7 @@ namespace DevExpress.ExpressApp.Model.Core {
 }
 
 namespace DevExpress.ExpressApp.Model.NodeGenerators {
-    public class ModelBOModelClassNodesGenerator : Core.ModelNodesGeneratorBase { }
-    public class ModelViewsNodesGenerator : Core.ModelNodesGeneratorBase { }
     public class ModelListViewColumnsNodesGenerator : Core.ModelNodesGeneratorBase { }
-    public class ModelDetailViewItemsNodesGenerator : Core.ModelNodesGeneratorBase { }
-    public class ModelNavigationItemNodesGenerator : Core.ModelNodesGeneratorBase { }
 }
 
 namespace DevExpress.ExpressApp {
@@ -254,10 +227,8 @@ namespace DevExpress.ExpressApp {
 
     public abstract class ModelStoreBase {
         internal NodeState Baseline;
-        public abstract string Name { get; }
-        public virtual bool ReadOnly => false;
         public abstract void Load(ModelNode model);
-        public virtual void SaveDifference(ModelNode model) { }
+        public abstract void SaveDifference(ModelNode model);
         protected static void LoadXml(ModelNode model, string xml) {
             if (!string.IsNullOrWhiteSpace(xml)) ModelBuilder.ApplyXml(model, XElement.Parse(xml));
         }
@@ -272,7 +243,6 @@ namespace DevExpress.ExpressApp {
         public ModelDifferenceDbStore(XafApplication application, Type modelDifferenceType, bool isSharedModelStore, string contextId) {
             this.application = application; this.modelDifferenceType = modelDifferenceType; isShared = isSharedModelStore; this.contextId = contextId;
         }
-        public override string Name => isShared ? "Shared" : "User";
         string UserId => isShared ? null : SecuritySystem.CurrentUserId?.ToString();
         IModelDifference Find(IObjectSpace os) =>
             os.GetObjects(modelDifferenceType).OfType<IModelDifference>().FirstOrDefault(d => d.UserId == UserId && d.ContextId == contextId);

@@ -24,7 +24,6 @@ namespace DevExpress.ExpressApp.Model.Core {
         public static IModelMember FindOwnMember(IModelClass c, string name) => name == null ? null : c.OwnMembers[name];
         public static IModelListView Get_DefaultListView(IModelClass c) => c.Application.Views[c.ShortName + "_ListView"] as IModelListView;
         public static IModelDetailView Get_DefaultDetailView(IModelClass c) => c.Application.Views[c.ShortName + "_DetailView"] as IModelDetailView;
-        public static IModelListView Get_DefaultLookupListView(IModelClass c) => c.Application.Views[c.ShortName + "_LookupListView"] as IModelListView;
 
         public static string Get_Name(IModelMember m) => m.Id;
         public static Type Get_Type(IModelMember m) => m.MemberInfo?.MemberType;
@@ -45,10 +44,6 @@ namespace DevExpress.ExpressApp.Model.Core {
         public static string Get_DisplayFormat(IModelMemberViewItem i) => i.ModelMember?.DisplayFormat;
         public static string Get_EditMask(IModelMemberViewItem i) => i.ModelMember?.EditMask;
         public static Type Get_PropertyEditorType(IModelMemberViewItem i) => i.ModelMember?.PropertyEditorType;
-        public static string Get_LookupProperty(IModelMemberViewItem i) => i.ModelMember?.LookupProperty;
-        public static string Get_DataSourceProperty(IModelMemberViewItem i) => i.ModelMember?.DataSourceProperty;
-        public static string Get_DataSourceCriteria(IModelMemberViewItem i) => i.ModelMember?.DataSourceCriteria;
-        public static bool Get_ImmediatePostData(IModelMemberViewItem i) => i.ModelMember?.ImmediatePostData ?? false;
         public static IModelView Get_View(IModelMemberViewItem i) {
             var m = i.ModelMember;
             if (m?.MemberInfo == null) return null;

@@ -14,10 +14,9 @@ using DevExpress.ExpressApp.DC;
 namespace DevExpress.ExpressApp.Model {
     public sealed class ModelInterfaceExtenders {
         internal readonly Dictionary<Type, List<Type>> Map = new Dictionary<Type, List<Type>>();
-        public void Add<TTarget, TExtender>() => Add(typeof(TTarget), typeof(TExtender));
-        public void Add(Type targetType, Type extenderType) {
-            if (!Map.TryGetValue(targetType, out var list)) Map[targetType] = list = new List<Type>();
-            if (!list.Contains(extenderType)) list.Add(extenderType);
+        public void Add<TTarget, TExtender>() {
+            if (!Map.TryGetValue(typeof(TTarget), out var list)) Map[typeof(TTarget)] = list = new List<Type>();
+            if (!list.Contains(typeof(TExtender))) list.Add(typeof(TExtender));
         }
     }
 
@@ -60,15 +59,11 @@ namespace DevExpress.ExpressApp.Model.Core {
         internal ModelNode Root { get { var n = this; while (n.Owner != null) n = n.Owner; return n; } }
         public string Id { get => NodeId; set => NodeId = value; }
         public int? Index { get => (int?)Read("Index", typeof(int?)); set => Write("Index", value); }
-        public int NodeCount => Nodes.Count;
-        public IModelNode GetNode(int index) => (IModelNode)Nodes[index];
-        public IModelNode GetNode(string id) => (IModelNode)Nodes.FirstOrDefault(n => n.NodeId == id);
         public bool HasValue(string name) => Values.ContainsKey(name);
         public T GetValue<T>(string name) => (T)Read(name, typeof(T));
         public void SetValue<T>(string name, T value) => Write(name, value);
         public void ClearValue(string name) => Values.Remove(name);
         public T AddNode<T>(string id) where T : IModelNode => (T)(object)Add(typeof(T), id);
-        public T AddNode<T>() where T : IModelNode => AddNode<T>(null);
         public IModelNode AddClonedNode(IModelNode sourceNode, string id) {
             var src = (ModelNode)sourceNode;
             var c = Add(src.NodeType, id);
@@ -86,7 +81,6 @@ namespace DevExpress.ExpressApp.Model.Core {
         internal IEnumerable<ModelNode> All => new[] { this }.Concat(Nodes.SelectMany(n => n.All));
 
         internal ModelNode Add(Type type, string id) {
-            id = id ?? "@" + Guid.NewGuid();
             if (Nodes.Any(n => n.NodeId == id)) throw new InvalidOperationException($"The '{NodeId}' node already contains a node with the '{id}' identifier.");
             var node = Ctx.Create(type, this, id, false);
             Nodes.Add(node);

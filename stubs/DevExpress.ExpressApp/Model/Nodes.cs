@@ -12,15 +12,11 @@ namespace DevExpress.ExpressApp.Model {
         IModelApplication Application { get; }
         string Id { get; set; }
         int? Index { get; set; }
-        int NodeCount { get; }
-        IModelNode GetNode(int index);
-        IModelNode GetNode(string id);
         bool HasValue(string name);
         T GetValue<T>(string name);
         void SetValue<T>(string name, T value);
         void ClearValue(string name);
         T AddNode<T>(string id) where T : IModelNode;
-        T AddNode<T>() where T : IModelNode;
         IModelNode AddClonedNode(IModelNode sourceNode, string id);
         void Remove();
     }
@@ -34,7 +30,6 @@ namespace DevExpress.ExpressApp.Model {
     }
 
     public interface IModelApplication : IModelNode {
-        string Title { get; set; }
         IModelBOModel BOModel { get; }
         IModelViews Views { get; }
         IModelRootNavigationItems NavigationItems { get; }
@@ -47,7 +42,6 @@ namespace DevExpress.ExpressApp.Model {
         string Name { get; }
         string ShortName { get; }
         string Caption { get; set; }
-        string ImageName { get; set; }
         ITypeInfo TypeInfo { get; }
         IModelClass BaseClass { get; }
         IModelBOModelClassMembers OwnMembers { get; }
@@ -56,7 +50,6 @@ namespace DevExpress.ExpressApp.Model {
         IModelMember FindOwnMember(string name);
         IModelListView DefaultListView { get; set; }
         IModelDetailView DefaultDetailView { get; set; }
-        IModelListView DefaultLookupListView { get; set; }
         bool DefaultListViewAllowEdit { get; set; }
         MasterDetailMode DefaultListViewMasterDetailMode { get; set; }
         NewItemRowPosition DefaultListViewNewItemRowPosition { get; set; }
@@ -74,22 +67,13 @@ namespace DevExpress.ExpressApp.Model {
         string DisplayFormat { get; set; }
         string EditMask { get; set; }
         Type PropertyEditorType { get; set; }
-        string LookupProperty { get; set; }
-        string DataSourceProperty { get; set; }
-        string DataSourceCriteria { get; set; }
-        bool ImmediatePostData { get; set; }
     }
 
     public interface IModelViews : IModelNode, IModelList<IModelView> { }
     public interface IModelView : IModelNode {
         string Caption { get; set; }
-        string ImageName { get; set; }
         [DefaultValue(true)]
         bool AllowEdit { get; set; }
-        [DefaultValue(true)]
-        bool AllowNew { get; set; }
-        [DefaultValue(true)]
-        bool AllowDelete { get; set; }
     }
     public interface IModelObjectView : IModelView {
         IModelClass ModelClass { get; set; }
@@ -100,7 +84,6 @@ namespace DevExpress.ExpressApp.Model {
         NewItemRowPosition NewItemRowPosition { get; set; }
         IModelDetailView DetailView { get; set; }
         Type EditorType { get; set; }
-        string Criteria { get; set; }
         bool IsFooterVisible { get; set; }
     }
     public interface IModelDetailView : IModelObjectView {
@@ -117,10 +100,6 @@ namespace DevExpress.ExpressApp.Model {
         string DisplayFormat { get; set; }
         string EditMask { get; set; }
         Type PropertyEditorType { get; set; }
-        string LookupProperty { get; set; }
-        string DataSourceProperty { get; set; }
-        string DataSourceCriteria { get; set; }
-        bool ImmediatePostData { get; set; }
         IModelView View { get; set; }
     }
     public interface IModelPropertyEditor : IModelMemberViewItem { }
@@ -130,8 +109,6 @@ namespace DevExpress.ExpressApp.Model {
         [DefaultValue(-1)]
         int SortIndex { get; set; }
         ColumnSortOrder SortOrder { get; set; }
-        [DefaultValue(-1)]
-        int GroupIndex { get; set; }
     }
 
     public interface IModelRootNavigationItems : IModelNode {
@@ -141,9 +118,7 @@ namespace DevExpress.ExpressApp.Model {
     public interface IModelNavigationItems : IModelNode, IModelList<IModelNavigationItem> { }
     public interface IModelNavigationItem : IModelNode {
         string Caption { get; set; }
-        string ImageName { get; set; }
         IModelView View { get; set; }
-        string ObjectKey { get; set; }
         [DefaultValue(true)]
         bool Visible { get; set; }
         IModelNavigationItems Items { get; }
@@ -153,7 +128,7 @@ namespace DevExpress.ExpressApp.Model {
 namespace DevExpress.ExpressApp.ViewVariantsModule {
     using DevExpress.ExpressApp.Model;
     public interface IModelViewVariants : IModelNode { IModelVariants Variants { get; } }
-    public interface IModelVariants : IModelNode, IModelList<IModelVariant> { IModelVariant Current { get; set; } }
+    public interface IModelVariants : IModelNode, IModelList<IModelVariant> { }
     public interface IModelVariant : IModelNode {
         string Caption { get; set; }
         IModelView View { get; set; }

@@ -1,14 +1,10 @@
 // Stand-in for DevExpress XAF (DevExpress.Persistent.Base): not served by any registry here.
 using System;
 using System.ComponentModel;
-using System.IO;
 
 namespace DevExpress.Persistent.Base {
-    public enum PredefinedCategory {
-        Unspecified, ObjectsCreation, Save, Edit, RecordEdit, RecordsNavigation, View, Reports, Search,
-        FullTextSearch, Filters, OpenObject, Export, Print, Tools, Options, Diagnostic, Appearance, PopupActions, Menu
-    }
-    public enum ImageSizeMode { Normal, StretchImage, AutoSize, CenterImage, Zoom }
+    public enum PredefinedCategory { Edit, RecordEdit, View }
+    public enum ImageSizeMode { Normal, Zoom }
     public enum MethodActionSelectionDependencyType { RequireSingleObject, RequireMultipleObjects }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface, Inherited = true)]
@@ -80,7 +76,6 @@ namespace DevExpress.Persistent.Base {
     public class ImageEditorAttribute : Attribute {
         public ImageSizeMode ImageSizeMode { get; set; } = ImageSizeMode.Normal;
         public int DetailViewImageEditorFixedWidth { get; set; }
-        public int DetailViewImageEditorFixedHeight { get; set; }
     }
     [AttributeUsage(AttributeTargets.Method, Inherited = true)]
     public class ActionAttribute : Attribute {
@@ -93,13 +88,6 @@ namespace DevExpress.Persistent.Base {
     }
 
     public interface IEmptyCheckable { bool IsEmpty { get; } }
-    public interface IFileData {
-        string FileName { get; set; }
-        int Size { get; }
-        void LoadFromStream(string fileName, Stream stream);
-        void SaveToStream(Stream stream);
-        void Clear();
-    }
 
     public interface IModelDifferenceAspect {
         string Name { get; set; }
@@ -109,7 +97,6 @@ namespace DevExpress.Persistent.Base {
     public interface IModelDifference {
         string UserId { get; set; }
         string ContextId { get; set; }
-        int Version { get; set; }
         System.Collections.Generic.IList<IModelDifferenceAspect> Aspects { get; }
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using DevExpress.Persistent.Base;
-using DevExpress.Persistent.Base.General;
 using DevExpress.Xpo;
 
 namespace DevExpress.Persistent.BaseImpl {
@@ -28,11 +27,10 @@ namespace DevExpress.Persistent.BaseImpl {
     }
 
     public class ModelDifference : BaseObject, IModelDifference {
-        string userId, contextId; int version;
+        string userId, contextId;
         public ModelDifference(Session session) : base(session) { }
         [Size(100)] public string UserId { get { return userId; } set { SetPropertyValue(nameof(UserId), ref userId, value); } }
         [Size(100)] public string ContextId { get { return contextId; } set { SetPropertyValue(nameof(ContextId), ref contextId, value); } }
-        public int Version { get { return version; } set { SetPropertyValue(nameof(Version), ref version, value); } }
         [Association("ModelDifference-Aspects"), Aggregated]
         public XPCollection<ModelDifferenceAspect> Aspects => GetCollection<ModelDifferenceAspect>(nameof(Aspects));
         IList<IModelDifferenceAspect> IModelDifference.Aspects => Aspects.Cast<IModelDifferenceAspect>().ToList();
@@ -52,17 +50,7 @@ namespace DevExpress.Persistent.BaseImpl {
     public class AuditedObjectWeakReference : BaseObject { public AuditedObjectWeakReference(Session session) : base(session) { } }
     public class Analysis : BaseObject { public Analysis(Session session) : base(session) { } }
 
-    public class HCategory : BaseObject, ITreeNode {
-        string name; HCategory parent;
-        public HCategory(Session session) : base(session) { }
-        public string Name { get { return name; } set { SetPropertyValue(nameof(Name), ref name, value); } }
-        [Association("HCategory-Children")]
-        public HCategory Parent { get { return parent; } set { SetPropertyValue(nameof(Parent), ref parent, value); } }
-        [Association("HCategory-Children")]
-        public XPCollection<HCategory> Children => GetCollection<HCategory>(nameof(Children));
-        ITreeNode ITreeNode.Parent => Parent;
-        IBindingList ITreeNode.Children => Children;
-    }
+    public class HCategory : BaseObject { public HCategory(Session session) : base(session) { } }
 }
 
 namespace DevExpress.Persistent.BaseImpl.PermissionPolicy {

@@ -7,10 +7,9 @@ namespace DevExpress.Persistent.Validation {
 
     public abstract class RuleBaseAttribute : Attribute {
         protected RuleBaseAttribute(string id, DefaultContexts targetContexts, string messageTemplate) {
-            Id = id; TargetContextIDs = targetContexts.ToString(); CustomMessageTemplate = messageTemplate;
+            TargetContexts = targetContexts; CustomMessageTemplate = messageTemplate;
         }
-        public string Id { get; }
-        public string TargetContextIDs { get; set; }
+        public DefaultContexts TargetContexts { get; }
         public string CustomMessageTemplate { get; set; }
         public ValidationResultType ResultType { get; set; }
         public bool SkipNullOrEmptyValues { get; set; } = true;
@@ -21,25 +20,21 @@ namespace DevExpress.Persistent.Validation {
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true, Inherited = true)]
     public class RuleRequiredFieldAttribute : RuleBaseAttribute {
         public RuleRequiredFieldAttribute(string id, DefaultContexts targetContexts) : base(id, targetContexts, null) { }
-        public RuleRequiredFieldAttribute(string id, DefaultContexts targetContexts, string messageTemplate) : base(id, targetContexts, messageTemplate) { }
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true, Inherited = true)]
     public class RuleUniqueValueAttribute : RuleBaseAttribute {
         public RuleUniqueValueAttribute(string id, DefaultContexts targetContexts) : base(id, targetContexts, null) { }
-        public RuleUniqueValueAttribute(string id, DefaultContexts targetContexts, string messageTemplate) : base(id, targetContexts, messageTemplate) { }
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true, Inherited = true)]
     public class RuleFromBoolPropertyAttribute : RuleBaseAttribute {
-        public RuleFromBoolPropertyAttribute(string id, DefaultContexts targetContexts) : base(id, targetContexts, null) { }
         public RuleFromBoolPropertyAttribute(string id, DefaultContexts targetContexts, string messageTemplate) : base(id, targetContexts, messageTemplate) { }
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true, Inherited = true)]
     public class RuleRegularExpressionAttribute : RuleBaseAttribute {
         public RuleRegularExpressionAttribute(string id, DefaultContexts targetContexts, string pattern) : base(id, targetContexts, null) { Pattern = pattern; }
-        public RuleRegularExpressionAttribute(string id, DefaultContexts targetContexts, string pattern, string messageTemplate) : base(id, targetContexts, messageTemplate) { Pattern = pattern; }
         public string Pattern { get; }
     }
 
@@ -54,9 +49,6 @@ namespace DevExpress.Persistent.Validation {
     public class RuleIsReferencedAttribute : RuleBaseAttribute {
         public RuleIsReferencedAttribute(string id, DefaultContexts targetContexts, Type looksFor, string referencePropertyName) : base(id, targetContexts, null) {
             LooksFor = looksFor; ReferencePropertyName = referencePropertyName;
-        }
-        public RuleIsReferencedAttribute(string id, DefaultContexts targetContexts, Type looksFor, string referencePropertyName, string messageTemplate) : this(id, targetContexts, looksFor, referencePropertyName) {
-            CustomMessageTemplate = messageTemplate;
         }
         public Type LooksFor { get; }
         public string ReferencePropertyName { get; }

@@ -10,23 +10,13 @@ using DevExpress.Persistent.Base;
 
 namespace DevExpress.Persistent.Validation {
     public enum ValidationState { Valid, Invalid, Skipped }
-    public enum ValidationOutcome { Skipped, Valid, Information, Warning, Error }
-
-    public class ContextIdentifier {
-        public ContextIdentifier(string id) { Id = id; }
-        public string Id { get; }
-        public static implicit operator ContextIdentifier(string id) => new ContextIdentifier(id);
-        public static implicit operator ContextIdentifier(DefaultContexts context) => new ContextIdentifier(context.ToString());
-        public override string ToString() => Id;
-    }
 
     public class RuleSetValidationResultItem {
-        public RuleSetValidationResultItem(RuleBaseAttribute rule, object target, ValidationState state, string errorMessage) {
-            Rule = rule; Target = target; State = state; ErrorMessage = errorMessage;
+        public RuleSetValidationResultItem(RuleBaseAttribute rule, ValidationState state, string errorMessage) {
+            Rule = rule; State = state; ErrorMessage = errorMessage;
         }
         public RuleBaseAttribute Rule { get; }
         public ValidationResultType ResultType => Rule.ResultType;
-        public object Target { get; }
         public ValidationState State { get; }
         public string ErrorMessage { get; }
     }
@@ -35,17 +25,11 @@ namespace DevExpress.Persistent.Validation {
         public List<RuleSetValidationResultItem> Results { get; } = new List<RuleSetValidationResultItem>();
         IEnumerable<RuleSetValidationResultItem> Invalid => Results.Where(r => r.State == ValidationState.Invalid);
         public ValidationState State => Invalid.Any(r => r.ResultType == ValidationResultType.Error) ? ValidationState.Invalid : ValidationState.Valid;
-        public ValidationOutcome ValidationOutcome =>
-            !Results.Any() ? ValidationOutcome.Skipped
-            : Invalid.Any(r => r.ResultType == ValidationResultType.Error) ? ValidationOutcome.Error
-            : Invalid.Any(r => r.ResultType == ValidationResultType.Warning) ? ValidationOutcome.Warning
-            : Invalid.Any() ? ValidationOutcome.Information : ValidationOutcome.Valid;
         public string GetFormattedErrorMessage() => string.Join(Environment.NewLine, Invalid.Select(r => r.ErrorMessage));
     }
 
     public class ValidationException : Exception {
-        public ValidationException(RuleSetValidationResult result) : base(result.GetFormattedErrorMessage()) { Result = result; }
-        public RuleSetValidationResult Result { get; }
+        public ValidationException(RuleSetValidationResult result) : base(result.GetFormattedErrorMessage()) { }
     }
 
     public static class Validator {
@@ -54,18 +38,13 @@ namespace DevExpress.Persistent.Validation {
 
     // Rules come from the Rule*Attribute declarations of the target's class and properties.
     public class RuleSet {
-        public RuleSetValidationResult ValidateAllTargets(IObjectSpace objectSpace, IEnumerable targets, ContextIdentifier context) {
+        public bool ValidateAll(IObjectSpace objectSpace, IEnumerable targets, DefaultContexts context) {
             var result = new RuleSetValidationResult();
             foreach (object target in targets)
                 if (target != null)
                     foreach (var (rule, declaring, property) in RulesOf(target.GetType()))
-                        if (rule.TargetContextIDs.Split(';', ',').Any(c => c.Trim() == context.Id))
+                        if (rule.TargetContexts == context)
                             result.Results.Add(Check(objectSpace, target, rule, declaring, property));
-            return result;
-        }
-
-        public bool ValidateAll(IObjectSpace objectSpace, IEnumerable targets, ContextIdentifier context) {
-            var result = ValidateAllTargets(objectSpace, targets, context);
             if (result.State == ValidationState.Invalid) throw new ValidationException(result);
             return true;
         }
@@ -127,7 +106,7 @@ namespace DevExpress.Persistent.Validation {
             }
             if (valid.HasValue && rule.InvertResult) valid = !valid;
             var state = valid == null ? ValidationState.Skipped : valid.Value ? ValidationState.Valid : ValidationState.Invalid;
-            return new RuleSetValidationResultItem(rule, target, state, rule.CustomMessageTemplate ?? message);
+            return new RuleSetValidationResultItem(rule, state, rule.CustomMessageTemplate ?? message);
         }
     }
 }

@@ -10,18 +10,12 @@ namespace DevExpress.ExpressApp
     public interface IObjectSpace : IDisposable
     {
         bool IsModified { get; }
-        bool IsDisposed { get; }
         IList ModifiedObjects { get; }
         event EventHandler<ObjectManipulatingEventArgs> ObjectSaving;
-        event EventHandler<ObjectManipulatingEventArgs> ObjectSaved;
         event EventHandler<ObjectChangedEventArgs> ObjectChanged;
-        event EventHandler<ObjectsManipulatingEventArgs> ObjectDeleting;
-        event EventHandler<ObjectsManipulatingEventArgs> ObjectDeleted;
         event EventHandler ModifiedChanged;
-        event EventHandler<CancelEventArgs> Committing;
         event EventHandler Committed;
         event EventHandler<CancelEventArgs> RollingBack;
-        event EventHandler<CancelEventArgs> Refreshing;
         event EventHandler Reloaded;
         event EventHandler Disposed;
         T CreateObject<T>();
@@ -31,31 +25,22 @@ namespace DevExpress.ExpressApp
         T GetObjectByKey<T>(object key);
         object GetObjectByKey(Type objectType, object key);
         object GetKeyValue(object obj);
-        string GetKeyPropertyName(Type objectType);
         IList<T> GetObjects<T>(CriteriaOperator criteria = null);
         IList GetObjects(Type objectType, CriteriaOperator criteria = null);
-        int GetObjectsCount(Type objectType, CriteriaOperator criteria);
         T FindObject<T>(CriteriaOperator criteria);
         object FindObject(Type objectType, CriteriaOperator criteria);
         bool IsNewObject(object obj);
         bool IsDeletedObject(object obj);
-        bool IsObjectToSave(object obj);
         void Delete(object obj);
-        void SetModified(object obj);
         void CommitChanges();
         void Rollback();
         void Refresh();
-        object ReloadObject(object obj);
     }
 
-    public interface INestedObjectSpace : IObjectSpace
-    {
-        IObjectSpace ParentObjectSpace { get; }
-    }
+    public interface INestedObjectSpace : IObjectSpace { }
 
     public interface IObjectSpaceProvider
     {
-        string ConnectionString { get; set; }
         IObjectSpace CreateObjectSpace();
         IObjectSpace CreateUpdatingObjectSpace(bool allowUpdateSchema);
     }
@@ -64,11 +49,6 @@ namespace DevExpress.ExpressApp
     {
         public ObjectManipulatingEventArgs(object obj) { Object = obj; }
         public object Object { get; }
-    }
-    public class ObjectsManipulatingEventArgs : EventArgs
-    {
-        public ObjectsManipulatingEventArgs(IList objects) { Objects = objects; }
-        public IList Objects { get; }
     }
     public class ObjectChangedEventArgs : EventArgs
     {

@@ -13,7 +13,7 @@ namespace DevExpress.ExpressApp.Xpo
 {
     public class XPObjectSpace : IObjectSpace
     {
-        bool isModified;
+        bool isModified, disposed;
         public XPObjectSpace(UnitOfWork unitOfWork)
         {
             Session = unitOfWork;
@@ -27,18 +27,12 @@ namespace DevExpress.ExpressApp.Xpo
         public Session Session { get; }
         UnitOfWork Uow => (UnitOfWork)Session;
         public bool IsModified => isModified;
-        public bool IsDisposed { get; private set; }
         public IList ModifiedObjects => Session.GetObjectsToSave().Cast<object>().Concat(Session.GetObjectsToDelete().Cast<object>()).ToList();
         public event EventHandler<ObjectManipulatingEventArgs> ObjectSaving;
-        public event EventHandler<ObjectManipulatingEventArgs> ObjectSaved;
         public event EventHandler<ObjectChangedEventArgs> ObjectChanged;
-        public event EventHandler<ObjectsManipulatingEventArgs> ObjectDeleting;
-        public event EventHandler<ObjectsManipulatingEventArgs> ObjectDeleted;
         public event EventHandler ModifiedChanged;
-        public event EventHandler<CancelEventArgs> Committing;
         public event EventHandler Committed;
         public event EventHandler<CancelEventArgs> RollingBack;
-        public event EventHandler<CancelEventArgs> Refreshing;
         public event EventHandler Reloaded;
         public event EventHandler Disposed;
 
@@ -48,7 +42,6 @@ namespace DevExpress.ExpressApp.Xpo
             isModified = value;
             ModifiedChanged?.Invoke(this, EventArgs.Empty);
         }
-        public void SetModified(object obj) => SetIsModified(true);
 
         public T CreateObject<T>() => (T)CreateObject(typeof(T));
         public object CreateObject(Type type)
@@ -68,33 +61,22 @@ namespace DevExpress.ExpressApp.Xpo
         public T GetObjectByKey<T>(object key) => (T)GetObjectByKey(typeof(T), key);
         public object GetObjectByKey(Type objectType, object key) => Session.GetObjectByKey(objectType, key);
         public object GetKeyValue(object obj) => Session.GetKeyValue(obj);
-        public string GetKeyPropertyName(Type objectType) => Session.GetClassInfo(objectType).KeyProperty?.Name;
         public IList<T> GetObjects<T>(CriteriaOperator criteria = null) => Session.GetObjects(typeof(T), criteria).Cast<T>().ToList();
         public IList GetObjects(Type objectType, CriteriaOperator criteria = null) => Session.GetObjects(objectType, criteria).ToList();
-        public int GetObjectsCount(Type objectType, CriteriaOperator criteria) => Session.GetObjects(objectType, criteria).Count();
         public T FindObject<T>(CriteriaOperator criteria) => (T)FindObject(typeof(T), criteria);
         public object FindObject(Type objectType, CriteriaOperator criteria) => Session.FindObject(objectType, criteria);
         public bool IsNewObject(object obj) => Session.IsNewObject(obj);
         public bool IsDeletedObject(object obj) => obj is PersistentBase p && p.IsDeleted;
-        public bool IsObjectToSave(object obj) => Session.IsObjectToSave(obj) || Session.IsObjectToDelete(obj);
 
         public void Delete(object obj)
         {
-            var list = obj is IEnumerable e && !(obj is PersistentBase) ? e.Cast<object>().ToList() : new List<object> { obj };
-            ObjectDeleting?.Invoke(this, new ObjectsManipulatingEventArgs(list));
-            foreach (var o in list) Session.Delete(o);
+            Session.Delete(obj);
             SetIsModified(true);
-            ObjectDeleted?.Invoke(this, new ObjectsManipulatingEventArgs(list));
         }
 
         public void CommitChanges()
         {
-            var cancel = new CancelEventArgs();
-            Committing?.Invoke(this, cancel);
-            if (cancel.Cancel) return;
-            var saved = Session.GetObjectsToSave().Cast<object>().ToList();
             Uow.CommitChanges();
-            foreach (var o in saved) ObjectSaved?.Invoke(this, new ObjectManipulatingEventArgs(o));
             SetIsModified(false);
             Committed?.Invoke(this, EventArgs.Empty);
         }
@@ -108,19 +90,15 @@ namespace DevExpress.ExpressApp.Xpo
         }
         public void Refresh()
         {
-            var cancel = new CancelEventArgs();
-            Refreshing?.Invoke(this, cancel);
-            if (cancel.Cancel) return;
             Session.Refresh();
             SetIsModified(false);
             Reloaded?.Invoke(this, EventArgs.Empty);
         }
-        public object ReloadObject(object obj) { Session.Reload(obj); return obj; }
 
         public void Dispose()
         {
-            if (IsDisposed) return;
-            IsDisposed = true;
+            if (disposed) return;
+            disposed = true;
             Session.Dispose();
             Disposed?.Invoke(this, EventArgs.Empty);
         }
@@ -130,24 +108,19 @@ namespace DevExpress.ExpressApp.Xpo
     {
         public XPObjectSpaceProvider(string connectionString, IDbConnection connection)
         {
-            ConnectionString = connectionString;
-            Connection = connection;
             // A connection string names a store that every provider with the same string shares.
             if (string.IsNullOrEmpty(connectionString)) DataStore = new InMemoryDataStore();
             else lock (stores) if (!stores.TryGetValue(connectionString, out var store)) stores[connectionString] = DataStore = new InMemoryDataStore(); else DataStore = store;
         }
         static readonly Dictionary<string, InMemoryDataStore> stores = new Dictionary<string, InMemoryDataStore>();
-        public string ConnectionString { get; set; }
-        public IDbConnection Connection { get; }
-        public InMemoryDataStore DataStore { get; }
+        readonly InMemoryDataStore DataStore;
         public IObjectSpace CreateObjectSpace() => new XPObjectSpace(new UnitOfWork(DataStore));
         public IObjectSpace CreateUpdatingObjectSpace(bool allowUpdateSchema) => CreateObjectSpace();
     }
 
     public static class CalculatedPersistentAliasHelper
     {
-        // Alias members are evaluated by the XPO stand-in's member info from their expressions or getters,
-        // so no types info member needs to be replaced here.
+        // Alias members are read through their getters here, so no types info member needs replacing.
         public static void CustomizeTypesInfo(DevExpress.ExpressApp.DC.ITypesInfo typesInfo) { }
     }
 }
