@@ -344,6 +344,27 @@ namespace Brinerix.Tests {
         }
 
         [Fact]
+        public void J7_ItemLookupOffersOnlyItemsOfTheChosenItemType() {
+            var application = TestApplication.Create();
+            var os = application.CreateObjectSpace();
+            var anna = os.CreateObject<Employee>();
+            anna.UserName = "anna";
+            anna.Company = os.CreateObject<Company>();
+            os.CommitChanges();
+            TestApplication.LogonAs(application, "anna");
+            os = application.CreateObjectSpace();
+            ItemType pipes = os.CreateObject<ItemType>(), valves = os.CreateObject<ItemType>();
+            Item pipe = os.CreateObject<Item>(), valve = os.CreateObject<Item>();
+            pipe.Type = pipes;
+            valve.Type = valves;
+            var test = os.CreateObject<ItemTest>();
+            test.ItemType = pipes;
+            var detail = Show(application, application.CreateDetailView(os, test));
+            var lookup = Assert.IsType<LookUpEdit>(((PropertyEditor)detail.FindItem("Item")).Control);
+            Assert.Equal(new[] { pipe }, ((IEnumerable)lookup.Properties.DataSource).Cast<Item>());
+        }
+
+        [Fact]
         public void J21_HierarchyNumberEditTakesDigitsInDetailAndDottedTextInTheGrid() {
             var application = TestApplication.Create();
             var os = application.CreateObjectSpace();

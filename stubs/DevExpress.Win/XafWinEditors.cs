@@ -4,6 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
+using DevExpress.Data.Filtering;
 using DevExpress.Data;
 using DevExpress.ExpressApp.DC;
 using DevExpress.ExpressApp.Editors;
@@ -106,8 +108,16 @@ namespace DevExpress.ExpressApp.Win.Editors {
         protected override RepositoryItem CreateRepositoryItem() {
             var type = MemberInfo?.MemberType;
             var os = LookupObjectSpace ?? View?.ObjectSpace;
-            var values = type == null ? null : type.IsEnum ? Enum.GetValues(type) : os?.GetObjects(type);
+            var values = type == null ? null : type.IsEnum ? Enum.GetValues(type) : os?.GetObjects(type, DataSourceCriteria());
             return new RepositoryItemLookUpEdit { DataSource = values };
+        }
+        // The member's DataSourceCriteria, with each '@This.X' replaced by the edited object's X.
+        CriteriaOperator DataSourceCriteria() {
+            var text = MemberInfo.FindAttribute<DevExpress.Persistent.Base.DataSourceCriteriaAttribute>()?.DataSourceCriteria;
+            if (text == null) return null;
+            var parameters = new List<object>();
+            text = Regex.Replace(text, @"'@This\.([\w.]+)'", m => { parameters.Add(CurrentObject == null ? null : CriteriaOperator.Parse(m.Groups[1].Value).Evaluate(CurrentObject)); return "?"; });
+            return CriteriaOperator.Parse(text, parameters.ToArray());
         }
     }
 
