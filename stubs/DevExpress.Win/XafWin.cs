@@ -15,7 +15,6 @@ namespace DevExpress.ExpressApp.Win {
         public override void Start() {
             Setup();
             var window = CreateWindow(TemplateContext.ApplicationWindow, null, true);
-            MainWindow = window;
             MainForm = new Form { Text = ApplicationName, Width = 1024, Height = 768 };
             window.ViewChanged += (s, e) => ShowView(window.View);
             var start = Model.NavigationItems.StartupNavigationItem;
