@@ -124,20 +124,4 @@ namespace DevExpress.Xpo
         [Key(true)]
         public int Oid { get => oid; set => SetPropertyValue(nameof(Oid), ref oid, value); }
     }
-
-    public class ObjectManipulationEventArgs : EventArgs
-    {
-        public ObjectManipulationEventArgs(object obj) { Object = obj; }
-        public object Object { get; }
-    }
-
-    public class ObjectChangeEventArgs : EventArgs
-    {
-        public ObjectChangeEventArgs(object obj, string propertyName, object oldValue, object newValue)
-        { Object = obj; PropertyName = propertyName; OldValue = oldValue; NewValue = newValue; }
-        public object Object { get; }
-        public string PropertyName { get; }
-        public object OldValue { get; }
-        public object NewValue { get; }
-    }
 }

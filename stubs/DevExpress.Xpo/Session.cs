@@ -30,7 +30,7 @@ namespace DevExpress.Xpo
         public InMemoryDataStore DataStore { get; }
         public bool IsObjectsLoading => loadingDepth > 0;
         bool disposed;
-        public event EventHandler<ObjectChangeEventArgs> ObjectChanged;
+        public event EventHandler<DevExpress.ExpressApp.ObjectChangedEventArgs> ObjectChanged;
         public event EventHandler Disposed;
 
         public XPClassInfo GetClassInfo(Type classType) => XPDictionary.Default.GetClassInfo(classType);
@@ -44,7 +44,7 @@ namespace DevExpress.Xpo
         {
             Map.Version++;
             if (obj.ClassInfo.IsPersistent && !obj.IsDeleted && !NewObjects.Contains(obj) && !ModifiedObjects.Contains(obj)) ModifiedObjects.Add(obj);
-            ObjectChanged?.Invoke(this, new ObjectChangeEventArgs(obj, propertyName, oldValue, newValue));
+            ObjectChanged?.Invoke(this, new DevExpress.ExpressApp.ObjectChangedEventArgs(obj, propertyName, oldValue, newValue));
         }
         public bool IsNewObject(object theObject) => theObject is PersistentBase p && NewObjects.Contains(p);
         public ICollection GetObjectsToSave() => NewObjects.Concat(ModifiedObjects).Where(o => !o.IsDeleted).ToList();
@@ -204,11 +204,11 @@ namespace DevExpress.Xpo
         }
 
         // Writing: keys are numbered by the store on the first save, rows carry the class and GCRecord.
-        public event EventHandler<ObjectManipulationEventArgs> ObjectSaving;
+        public event EventHandler<DevExpress.ExpressApp.ObjectManipulatingEventArgs> ObjectSaving;
         internal void PrepareSave(PersistentBase o, bool deleted)
         {
             o.IsSaving = true;
-            ObjectSaving?.Invoke(this, new ObjectManipulationEventArgs(o));
+            ObjectSaving?.Invoke(this, new DevExpress.ExpressApp.ObjectManipulatingEventArgs(o));
             if (!deleted) o.FireSaving();
         }
         internal void Commit(IList<PersistentBase> toSave, IList<PersistentBase> toDelete)

@@ -20,9 +20,9 @@ namespace DevExpress.ExpressApp.Xpo
             unitOfWork.ObjectChanged += (s, e) =>
             {
                 if (((PersistentBase)e.Object).ClassInfo.IsPersistent) SetIsModified(true);
-                ObjectChanged?.Invoke(this, new ObjectChangedEventArgs(e.Object, e.PropertyName, e.OldValue, e.NewValue));
+                ObjectChanged?.Invoke(this, e);
             };
-            unitOfWork.ObjectSaving += (s, e) => ObjectSaving?.Invoke(this, new ObjectManipulatingEventArgs(e.Object));
+            unitOfWork.ObjectSaving += (s, e) => ObjectSaving?.Invoke(this, e);
         }
         public Session Session { get; }
         UnitOfWork Uow => (UnitOfWork)Session;
