@@ -86,8 +86,8 @@ namespace Brinerix.Tests {
         static Point Cell(GridView grid, int rowHandle, GridColumn column) =>
             new Point(grid.VisibleColumns.TakeWhile(c => c != column).Sum(c => c.Width) + 2, GridView.HeaderHeight + grid.GetVisibleIndex(rowHandle) * GridView.RowHeight + 2);
 
-        [Fact]
-        public void J1_StartShowsTheItemTestListInAWindowTitledBrinerix() {
+        // Logs on as anna, an employee of a company of her own.
+        static BrinerixWindowsFormsApplication LogonAsEmployee() {
             var application = TestApplication.Create();
             var os = application.CreateObjectSpace();
             var anna = os.CreateObject<Employee>();
@@ -95,7 +95,13 @@ namespace Brinerix.Tests {
             anna.Company = os.CreateObject<Company>();
             os.CommitChanges();
             TestApplication.LogonAs(application, "anna");
-            os = application.CreateObjectSpace();
+            return application;
+        }
+
+        [Fact]
+        public void J1_StartShowsTheItemTestListInAWindowTitledBrinerix() {
+            var application = LogonAsEmployee();
+            var os = application.CreateObjectSpace();
             os.CreateObject<ItemTest>().Description = "first test";
             os.CommitChanges();
             Form form = null;
@@ -345,14 +351,8 @@ namespace Brinerix.Tests {
 
         [Fact]
         public void J7_ItemLookupOffersOnlyItemsOfTheChosenItemType() {
-            var application = TestApplication.Create();
+            var application = LogonAsEmployee();
             var os = application.CreateObjectSpace();
-            var anna = os.CreateObject<Employee>();
-            anna.UserName = "anna";
-            anna.Company = os.CreateObject<Company>();
-            os.CommitChanges();
-            TestApplication.LogonAs(application, "anna");
-            os = application.CreateObjectSpace();
             ItemType pipes = os.CreateObject<ItemType>(), valves = os.CreateObject<ItemType>();
             Item pipe = os.CreateObject<Item>(), valve = os.CreateObject<Item>();
             pipe.Type = pipes;

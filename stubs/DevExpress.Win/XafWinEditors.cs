@@ -65,7 +65,6 @@ namespace DevExpress.ExpressApp.Win.Editors {
             reading = true;
             try { Control.EditValue = PropertyValue; } finally { reading = false; }
         }
-        protected override object GetControlValueCore() => Control != null ? EditValueConverter.To(Control.EditValue, MemberInfo?.MemberType) : PropertyValue;
     }
 
     [PropertyEditor(typeof(string), EditorAliases.StringPropertyEditor, true)]
@@ -248,7 +247,6 @@ namespace DevExpress.ExpressApp.Win.Editors {
             if (rows.Count == 0 && GridView.GetFocusedRow() != null) rows.Add(GridView.GetFocusedRow());
             return rows;
         }
-        public override void Refresh() => GridView?.RefreshData();
         public override void BreakLinksToControls() { Grid?.Dispose(); Grid = null; GridView = null; columns.Clear(); base.BreakLinksToControls(); }
     }
 }

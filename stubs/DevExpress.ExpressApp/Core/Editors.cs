@@ -77,7 +77,6 @@ namespace DevExpress.ExpressApp.Editors {
         }
         public void ReadValue() => ReadValueCore();
         protected virtual void ReadValueCore() { }
-        protected virtual object GetControlValueCore() => PropertyValue;
         protected virtual void OnControlValueChanged() { }
         protected override void OnControlCreated() { base.OnControlCreated(); ReadValue(); }
     }
@@ -152,7 +151,6 @@ namespace DevExpress.ExpressApp.Editors {
         protected virtual void OnControlsCreated() { }
         protected void OnSelectionChanged() => SelectionChanged?.Invoke(this, EventArgs.Empty);
         protected void OnFocusedObjectChanged() => FocusedObjectChanged?.Invoke(this, EventArgs.Empty);
-        public virtual void Refresh() { }
         public virtual void BreakLinksToControls() { control = null; }
         public virtual void Dispose() { BreakLinksToControls(); }
     }
