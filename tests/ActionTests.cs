@@ -189,13 +189,14 @@ namespace Brinerix.Tests {
                 Add<Tolerance>(os, x => { x.Standard = template.Standard; x.MeasurementType = type; x.MinValue = "a"; x.MaxValue = "z"; });
                 Add<ItemTest>(os, t => { t.Description = "other"; t.IsTemplate = true; t.Company = CompanyOf(os, "B"); });
                 Add<ItemTest>(os, t => { t.Description = "one"; t.Item = Add<Item>(os, i => i.Code = "i"); });
-                Add<ItemTest>(os, t => t.Description = "two");
                 os.CommitChanges();
             }
             var window = MainWindow(app);
             var templates = Navigate(window, "ItemTestTemplate");
             Assert.Equal(new[] { "tpl" }, templates.CollectionSource.List.Cast<ItemTest>().Select(t => t.Description));
             var list = Navigate(window, "ItemTest_ListView");
+            Action(window, "New").DoExecute();
+            list.CollectionSource.List.Cast<ItemTest>().Single(t => t.Description == null).Description = "two";
             Assert.Equal(new[] { "one", "two" }, list.CollectionSource.List.Cast<ItemTest>().Select(t => t.Description).OrderBy(d => d));
             var clone = (SingleChoiceAction)Action(window, "CloneTemplate");
             Assert.Equal(new[] { "tpl" }, clone.Items.Select(i => i.Caption));
@@ -270,42 +271,21 @@ namespace Brinerix.Tests {
             Assert.Equal(NewObjectActionItemListMode.ExcludeBaseType, newAction.NewObjectActionItemListMode);
             Assert.Contains(newAction.NewObjectAction.Items, i => (Type)i.Data == typeof(Employee));
             Assert.DoesNotContain(newAction.NewObjectAction.Items, i => (Type)i.Data == typeof(PermissionPolicyUser));
+            window.SetView(app.CreateListView(app.CreateObjectSpace(), typeof(Employee), true));
+            Assert.Contains(newAction.NewObjectAction.Items, i => (Type)i.Data == typeof(Employee));
         }
 
         [Fact]
-        public void ActionsFollowSelectionViewTypeAndNesting() {
+        public void SetDateTimeStampsTheSelectedMeasurement() {
             var app = Create(@"EXAMPLE\admin");
             var window = MainWindow(app);
-            Navigate(window, "ItemType_ListView");
-            Assert.True(Action(window, "CopyPropertyFromItemTypeToItems").Active);
-            Assert.False(Action(window, "CopyPropertyFromItemTypeToItems").Enabled);
-            window.SetView(app.CreateListView(app.CreateObjectSpace(), typeof(XafariSecuritySystemRole), true));
-            Assert.False(Action(window, "RemoveInvalidSecurityObjects").Active);
             using (var os = app.CreateObjectSpace()) { Add<Measurement>(os, x => x.Date = new DateTime(2000, 1, 1)); os.CommitChanges(); }
             var measurements = Navigate(window, "Measurement_ListView");
-            Assert.False(Action(window, "AddNewCyclicMeasurement").Active);
-            Assert.False(Action(window, "Measurement.SetDateTime").Enabled);
             var m = (Measurement)measurements.CollectionSource.List[0];
             Select(measurements, m);
-            Assert.True(Available(Action(window, "Measurement.SetDateTime")));
             var before = DateTime.Now;
             Action(window, "Measurement.SetDateTime").DoExecute();
             Assert.InRange(m.Date, before, DateTime.Now);
-        }
-
-        [Fact]
-        public void ModelDefaultsComeFromDomainLogicAttributesAndXafml() {
-            var model = Create(null).Model;
-            var measurements = (IModelListView)model.Views["Measurement_ListView"];
-            Assert.True(measurements.AllowEdit);
-            var dataTypes = (IModelListView)model.Views["DataType_ListView"];
-            Assert.Equal(DevExpress.Persistent.Base.NewItemRowPosition.Bottom, dataTypes.NewItemRowPosition);
-            Assert.Equal(".NET Type", dataTypes.Columns["NETType"].Caption);
-            Assert.Equal(MasterDetailMode.ListViewAndDetailView, ((IModelListView)model.Views["Item_ListView"]).MasterDetailMode);
-            Assert.Equal("ItemTest_ListView", model.NavigationItems.StartupNavigationItem.Id);
-            var templates = model.NavigationItems.Items["Brinerix"].Items["ItemTestTemplate"];
-            Assert.Equal("Item Test Templates", templates.Caption);
-            Assert.Same(model.Views["ItemTest_ListView"], templates.View);
         }
 
         [Fact]

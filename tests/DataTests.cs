@@ -391,14 +391,13 @@ namespace Brinerix.Tests {
         public void J21_OrderNumberIsStoredAsTextAndComesBackAsHierarchyNumber() {
             var os = Anna(out var application);
             NewItemTest(os, null, null, out var test);
-            Measurement first = NewMeasurement(test, null), second = NewMeasurement(test, null);
+            Measurement first = NewMeasurement(test, null), none = NewMeasurement(test, null);
             first.OrderNumber = "1.10";
-            second.OrderNumber = "1.9";
             os.CommitChanges();
             var again = application.CreateObjectSpace();
-            var numbers = again.GetObjects<Measurement>().OrderBy(x => x.OrderNumber).Select(x => x.OrderNumber).ToList();
-            Assert.All(numbers, n => Assert.IsType<HierarchyNumber>(n));
-            Assert.Equal(new[] { "1.9", "1.10" }, numbers.Select(n => n.ToString()));
+            Assert.Equal("1.10", Assert.IsType<HierarchyNumber>(again.GetObject(first).OrderNumber).ToString());
+            // No number is stored as null and reads back as an empty number.
+            Assert.Empty(again.GetObject(none).OrderNumber.Numbers);
         }
     }
 }

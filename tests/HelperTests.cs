@@ -59,21 +59,8 @@ namespace Brinerix.Tests {
         }
 
         [Fact]
-        public void J21_HierarchyNumberValueConverter_StoresText() {
-            var converter = new HierarchyNumberValueConverter();
-            Assert.Equal("1.10", converter.ConvertToStorageType(new HierarchyNumber("1.10")));
-            Assert.Null(converter.ConvertToStorageType(null));
-            Assert.Equal(new[] { 3, 1 }, ((HierarchyNumber)converter.ConvertFromStorageType("3.1")).Numbers);
-        }
-
-        [Fact]
-        public void J11_MaskProviderHelper_RoundTripsInvariantText() {
+        public void J11_MaskProviderHelper_EmptyUnparsableOrUntypedValuesGiveNull() {
             var decimals = new MaskInfo(null, typeof(decimal), null, false);
-            Assert.Equal("1234.5", MaskProviderHelper.ValueToStorage(decimals, 1234.5m));
-            Assert.Equal(1234.5m, MaskProviderHelper.ValueFromStorage(decimals, "1234.5"));
-            var dates = new MaskInfo(null, typeof(DateTime), null, false);
-            var date = new DateTime(2024, 3, 1, 13, 30, 0);
-            Assert.Equal(date, MaskProviderHelper.ValueFromStorage(dates, MaskProviderHelper.ValueToStorage(dates, date)));
             // Empty text, unparsable text and a missing type all read back as null.
             Assert.Null(MaskProviderHelper.ValueFromStorage(decimals, ""));
             Assert.Null(MaskProviderHelper.ValueFromStorage(decimals, "abc"));

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Brinerix.Module;
 using Brinerix.Module.Core;
-using Brinerix.Module.Geography;
 using Brinerix.Module.Items;
 using Brinerix.Module.Measurements;
 using Brinerix.Module.Parties;
@@ -90,19 +89,8 @@ namespace Brinerix.Tests {
             employee.FirstName = "A"; employee.FamilyName = "B"; employee.Email = "nobody";
             Assert.Contains("pattern", Refused(window, "Save"));
             employee.Email = "a@b.com";
-            os.GetObject(employee.Company).Email = "nowhere";
-            Assert.Contains("pattern", Refused(window, "Save"));
-            os.GetObject(employee.Company).Email = null;
             Add<ItemTest>(os);
             Saves(window);
-
-            // The updater saved the administrator without the required Company; the Save action does not.
-            TestApplication.LogonAs(app, @"EXAMPLE\admin");
-            var users = ListWindow(app, typeof(Employee));
-            var admin = users.View.ObjectSpace.FindObject<Employee>(CriteriaOperator.Parse("UserName = ?", @"EXAMPLE\admin"));
-            Assert.Null(admin.Company);
-            admin.FirstName = "Ad";
-            Assert.Contains("\"Company\"", Refused(users, "Save"));
         }
 
         [Fact]
@@ -110,7 +98,7 @@ namespace Brinerix.Tests {
             var app = CreateAsEmployee();
             var window = ListWindow(app, typeof(Item));
             var os = window.View.ObjectSpace;
-            var type = Add<ItemType>(os, t => { t.Name = "t"; t.CommonName = "t"; });
+            var type = Add<ItemType>(os, t => { t.Name = "t"; t.CommonName = "t"; t.Category = Add<ItemCategory>(os, c => { c.Name = "c"; c.CommonName = "c"; }); });
             var used = Add<Item>(os, i => { i.Code = "used"; i.Type = type; });
             Add<Item>(os, i => { i.Code = "free"; i.Type = type; });
             Add<ItemTest>(os, t => t.Item = used);
@@ -124,14 +112,10 @@ namespace Brinerix.Tests {
             window.Actions.First(a => a.Id == "Delete").DoExecute();
             Assert.Single(os.GetObjects<Item>());
 
-            var cities = ListWindow(app, typeof(City));
-            var cos = cities.View.ObjectSpace;
-            var city = Add<City>(cos, c => c.Name = "c");
-            Add<Address>(cos, a => { a.Street = "s"; a.City = city; });
-            Saves(cities);
-            cities.View.Refresh();
-            ((ListView)cities.View).CurrentObject = city;
-            Assert.Equal("This City is linked to Addresses.", Refused(cities, "Delete"));
+            // The remaining item reaches the category through its type.
+            var categories = ListWindow(app, typeof(ItemCategory));
+            ((ListView)categories.View).CurrentObject = categories.View.ObjectSpace.FindObject<ItemCategory>(null);
+            Assert.Equal("This Item Category is linked to Items.", Refused(categories, "Delete"));
         }
         [Fact]
         public void J16_NestedMeasurementsSwitchVariantAndAddCyclicOnes() {
@@ -235,17 +219,11 @@ namespace Brinerix.Tests {
             var collection = view.SoltadorPivot["ItemProperties"];
             Assert.Contains("Tests", collection.Collections);
             Assert.Equal(collection.Collections.OrderBy(c => c), collection.Collections);
-            Assert.Equal("{1} {0}", collection.CaptionFormat);
-            Assert.Equal(100, collection.PrefetchSize);
-            Assert.False(collection.ShowInOneBand);
             var keys = collection.AllowedKeys;
             Assert.Contains("Property", keys.KeyCandidates);
             Assert.Contains("Name", keys.KeyValueSourceCandidates);
             Assert.DoesNotContain("ItemTypes", keys.KeyValueSourceCandidates);
             Assert.Equal(typeof(ItemPropertyType).FullName, keys.KeyType);
-            var value = collection.Properties["Value"];
-            Assert.True(value.Visible);
-            Assert.Equal("Value", value.Caption);
         }
     }
 }

@@ -99,6 +99,16 @@ namespace Brinerix.Tests {
         static GridColumn Column(GridView grid, string caption) => grid.Columns.Single(c => c.Caption == caption);
         static List<string> Captions(GridView grid) => grid.VisibleColumns.Select(c => c.Caption).ToList();
 
+        // Focuses the cell, opens its editor with F2 as a user does, enters the value and closes it.
+        static void EnterInCell(GridView grid, int row, GridColumn column, object value) {
+            grid.FocusedRowHandle = row;
+            grid.FocusedColumn = column;
+            grid.PressKey(System.Windows.Forms.Keys.F2);
+            Assert.NotNull(grid.ActiveEditor);
+            grid.ActiveEditor.EditValue = value;
+            grid.CloseEditor();
+        }
+
         static ISoltadorPivotCollectionNode Pivot(XafApplication application, string viewId, string collection) {
             var pivot = ((ISoltadorPivotRootNode)application.Model.Views[viewId]).SoltadorPivot;
             return pivot[collection] ?? pivot.AddNode<ISoltadorPivotCollectionNode>(collection);
@@ -121,13 +131,13 @@ namespace Brinerix.Tests {
                 Assert.Equal(12.5m, grid.GetRowCellValue(row, lengthColumn));
                 Assert.Null(grid.GetRowCellValue(row, Column(grid, "Value Color")));
 
-                grid.SetRowCellValue(row, Column(grid, "Value Color"), "red");
+                EnterInCell(grid, row, Column(grid, "Value Color"), "red");
                 var color = itemTest.ItemProperties.Single(p => p.Property.Name == "Color");
                 Assert.Equal("red", color.Value);
                 Assert.Equal("red", grid.GetRowCellValue(row, Column(grid, "Value Color")));
 
-                grid.SetRowCellValue(row, Column(grid, "Tensile"), true);
-                grid.SetRowCellValue(row, Column(grid, "Hardness"), false);
+                EnterInCell(grid, row, Column(grid, "Tensile"), true);
+                EnterInCell(grid, row, Column(grid, "Hardness"), false);
                 Assert.Equal(new[] { "Tensile" }, itemTest.Tests.Select(t => t.TestType.Name));
                 Assert.Equal(true, grid.GetRowCellValue(row, Column(grid, "Tensile")));
                 Assert.Equal(false, grid.GetRowCellValue(row, Column(grid, "Hardness")));

@@ -156,9 +156,15 @@ namespace Brinerix.Tests {
         public void J12_GridCellsAndDetailEditorsMapEachDataType() {
             var application = TestApplication.Create();
             var os = application.CreateObjectSpace();
+            // An item property type first: the measurement types must not share its key.
+            var finish = os.CreateObject<ItemPropertyType>();
+            finish.Name = "Finish";
+            var matt = os.CreateObject<PropertyTypeLookup>();
+            matt.Value = "matt";
+            finish.Lookups.Add(matt);
             var types = new[] {
-                NewType(os, "When", typeof(DateTime), "d"), NewType(os, "Ok", typeof(bool)), NewType(os, "Code", typeof(string), "[A-Z]+"),
-                NewType(os, "Color", typeof(string), null, null, "red"), NewType(os, "Weight", typeof(decimal)), NewType(os, "Count", typeof(int)),
+                NewType(os, "Color", typeof(string), null, null, "red"), NewType(os, "When", typeof(DateTime), "d"), NewType(os, "Ok", typeof(bool)),
+                NewType(os, "Code", typeof(string), "[A-Z]+"), NewType(os, "Weight", typeof(decimal)), NewType(os, "Count", typeof(int)),
                 NewType(os, "Ratio", typeof(double), "0.00")
             };
             foreach (var t in types) NewMeasurement(os, t);

@@ -42,9 +42,8 @@ namespace DevExpress.XtraEditors.Repository {
         public object DoParseEditValue(object value) {
             var e = new ConvertEditValueEventArgs(value);
             ParseEditValue?.Invoke(this, e);
-            return e.Handled ? e.Value : ParseValueCore(value);
+            return e.Handled ? e.Value : value;
         }
-        protected virtual object ParseValueCore(object value) => value;
         public virtual string GetDisplayText(object value) => value == null ? (NullText ?? "") : DisplayFormat.GetDisplayText(value);
         protected virtual BaseEdit CreateEditorCore() => new BaseEdit();
         public BaseEdit CreateEditor() { var edit = CreateEditorCore(); edit.SetProperties(this); return edit; }
@@ -57,12 +56,9 @@ namespace DevExpress.XtraEditors.Repository {
     }
 
     public class RepositoryItemDateEdit : RepositoryItemTextEdit {
-        protected override object ParseValueCore(object value) =>
-            value is string s ? (string.IsNullOrEmpty(s) ? null : (object)DateTime.Parse(s, CultureInfo.CurrentCulture)) : value;
     }
 
     public class RepositoryItemCheckEdit : RepositoryItem {
-        protected override object ParseValueCore(object value) => value is string s ? (object)(s.Length > 0 && bool.Parse(s)) : value;
     }
 
     public class RepositoryItemLookUpEdit : RepositoryItemTextEdit {

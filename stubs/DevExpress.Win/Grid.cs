@@ -201,18 +201,6 @@ namespace DevExpress.XtraGrid.Views.Base {
             }
             return row;
         }
-        internal Type GetFieldType(string path) {
-            var list = List;
-            Type t = list is ITypedList tl ? null : list != null && list.Count > 0 ? list[0]?.GetType() : null;
-            PropertyDescriptorCollection props = list is ITypedList typed ? typed.GetItemProperties(null) : t != null ? TypeDescriptor.GetProperties(t) : null;
-            foreach (var part in path.Split('.')) {
-                var p = props?.Find(part, false);
-                if (p == null) return null;
-                t = p.PropertyType;
-                props = TypeDescriptor.GetProperties(t);
-            }
-            return t;
-        }
         public object GetRowCellValue(int rowHandle, GridColumn column) {
             int i = GetDataSourceRowIndex(rowHandle);
             return i < 0 || column == null ? null : GetListCellValue(i, column);
@@ -271,23 +259,14 @@ namespace DevExpress.XtraGrid.Views.Base {
         object CalcSummary(GridColumn column, GridColumnSummaryItem item) {
             var valueColumn = Columns.ColumnByFieldName(item.FieldName) ?? column;
             var values = Enumerable.Range(0, rows.Count).Select(h => GetRowCellValue(h, valueColumn)).ToList();
-            switch (item.SummaryType) {
-                case SummaryItemType.Count: return values.Count;
-                case SummaryItemType.Sum: return values.Where(v => v != null).Sum(v => Convert.ToDecimal(v));
-                case SummaryItemType.Average: var n = values.Where(v => v != null).ToList(); return n.Count == 0 ? null : (object)n.Average(v => Convert.ToDecimal(v));
-                case SummaryItemType.Min: return values.Where(v => v != null).Min();
-                case SummaryItemType.Max: return values.Where(v => v != null).Max();
-                case SummaryItemType.Custom:
-                    var e = new CustomSummaryEventArgs(GridControl.InvalidRowHandle, null, item, CustomSummaryProcess.Start);
-                    CustomSummaryCalculate?.Invoke(this, e);
-                    if (!e.TotalValueReady) {
-                        for (int h = 0; h < values.Count; h++) { e.SummaryProcess = CustomSummaryProcess.Calculate; e.RowHandle = h; e.FieldValue = values[h]; CustomSummaryCalculate?.Invoke(this, e); }
-                        e.SummaryProcess = CustomSummaryProcess.Finalize; e.RowHandle = GridControl.InvalidRowHandle; e.FieldValue = null;
-                        CustomSummaryCalculate?.Invoke(this, e);
-                    }
-                    return e.TotalValue;
+            var e = new CustomSummaryEventArgs(GridControl.InvalidRowHandle, null, item, CustomSummaryProcess.Start);
+            CustomSummaryCalculate?.Invoke(this, e);
+            if (!e.TotalValueReady) {
+                for (int h = 0; h < values.Count; h++) { e.SummaryProcess = CustomSummaryProcess.Calculate; e.RowHandle = h; e.FieldValue = values[h]; CustomSummaryCalculate?.Invoke(this, e); }
+                e.SummaryProcess = CustomSummaryProcess.Finalize; e.RowHandle = GridControl.InvalidRowHandle; e.FieldValue = null;
+                CustomSummaryCalculate?.Invoke(this, e);
             }
-            return null;
+            return e.TotalValue;
         }
     }
 }

@@ -77,7 +77,7 @@ namespace DevExpress.XtraGrid.Columns {
                     case UnboundColumnType.Boolean: return typeof(bool);
                     case UnboundColumnType.Object: return typeof(object);
                 }
-                return columnType ?? View?.GetFieldType(FieldName) ?? typeof(object);
+                return columnType ?? typeof(object);
             }
         }
         public int VisibleIndex {

@@ -99,8 +99,6 @@ namespace DevExpress.XtraGrid.Views.Grid {
             var menu = new GridViewColumnMenu(column);
             if (column != null) {
                 menu.Items.Add(new DXMenuItem("Sort Ascending", (s, e) => SortBy(column, ColumnSortOrder.Ascending)));
-                menu.Items.Add(new DXMenuItem("Sort Descending", (s, e) => SortBy(column, ColumnSortOrder.Descending)));
-                menu.Items.Add(new DXMenuItem("Hide This Column", (s, e) => column.Visible = false) { BeginGroup = true });
             }
             var args = new PopupMenuShowingEventArgs(GridMenuType.Column, menu);
             PopupMenuShowing?.Invoke(this, args);
@@ -112,22 +110,13 @@ namespace DevExpress.XtraGrid.Views.Grid {
         }
 
         public bool PressKey(Keys keyData) {
-            if (ActiveEditor != null) {
-                if (ActiveEditor.PressKey(keyData)) return true;
-                if (keyData == Keys.Enter) { CloseEditor(); return true; }
-                if (keyData == Keys.Escape) { HideEditor(); return true; }
-                return false;
-            }
+            if (ActiveEditor != null) return ActiveEditor.PressKey(keyData);
             var e = new KeyEventArgs(keyData);
             KeyDown?.Invoke(this, e);
             if (e.Handled) return true;
-            int vi = GetVisibleIndex(FocusedRowHandle);
-            switch (e.KeyCode) {
-                case Keys.Up: if (vi > 0) FocusedRowHandle = GetVisibleRowHandle(vi - 1); return true;
-                case Keys.Down: if (vi + 1 < RowCount) FocusedRowHandle = GetVisibleRowHandle(vi + 1); return true;
-                case Keys.Enter: case Keys.F2: ShowEditor(); return true;
-            }
-            return false;
+            if (e.KeyCode != Keys.F2) return false;
+            ShowEditor();
+            return true;
         }
     }
 }

@@ -24,11 +24,9 @@ namespace DevExpress.ExpressApp.Win.Editors {
     }
     public class RepositoryItemDecimalEdit : RepositoryItemTextEdit {
         public RepositoryItemDecimalEdit() { Mask.MaskType = MaskType.Numeric; }
-        protected override object ParseValueCore(object value) => value is string s ? (s.Length == 0 ? null : (object)decimal.Parse(s, CultureInfo.CurrentCulture)) : value;
     }
     public class RepositoryItemIntegerEdit : RepositoryItemTextEdit {
         public RepositoryItemIntegerEdit() { Mask.MaskType = MaskType.Numeric; }
-        protected override object ParseValueCore(object value) => value is string s ? (s.Length == 0 ? null : (object)int.Parse(s, CultureInfo.CurrentCulture)) : value;
     }
     public class StringEdit : TextEdit {
         public new RepositoryItemStringEdit Properties => (RepositoryItemStringEdit)base.Properties;

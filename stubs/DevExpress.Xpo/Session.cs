@@ -246,8 +246,9 @@ namespace DevExpress.Xpo
             object nk = null;
             if (km.IsAutoGenerate && (km.MemberType == typeof(int) || km.MemberType == typeof(long)) && Convert.ToInt64(key) <= 0)
             {
-                // Subclasses with their own tables share the sequence of the class that declares the key.
-                var seq = km.Owner.ClassType == typeof(XPObject) ? o.ClassInfo.TableMapType : km.Owner.TableMapType;
+                // A class hierarchy shares one sequence: that of the topmost persistent class below XPObject.
+                var seq = km.Owner.TableMapType;
+                if (km.Owner.ClassType == typeof(XPObject)) { seq = o.ClassInfo; while (seq.BaseClass.ClassType != typeof(XPObject)) seq = seq.BaseClass; }
                 var t = DataStore.GetTable(seq.TableName, seq.ClassType);
                 long max = DataStore.Tables.Where(x => x.ClassType != null && seq.ClassType.IsAssignableFrom(x.ClassType)).SelectMany(x => x.Rows)
                     .Select(r => r.TryGetValue(km.MappingField, out var v) && v != null ? Convert.ToInt64(v) : 0).DefaultIfEmpty(0).Max();

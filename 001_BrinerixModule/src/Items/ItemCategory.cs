@@ -8,9 +8,9 @@ using DevExpress.ExpressApp;
 namespace Brinerix.Module.Items
 {
 	/// <summary>
-	/// Deletion is refused while any Item still points to this category through Category.
+	/// Deletion is refused while any Item still points to this category through its type's Category.
 	/// </summary>
-	[RuleIsReferenced("ItemCategory.Delete_LinkedItems", DefaultContexts.Delete, typeof(Item), "Category",
+	[RuleIsReferenced("ItemCategory.Delete_LinkedItems", DefaultContexts.Delete, typeof(Item), "Type.Category",
 		MessageTemplateMustBeReferenced = "This Item Category is linked to Items.", InvertResult = true)]
 	[RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique ItemCategory", DefaultContexts.Save, "Company, Name", "ItemCategory already exists.")]
 	[DefaultListViewOptions(MasterDetailMode.ListViewOnly, true, NewItemRowPosition.Bottom)]

@@ -11,9 +11,9 @@ using DevExpress.ExpressApp;
 namespace Brinerix.Module.Items
 {
 	/// <summary>
-	/// Deletion is refused while any Measurement points to this type through Type.
+	/// Deletion is refused while any Measurement points to this type through Measured.
 	/// </summary>
-	[RuleIsReferenced("MeasuredType.Delete_LinkedItems", DefaultContexts.Delete, typeof(Measurement), "Type",
+	[RuleIsReferenced("MeasuredType.Delete_LinkedItems", DefaultContexts.Delete, typeof(Measurement), "Measured",
 		MessageTemplateMustBeReferenced = "This Measured is linked to Measurements.", InvertResult = true)]
 	[DefaultListViewOptions(MasterDetailMode.ListViewOnly, true, NewItemRowPosition.Bottom)]
 	[VisibleInReports, VisibleInDashboards]

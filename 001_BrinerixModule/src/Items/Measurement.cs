@@ -376,7 +376,7 @@ namespace Brinerix.Module.Items
 			if (ItemTest != null)
 			{
 				// With no value there is nothing to judge, so the status falls back to the type
-				// default, or New.
+				// default, or Pending.
 				if (Value == null)
 					Status = MeasurementType?.DefaultStatus ?? TestStatus.Pending;
 				else if (MinValue == null && MaxValue == null)

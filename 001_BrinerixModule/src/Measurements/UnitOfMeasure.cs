@@ -21,7 +21,7 @@ namespace Brinerix.Module.Measurements {
     [DefaultProperty("Abbreviation")]
     [RuleCombinationOfPropertiesIsUnique("RuleCombinationOfPropertiesIsUnique UnitOfMeasure", DefaultContexts.Save, "Company, Abbreviation", "Unit of Measure already exists.")]
     [RuleIsReferenced("UnitOfMeasure.Delete_LinkedMeasurementTypes", DefaultContexts.Delete,
-        typeof(MeasurementType), "DefaultUnitOfMeasure",
+        typeof(MeasurementType), "UnitOfMeasure",
         MessageTemplateMustBeReferenced = "This Unit Of Measure is linked to Measurement Types.",
         InvertResult = true)]
     public class UnitOfMeasure : XPObject, IFilteredByCompany {

@@ -10,16 +10,13 @@ using DevExpress.ExpressApp.Utils;
 namespace DevExpress.ExpressApp.Editors {
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class ListEditorAttribute : Attribute {
-        public ListEditorAttribute(Type listElementType) : this(listElementType, true) { }
         public ListEditorAttribute(Type listElementType, bool isDefault) { ListElementType = listElementType; IsDefault = isDefault; }
         public Type ListElementType { get; }
         public bool IsDefault { get; }
     }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class PropertyEditorAttribute : Attribute {
-        public PropertyEditorAttribute(Type propertyType, bool isDefaultEditor) : this(propertyType, null, isDefaultEditor) { }
         public PropertyEditorAttribute(Type propertyType, string alias, bool isDefaultEditor) { PropertyType = propertyType; Alias = alias; IsDefaultEditor = isDefaultEditor; }
-        public PropertyEditorAttribute(Type propertyType, string alias) : this(propertyType, alias, false) { }
         public Type PropertyType { get; }
         public string Alias { get; }
         public bool IsDefaultEditor { get; }

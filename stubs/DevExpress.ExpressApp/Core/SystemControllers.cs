@@ -26,7 +26,7 @@ namespace DevExpress.ExpressApp.SystemModule {
             var baseType = View?.ObjectTypeInfo;
             if (baseType == null) return;
             var types = new[] { baseType }.Concat(baseType.Descendants).Where(t => !t.IsAbstract && !t.IsInterface && t.IsPersistent);
-            if (NewObjectActionItemListMode == NewObjectActionItemListMode.ExcludeBaseType) types = types.Where(t => t.Type != baseType.Type);
+            if (NewObjectActionItemListMode == NewObjectActionItemListMode.ExcludeBaseType && baseType.Descendants.Any()) types = types.Where(t => t.Type != baseType.Type);
             foreach (var t in types.Distinct()) NewObjectAction.Items.Add(new ChoiceActionItem(t.FullName, t.Name, t.Type));
         }
     }

@@ -105,11 +105,6 @@ namespace DevExpress.ExpressApp.DC {
         public IEnumerable<ITypeInfo> Descendants => owner.Known.Where(t => t.Type != Type && Type.IsAssignableFrom(t.Type));
         public IMemberInfo FindMember(string name) {
             if (string.IsNullOrEmpty(name)) return null;
-            int dot = name.IndexOf('.');
-            if (dot > 0) {
-                var first = FindMember(name.Substring(0, dot));
-                return first?.MemberTypeInfo.FindMember(name.Substring(dot + 1)) is IMemberInfo last ? new PathMemberInfo(name, first, last) : null;
-            }
             return Members.FirstOrDefault(m => m.Name == name);
         }
         public IMemberInfo CreateMember(string memberName, Type memberType) {
@@ -171,34 +166,5 @@ namespace DevExpress.ExpressApp.DC {
         public T FindAttribute<T>() where T : Attribute => FindAttributes<T>().FirstOrDefault();
         public IEnumerable<T> FindAttributes<T>() where T : Attribute => property == null ? Enumerable.Empty<T>() : property.GetCustomAttributes(typeof(T), true).OfType<T>();
         public override string ToString() => Name;
-    }
-
-    class PathMemberInfo : IMemberInfo {
-        readonly IMemberInfo first, last;
-        public PathMemberInfo(string name, IMemberInfo first, IMemberInfo last) { Name = name; this.first = first; this.last = last; }
-        public string Name { get; }
-        public string DisplayName => last.DisplayName;
-        public ITypeInfo Owner => first.Owner;
-        public Type MemberType => last.MemberType;
-        public ITypeInfo MemberTypeInfo => last.MemberTypeInfo;
-        public bool IsList => last.IsList;
-        public Type ListElementType => last.ListElementType;
-        public ITypeInfo ListElementTypeInfo => last.ListElementTypeInfo;
-        public bool IsProperty => true;
-        public bool IsPublic => last.IsPublic;
-        public bool IsPersistent => false;
-        public bool IsReadOnly => true;
-        public bool IsVisible => last.IsVisible;
-        public bool IsKey => false;
-        public object GetValue(object obj) { var o = first.GetValue(obj); return o == null ? null : last.GetValue(o); }
-        public void SetValue(object obj, object value) { var o = first.GetValue(obj); if (o != null) last.SetValue(o, value); }
-        public T FindAttribute<T>() where T : Attribute => last.FindAttribute<T>();
-        public IEnumerable<T> FindAttributes<T>() where T : Attribute => last.FindAttributes<T>();
-    }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class XafDisplayNameAttribute : Attribute {
-        public XafDisplayNameAttribute(string displayName) { DisplayName = displayName; }
-        public string DisplayName { get; }
     }
 }

@@ -150,7 +150,7 @@ namespace DevExpress.ExpressApp {
         public IList List => list ?? (list = CreateList());
         public event EventHandler CollectionChanged;
         protected abstract IList CreateList();
-        public virtual void Add(object obj) { if (!List.Contains(obj)) List.Add(obj); }
+        public virtual void Add(object obj) { if (!List.Contains(obj)) List.Add(obj); CollectionChanged?.Invoke(this, EventArgs.Empty); }
         public virtual void Reload() { list = null; CollectionChanged?.Invoke(this, EventArgs.Empty); }
         protected bool Fits(object o) {
             var c = Criteria.GetTotal();

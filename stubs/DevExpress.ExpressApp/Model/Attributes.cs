@@ -33,8 +33,6 @@ namespace DevExpress.Persistent.Base {
         public DefaultListViewOptionsAttribute(MasterDetailMode masterDetailMode, bool allowEdit, NewItemRowPosition newItemRowPosition) {
             MasterDetailMode = masterDetailMode; AllowEdit = allowEdit; NewItemRowPosition = newItemRowPosition;
         }
-        public DefaultListViewOptionsAttribute(MasterDetailMode masterDetailMode) : this(masterDetailMode, false, NewItemRowPosition.None) { }
-        public DefaultListViewOptionsAttribute(bool allowEdit, NewItemRowPosition newItemRowPosition) : this(MasterDetailMode.ListViewOnly, allowEdit, newItemRowPosition) { }
         public MasterDetailMode MasterDetailMode { get; }
         public bool AllowEdit { get; }
         public NewItemRowPosition NewItemRowPosition { get; }

@@ -82,7 +82,7 @@ namespace DevExpress.ExpressApp.Model.Core {
                 var ti = application.TypesInfo.FindTypeInfo(type);
                 var c = bo.Add(typeof(IModelClass), type.FullName);
                 c.Values["TypeInfo"] = ti;
-                c.Values["Caption"] = ti.FindAttribute<XafDisplayNameAttribute>()?.DisplayName ?? ti.FindAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName ?? Split(ti.Name);
+                c.Values["Caption"] = ti.FindAttribute<System.ComponentModel.DisplayNameAttribute>()?.DisplayName ?? Split(ti.Name);
                 var options = ti.FindAttribute<DefaultListViewOptionsAttribute>();
                 if (options != null) {
                     c.Values["DefaultListViewMasterDetailMode"] = options.MasterDetailMode;
@@ -94,7 +94,7 @@ namespace DevExpress.ExpressApp.Model.Core {
                 foreach (var mi in ti.OwnMembers.Where(x => x.IsPublic)) {
                     var m = members.Add(typeof(IModelMember), mi.Name);
                     m.Values["MemberInfo"] = mi;
-                    m.Values["Caption"] = mi.FindAttribute<XafDisplayNameAttribute>()?.DisplayName ?? (mi.DisplayName != mi.Name ? mi.DisplayName : Split(mi.Name));
+                    m.Values["Caption"] = mi.DisplayName != mi.Name ? mi.DisplayName : Split(mi.Name);
                     m.Values["Size"] = mi.FindAttribute<SizeAttribute>()?.Size ?? (mi.MemberType == typeof(string) ? 100 : 0);
                     Defaults(m, mi.FindAttributes<ModelDefaultAttribute>());
                 }

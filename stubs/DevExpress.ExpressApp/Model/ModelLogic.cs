@@ -34,7 +34,6 @@ namespace DevExpress.ExpressApp.Model.Core {
         public static bool Get_AllowEdit(IModelListView v) => v.ModelClass?.DefaultListViewAllowEdit ?? false;
         public static MasterDetailMode Get_MasterDetailMode(IModelListView v) => v.ModelClass?.DefaultListViewMasterDetailMode ?? MasterDetailMode.ListViewOnly;
         public static NewItemRowPosition Get_NewItemRowPosition(IModelListView v) => v.ModelClass?.DefaultListViewNewItemRowPosition ?? NewItemRowPosition.None;
-        public static IModelDetailView Get_DetailView(IModelListView v) => v.ModelClass?.DefaultDetailView;
 
         static IModelObjectView OwnerView(IModelNode n) { while (n != null && !(n is IModelObjectView)) n = n.Parent; return (IModelObjectView)n; }
         public static IModelMember Get_ModelMember(IModelMemberViewItem i) => i.PropertyName == null ? null : OwnerView(i)?.ModelClass?.FindMember(i.PropertyName);

@@ -82,7 +82,6 @@ namespace DevExpress.ExpressApp.Model {
         IModelColumns Columns { get; }
         MasterDetailMode MasterDetailMode { get; set; }
         NewItemRowPosition NewItemRowPosition { get; set; }
-        IModelDetailView DetailView { get; set; }
         Type EditorType { get; set; }
         bool IsFooterVisible { get; set; }
     }
