@@ -150,6 +150,13 @@ namespace Brinerix.Tests {
             }
             var ids = new[] { "ImportMissingItemProperties", "RecalculateItemTest", "ResetTolerances" };
             var window = MainWindow(app);
+            // A list opened with no navigation item selected shows tests and templates; a mixed selection runs nothing.
+            var all = app.CreateListView(app.CreateObjectSpace(), typeof(ItemTest), true);
+            var mixed = app.CreateWindow(TemplateContext.View, null, false);
+            mixed.SetView(all);
+            all.CreateControls();
+            Select(all, all.CollectionSource.List.Cast<object>().ToArray());
+            Assert.All(ids.Append("CloneTemplate"), id => Assert.False(Available(Action(mixed, id))));
             var templates = Navigate(window, "ItemTestTemplate");
             Select(templates, templates.CollectionSource.List[0]);
             Assert.All(ids, id => Assert.False(Available(Action(window, id))));
@@ -294,10 +301,16 @@ namespace Brinerix.Tests {
             using (var os = app.CreateObjectSpace()) {
                 Add<ItemType>(os, t => { t.Name = "a"; t.Company = CompanyOf(os, "A"); });
                 Add<ItemType>(os, t => { t.Name = "b"; t.Company = CompanyOf(os, "B"); });
+                Add<Brinerix.Module.Parties.Address>(os, a => { a.Company = CompanyOf(os, "A"); a.Parties.Add(CompanyOf(os, "A")); });
+                Add<Brinerix.Module.Parties.Address>(os, a => a.Company = CompanyOf(os, "B"));
                 os.CommitChanges();
             }
             var list = Navigate(MainWindow(app), "ItemType_ListView");
             Assert.Equal(new[] { "a" }, list.CollectionSource.List.Cast<ItemType>().Select(t => t.Name));
+            var configs = Navigate(MainWindow(app), "Config_ListView");
+            Assert.Equal(new[] { "A" }, configs.CollectionSource.List.Cast<Config>().Select(c => c.Company.Name));
+            var address = Navigate(MainWindow(app), "Address_ListView").CollectionSource.List.Cast<Brinerix.Module.Parties.Address>().Single();
+            Assert.Equal(new[] { "A" }, ((Brinerix.Module.Parties.Address)ShowDetail(app, address, out _).CurrentObject).Parties.Select(p => p.Name));
             TestApplication.LogonAs(app, @"EXAMPLE\admin");
             list = Navigate(MainWindow(app), "ItemType_ListView");
             Assert.Equal(new[] { "a", "b" }, list.CollectionSource.List.Cast<ItemType>().Select(t => t.Name).OrderBy(n => n));

@@ -177,6 +177,11 @@ namespace Brinerix.Tests {
             m.Value = 3;
             Assert.Equal(TestStatus.Failed, m.Status);
             Assert.Equal(TestStatus.Failed, itemTest.Status);
+            // Another type's limits come in that type's data type.
+            var count = NewType(os, "N", NewDataType(os, typeof(int)));
+            NewTolerance(os, standard, count, item, 3, 4);
+            m.MeasurementType = count;
+            Assert.Equal(new object[] { 3, 4 }, new[] { m.MinValue, m.MaxValue });
         }
 
         [Fact]
@@ -282,6 +287,9 @@ namespace Brinerix.Tests {
             Assert.Equal(13m, c.Value);
             Assert.Equal(TestStatus.Failed, c.Status);
             Assert.Equal(TestStatus.Failed, itemTest.Status);
+            // The same type measured twice: the last measurement's value is used.
+            NewMeasurement(test, aType).Value = 1;
+            Assert.Equal(2m, b.Value);
         }
 
         [Fact]
@@ -316,6 +324,9 @@ namespace Brinerix.Tests {
                 day.DataType = date;
                 Assert.Equal("g", day.Mask);
                 day.DefaultValue = new DateTime(2026, 12, 24, 10, 30, 0);
+                var untyped = os.CreateObject<ItemPropertyType>();
+                untyped.DataType = os.CreateObject<DataType>();
+                untyped.DefaultValue = "x";
                 NewItemTest(os, null, null, out var test);
                 var m = NewMeasurement(test, length);
                 m.Value = 2.25;
@@ -326,6 +337,7 @@ namespace Brinerix.Tests {
                 var again = application.CreateObjectSpace();
                 Assert.Equal(2.25m, again.GetObject(m).Value);
                 Assert.Equal(new DateTime(2026, 12, 24, 10, 30, 0), again.GetObject(day).DefaultValue);
+                Assert.Null(again.GetObject(untyped).DefaultValue);
             } finally {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
@@ -384,6 +396,10 @@ namespace Brinerix.Tests {
             Assert.Equal(Path.Combine(root, "Drawings"), loaded.File.Folder);
             again.CommitChanges();
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(root, "Drawings", "a.txt")));
+            var other = again.CreateObject<Company>();
+            other.Config.RootFolder = Path.Combine(root, "B");
+            loaded.Company = other;
+            Assert.Equal(Path.Combine(root, "B", "Drawings"), loaded.File.Folder);
             Directory.Delete(root, true);
         }
 

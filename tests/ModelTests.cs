@@ -125,6 +125,8 @@ namespace Brinerix.Tests {
                 var type = Add<TestType>(os, t => { t.Name = "t"; t.CommonName = "t"; });
                 test = Add<Test>(os, t => { t.ItemTest = Add<ItemTest>(os); t.TestType = type; });
                 Add<Measurement>(os, m => m.Test = test);
+                var next = Add<Test>(os, t => { t.ItemTest = Add<ItemTest>(os); t.TestType = type; });
+                Add<Measurement>(os, m => m.Test = next);
                 os.CommitChanges();
             }
             var window = app.CreateWindow(TemplateContext.View, null, false);
@@ -138,6 +140,8 @@ namespace Brinerix.Tests {
             var variants = nested.GetController<ChangeVariantController>().ChangeVariantAction;
             Assert.Equal("Test_Measurements_ListView", nested.View.Id);
             Assert.False(add.Active);
+            // The detail view moves to the next test; its measurements are the ones watched.
+            detail.CurrentObject = detailOs.GetObjects<Test>().Single(t => t.Oid != test.Oid);
             var current = (Test)detail.CurrentObject;
             current.Measurements[0].HasMeasurementCycles = true;
             nested.GetController<DevExpress.ExpressApp.SystemModule.NewObjectViewController>().NewObjectAction.DoExecute();
@@ -160,6 +164,8 @@ namespace Brinerix.Tests {
             Assert.Equal(text, testType.StartingCycle);
             testType.HasMeasurementCycles = false;
             Assert.Null(testType.StartingCycle);
+            using (var os = app.CreateObjectSpace()) { os.GetObject(test).TestType.OrderNumber = 3; os.CommitChanges(); }
+            using (var os = app.CreateObjectSpace()) Assert.Equal(3, os.GetObject(test).TestType.OrderNumber);
         }
 
         [Fact]
@@ -224,6 +230,8 @@ namespace Brinerix.Tests {
             Assert.Contains("Name", keys.KeyValueSourceCandidates);
             Assert.DoesNotContain("ItemTypes", keys.KeyValueSourceCandidates);
             Assert.Equal(typeof(ItemPropertyType).FullName, keys.KeyType);
+            keys.KeyProperty = "Nope";
+            Assert.Null(keys.KeyType);
         }
     }
 }

@@ -176,9 +176,17 @@ namespace Brinerix.Tests {
             // A root list has no master object for the list source: every key of the company is used.
             Pivot(application, "ItemTest_ListView", "ItemProperties").AllowedKeys
                 .AddNode<ISoltadorPivotCollectionKeyNode>("list").KeyValuesListSource = "Type.Properties";
+            // Explicit key values alone choose the keys and their order.
+            var testKeys = Pivot(application, "ItemTest_ListView", "Tests").AllowedKeys;
+            foreach (var (key, index) in new[] { ("Tensile", 1), ("Hardness", 2) }) {
+                var keyNode = testKeys.AddNode<ISoltadorPivotCollectionKeyNode>(key);
+                keyNode.KeyValue = key;
+                keyNode.Index = index;
+            }
             InMainWindow(application, view => {
                 var root = ((SoltadorPivot)view.Editor).GridView;
                 Assert.Equal(new[] { "Value Length", "Value Color" }, Captions(root).Where(c => c.StartsWith("Value ")));
+                Assert.Equal(new[] { "Tensile", "Hardness" }, Captions(root).Skip(Captions(root).Count - 2));
 
                 var detailSpace = application.CreateObjectSpace();
                 var detail = application.CreateDetailView(detailSpace, detailSpace.FindObject<Item>(null));

@@ -184,6 +184,10 @@ namespace Brinerix.Tests {
             Assert.Equal("D", Assert.IsType<RepositoryItemIntegerEdit>(Editor("Count")).Mask.EditMask);
             var ratio = Assert.IsType<RepositoryItemStringEdit>(Editor("Ratio"));
             Assert.Equal((MaskType.Numeric, "0.00"), (ratio.Mask.MaskType, ratio.Mask.EditMask));
+            // Rebuilt controls get new cell editors, not the disposed ones.
+            view.LoadModel(true);
+            grid = Grid(view);
+            Assert.NotSame(ratio, Editor("Ratio"));
 
             // A type the detail mapping does not list gets a nested detail editor.
             var dos = application.CreateObjectSpace();

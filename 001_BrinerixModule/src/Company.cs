@@ -44,11 +44,12 @@ namespace Brinerix.Module {
 
         public Company(Session session) : base(session) { }
         /// <summary>
-        /// Each new company gets a fresh Config in the same session, so both are saved together.
+        /// Each new company gets a fresh Config in the same session, owned by the company, so both
+        /// are saved together and the company filter matches the Config to its owner.
         /// </summary>
         public override void AfterConstruction() {
             base.AfterConstruction();
-            Config = new Brinerix.Module.Config(this.Session);
+            Config = new Brinerix.Module.Config(this.Session) { Company = this };
         }
     }
     

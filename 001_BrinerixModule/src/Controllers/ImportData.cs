@@ -25,7 +25,7 @@ namespace Brinerix.Module.Controllers {
 
         /// <summary>
         /// Runs the ERP import stored procedure. A list view gets its own object space for the
-        /// call, while a detail view uses the view's own.
+        /// call, disposed afterwards, while a detail view uses the view's own.
         /// </summary>
         private void ImportDataFromERP_Execute(object sender, SimpleActionExecuteEventArgs e) {
             IObjectSpace os = View is DevExpress.ExpressApp.ListView ? Application.CreateObjectSpace() : View.ObjectSpace;
@@ -44,6 +44,7 @@ namespace Brinerix.Module.Controllers {
                 // Runs even after a failed import, because finally executes before the return, so
                 // the view always reloads from the database.
                 View.ObjectSpace.Refresh();
+                if (os != View.ObjectSpace) os.Dispose();
             }
         }
 

@@ -16,18 +16,21 @@ namespace Brinerix.Module.Controllers {
 
         public ItemTestController() {
             importMissingItemProperties = new SimpleAction(this, "ImportMissingItemProperties", PredefinedCategory.View) {
-                TargetObjectsCriteria = "IsTemplate = false"
+                TargetObjectsCriteria = "IsTemplate = false",
+                TargetObjectsCriteriaMode = TargetObjectsCriteriaMode.TrueForAll
             };
             importMissingItemProperties.Execute += new SimpleActionExecuteEventHandler(ImportMissingItemProperties_Execute);
 
             recalculateItemTest = new SimpleAction(this, "RecalculateItemTest", PredefinedCategory.View) {
                 TargetObjectsCriteria = "IsTemplate = false",
+                TargetObjectsCriteriaMode = TargetObjectsCriteriaMode.TrueForAll,
                 ImageName = "Spiral"
             };
             recalculateItemTest.Execute += new SimpleActionExecuteEventHandler(recalculateItemTest_Execute);
 
             resetTolerances = new SimpleAction(this, "ResetTolerances", PredefinedCategory.View) {
                 TargetObjectsCriteria = "IsTemplate = false",
+                TargetObjectsCriteriaMode = TargetObjectsCriteriaMode.TrueForAll,
                 ImageName = "TemplatesV2Images.Action_Fullscreen"
             };
             resetTolerances.Execute += new SimpleActionExecuteEventHandler(resetTolerances_Execute);

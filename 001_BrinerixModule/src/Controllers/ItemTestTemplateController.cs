@@ -16,6 +16,7 @@ namespace Brinerix.Module.Controllers {
         public ItemTestTemplateController() {
             cloneTemplate = new SingleChoiceAction(this, "CloneTemplate", PredefinedCategory.View) {
                 TargetObjectsCriteria = "IsTemplate = false",
+                TargetObjectsCriteriaMode = TargetObjectsCriteriaMode.TrueForAll,
                 ImageName = "AllItems",
                 DefaultItemMode = DefaultItemMode.LastExecutedItem,
                 ImageMode = ImageMode.UseActionImage,
@@ -67,15 +68,15 @@ namespace Brinerix.Module.Controllers {
             base.OnActivated();
             // The navigation item the user opened decides whether the shared list shows templates
             // or tests. Reusing the "IsTemplate" key replaces the earlier filter instead of
-            // stacking it, and other navigation items leave the criteria as they were.
+            // stacking it, and other navigation items, or none, leave the criteria as they were.
             if (View is ListView)
             {
                 ChoiceActionItem viCi = Frame.Application.MainWindow.GetController<DevExpress.ExpressApp.SystemModule.ShowNavigationItemController>().ShowNavigationItemAction.SelectedItem;
-                if (viCi.Id == "ItemTestTemplate")
+                if (viCi?.Id == "ItemTestTemplate")
                 {
                     ((ListView)View).CollectionSource.Criteria["IsTemplate"] = new BinaryOperator("IsTemplate", true);
                 }
-                else if (viCi.Id == "ItemTest_ListView")
+                else if (viCi?.Id == "ItemTest_ListView")
                 {
                     ((ListView)View).CollectionSource.Criteria["IsTemplate"] = new BinaryOperator("IsTemplate", false);
                 }

@@ -39,11 +39,18 @@ namespace Brinerix.Module.Core
             }
         }
 
-        /// <summary>
-        /// Plain auto-property, not routed through SetPropertyValue, so changes raise no change
-        /// notification.
-        /// </summary>
-        public int? OrderNumber { get; set; }
+        private int? orderNumber;
+        public int? OrderNumber
+        {
+            get
+            {
+                return orderNumber;
+            }
+            set
+            {
+                SetPropertyValue(nameof(OrderNumber), ref orderNumber, value);
+            }
+        }
         private string name;
         [Size(100), RuleRequiredField("RuleRequiredField for PropertyType.Name", DefaultContexts.Save)]
         public string Name
@@ -122,9 +129,9 @@ namespace Brinerix.Module.Core
             {
                 object oldValue = defaultValue;
                 defaultValue = value;
-                // Uses Type.GetType(DataType.NETType) directly; when there is no DataType the
-                // value is treated as object.
-                StorageValue = MaskProviderHelper.ValueToStorage(new MaskInfo(Mask, DataType != null ? Type.GetType(DataType.NETType) : typeof(object), null, false), DefaultValue);
+                // Uses DataType.SystemType, which is null when the data type has no .NET type;
+                // when there is no DataType the value is treated as object.
+                StorageValue = MaskProviderHelper.ValueToStorage(new MaskInfo(Mask, DataType != null ? DataType.SystemType : typeof(object), null, false), DefaultValue);
                 OnChanged(nameof(DefaultValue), oldValue, value);
             }
         }
@@ -165,7 +172,7 @@ namespace Brinerix.Module.Core
             base.OnLoaded();
             // Rebuilds the typed default from the stored text after load. The field is set
             // directly so loading raises no change and does not rewrite StorageValue.
-            defaultValue = MaskProviderHelper.ValueFromStorage(new MaskInfo(Mask, DataType != null ? Type.GetType(DataType.NETType) : typeof(object), null, false), StorageValue);
+            defaultValue = MaskProviderHelper.ValueFromStorage(new MaskInfo(Mask, DataType != null ? DataType.SystemType : typeof(object), null, false), StorageValue);
         }
 
         public override string ToString()

@@ -131,6 +131,7 @@ namespace Brinerix.Module.Documents
             {
                 switch (propertyName)
                 {
+                    case nameof(Company):
                     case nameof(File):
                         if (File != null)
                         {

@@ -359,11 +359,12 @@ namespace Brinerix.Module.Items {
 
             // Construct resulting measurements, assigning number values to them.
             List<Measurement> flattened = Tests.SelectMany(t => t.Measurements).ToList();
-            // ToDictionary throws ArgumentException if two measurements share the same identifier,
-            // so identifiers must be unique within one item test.
+            // Two measurements may share an identifier (the same type measured twice); the last one
+            // stands for it, as it does in Results.
             Dictionary<string, Measurement> byIdentifiers = flattened
                 .Where(m => m.MeasurementType != null && !string.IsNullOrEmpty(m.MeasurementType.Identifier))
-                .ToDictionary(m => m.MeasurementType.Identifier, m => m);
+                .GroupBy(m => m.MeasurementType.Identifier)
+                .ToDictionary(g => g.Key, g => g.Last());
             // Only measurements with an identifier or an expression take part in the ordering and
             // evaluation below. Those with neither are left out.
             List<Measurement> measurements = flattened

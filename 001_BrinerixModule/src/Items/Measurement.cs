@@ -353,9 +353,9 @@ namespace Brinerix.Module.Items
 							Status = MeasurementType.DefaultStatus;
                         if (MeasurementType != null)
                             Measured = MeasurementType.Measured;
-                        // Limits are reset for the new type, and then the mask cache is dropped.
-                        SetTolerance();
+                        // The mask cache is dropped first, so the limits are reset with the new type.
 						OnMaskChanged();
+                        SetTolerance();
 						break;
 				}
 			}

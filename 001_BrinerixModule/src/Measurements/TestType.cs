@@ -41,11 +41,11 @@ namespace Brinerix.Module.Measurements {
             get { return company; }
             set { SetPropertyValue("Company", ref company, value); }
         }
-        /// <summary>
-        /// A plain auto-property that does not call SetPropertyValue, so changing it raises no
-        /// change notification and does not mark the object modified.
-        /// </summary>
-        public int? OrderNumber { get; set; }
+        private int? orderNumber;
+        public int? OrderNumber {
+            get { return orderNumber; }
+            set { SetPropertyValue("OrderNumber", ref orderNumber, value); }
+        }
         [RuleRequiredField("RuleRequiredField for TestType.Name", DefaultContexts.Save)]
         public string Name {
             get { return name; }

@@ -46,6 +46,7 @@ namespace Brinerix.Module.Parties {
         public Country Country {
             get { return City?.Country; }
         }
+        [Association("Address-Parties")]
         public XPCollection<Party> Parties {
             get { return GetCollection<Party>("Parties"); }
         }

@@ -88,6 +88,10 @@ namespace Brinerix.Module.Parties {
         public Country Country {
             get { return City?.Country; }
         }
+        [Association("Address-Parties")]
+        public XPCollection<Address> Addresses {
+            get { return GetCollection<Address>(nameof(Addresses)); }
+        }
         public string Telephone {
             get { return telephone; }
             set { SetPropertyValue(nameof(Telephone), ref telephone, value); }
@@ -96,7 +100,7 @@ namespace Brinerix.Module.Parties {
             get { return fax; }
             set { SetPropertyValue(nameof(Fax), ref fax, value); }
         }
-        [RuleRegularExpression("Party.Email.RuleRegularExpression", DefaultContexts.Save, @"(((http|https|ftp)\://)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;amp;%\$#\=~])*)|([a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,6})")]
+        [RuleRegularExpression("Party.Email.RuleRegularExpression", DefaultContexts.Save, @"[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,6}")]
         [EditorAlias("HyperLinkStringPropertyEditor")]
         public string Email {
             get { return email; }

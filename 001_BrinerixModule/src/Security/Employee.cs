@@ -47,7 +47,7 @@ namespace Brinerix.Module.Security {
             set { SetPropertyValue(nameof(Contractor), ref contractor, value); }
         }
         [Size(100), EditorAlias("HyperLinkStringPropertyEditor")]
-        [RuleRegularExpression("Employee.Email.RuleRegularExpression", DefaultContexts.Save, @"(((http|https|ftp)\://)?[a-zA-Z0-9\-\.]+\.[a-zA-Z]{2,3}(:[a-zA-Z0-9]*)?/?([a-zA-Z0-9\-\._\?\,\'/\\\+&amp;amp;%\$#\=~])*)|([a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,6})")]
+        [RuleRegularExpression("Employee.Email.RuleRegularExpression", DefaultContexts.Save, @"[a-zA-Z0-9._%+-]+@[a-zA-Z0-9.-]+\.[a-zA-Z]{2,6}")]
         public string Email {
             get { return email; }
             set { SetPropertyValue(nameof(Email), ref email, value); }

@@ -32,6 +32,8 @@ namespace Brinerix.Module.Controllers
 
         private DetailView detailView;
 
+        private Test trackedTest;
+
         /// <summary>
         /// For each measurement that has cycles, adds one new measurement to the same test. The
         /// date is now or DateTime's default, depending on the company configuration.
@@ -56,7 +58,7 @@ namespace Brinerix.Module.Controllers
 
             AttachParentView();
             // If the master object is not known yet, collection tracking is deferred until
-            // MasterObjectChanged fires.
+            // MasterObjectChanged fires; a later master (another test) is tracked instead.
             if (View.CollectionSource is PropertyCollectionSource)
             {
                 var pcs = (PropertyCollectionSource)View.CollectionSource;
@@ -64,10 +66,7 @@ namespace Brinerix.Module.Controllers
                 {
                     AttachCollectionChanged();
                 }
-                else
-                {
-                    pcs.MasterObjectChanged += ShowHideMeasurementColumns_MasterObjectChanged;
-                }
+                pcs.MasterObjectChanged += ShowHideMeasurementColumns_MasterObjectChanged;
             }
         }
 
@@ -112,12 +111,16 @@ namespace Brinerix.Module.Controllers
 
         private void AttachCollectionChanged()
         {
-            var test = GetParent();
-            if (test != null)
+            // Detaching the tracked test first keeps repeated calls from subscribing twice and
+            // leaves no handler on a test the view no longer shows.
+            if (trackedTest != null)
             {
-                // Detaching first keeps repeated calls from subscribing twice.
-                test.Measurements.CollectionChanged -= Measurements_CollectionChanged;
-                test.Measurements.CollectionChanged += Measurements_CollectionChanged;
+                trackedTest.Measurements.CollectionChanged -= Measurements_CollectionChanged;
+            }
+            trackedTest = GetParent();
+            if (trackedTest != null)
+            {
+                trackedTest.Measurements.CollectionChanged += Measurements_CollectionChanged;
             }
         }
 
@@ -148,10 +151,10 @@ namespace Brinerix.Module.Controllers
             {
                 ((PropertyCollectionSource)View.CollectionSource).MasterObjectChanged -= ShowHideMeasurementColumns_MasterObjectChanged;
             }
-            var test = GetParent();
-            if (test != null)
+            if (trackedTest != null)
             {
-                test.Measurements.CollectionChanged -= Measurements_CollectionChanged;
+                trackedTest.Measurements.CollectionChanged -= Measurements_CollectionChanged;
+                trackedTest = null;
             }
             if (detailView != null)
             {

@@ -17,7 +17,7 @@ namespace Soltador.Model {
 
         /// <summary>
         /// Resolves the key property's type through the enclosing collection; it returns null when
-        /// there is no collection or no collection name.
+        /// there is no collection or no collection name, or KeyProperty names no member.
         /// </summary>
         public static ITypeInfo GetKeyType(ISoltadorPivotCollectionKeysNode collectionKeyNode) {
             IModelNode node = collectionKeyNode;
@@ -32,8 +32,7 @@ namespace Soltador.Model {
             if(!String.IsNullOrEmpty(collectionNode.CollectionName)) {
                 IModelMember modelMember = listView.ModelClass.FindMember(collectionNode.CollectionName);
                 if(modelMember != null) {
-                    // Throws when KeyProperty does not name a member of the element type.
-                    return modelMember.MemberInfo.ListElementTypeInfo.FindMember(collectionKeyNode.KeyProperty).MemberTypeInfo;
+                    return modelMember.MemberInfo.ListElementTypeInfo.FindMember(collectionKeyNode.KeyProperty)?.MemberTypeInfo;
                 }
             }
             return null;

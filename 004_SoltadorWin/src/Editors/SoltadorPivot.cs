@@ -144,8 +144,8 @@ namespace Soltador.Win.Editors {
             var onPivotKeyCriteria = OnPivotKeyCriteria(collection.CollectionName, keyType);
             CriteriaOperator collectionCriteria = onPivotKeyCriteria.Criteria;
 
-            if (keysNode.Any(k => !string.IsNullOrEmpty(k.KeyValuesListSource))) {
-                // if keyValuesListSource not null that means that we have custom key list, its values should be added last in that order
+            if (keysNode.Any(k => !string.IsNullOrEmpty(k.KeyValuesListSource) || !string.IsNullOrEmpty(k.KeyValue))) {
+                // explicit key values or a keyValuesListSource make a custom key list; list source values are added last in that order
                 Dictionary<string, object> allPossibleKeys =
                       objectSpace.GetObjects(keyType, CriteriaOperator.And(collectionCriteria, CriteriaOperator.Parse(keysNode.Criteria))).OfType
                           <object>()

@@ -31,6 +31,7 @@ namespace DevExpress.ExpressApp.Actions {
     public enum DefaultItemMode { FirstActiveItem, LastExecutedItem }
     public enum ImageMode { UseActionImage, UseItemImage }
     public enum SingleChoiceActionItemType { ItemIsMode, ItemIsOperation }
+    public enum TargetObjectsCriteriaMode { TrueAtLeastOnce, TrueForAll }
 
     public class ActionBaseEventArgs : EventArgs {
         public ActionBaseEventArgs(ActionBase action) { Action = action; }
@@ -65,6 +66,7 @@ namespace DevExpress.ExpressApp.Actions {
         public ActionItemPaintStyle PaintStyle { get; set; }
         public Type TargetObjectType { get; set; }
         public string TargetObjectsCriteria { get => criteria; set { criteria = value; UpdateState(); } }
+        public TargetObjectsCriteriaMode TargetObjectsCriteriaMode { get; set; }
         public SelectionDependencyType SelectionDependencyType { get; set; }
         public BoolList Active { get; } = new BoolList();
         public BoolList Enabled { get; } = new BoolList();
@@ -82,7 +84,7 @@ namespace DevExpress.ExpressApp.Actions {
                 || SelectionDependencyType == SelectionDependencyType.RequireMultipleObjects && sel.Count > 0;
             Enabled["SelectionDependency"] = dep;
             var op = string.IsNullOrEmpty(TargetObjectsCriteria) ? null : CriteriaOperator.Parse(TargetObjectsCriteria);
-            Enabled["TargetObjectsCriteria"] = ReferenceEquals(op, null) || sel.All(o => op.Fit(o));
+            Enabled["TargetObjectsCriteria"] = ReferenceEquals(op, null) || (TargetObjectsCriteriaMode == TargetObjectsCriteriaMode.TrueForAll ? sel.All(o => op.Fit(o)) : sel.Any(o => op.Fit(o)));
         }
         protected void ExecuteCore(Func<IList, SimpleActionExecuteEventArgs> raise) {
             UpdateState();

@@ -48,8 +48,8 @@ namespace Brinerix.HierarchyNumbers {
         public int Compare(HierarchyNumber x, HierarchyNumber y) {
             if (x == null && y == null) return 0;
 
-            // A non-null x sorts after a null y or one with null Numbers. A null x with a non-null
-            // y throws here.
+            // A non-null x sorts after a null y or one with null Numbers (one with null Numbers
+            // after a null y only). A null x with a non-null y throws here.
             if (x.Numbers != null) {
                 if (y != null && y.Numbers != null) {
                     int len = Math.Min(x.Numbers.Length, y.Numbers.Length);
@@ -63,7 +63,7 @@ namespace Brinerix.HierarchyNumbers {
                 }
                 return 1;
             }
-            return y.Numbers != null ? -1 : 0;
+            return y == null ? 1 : y.Numbers != null ? -1 : 0;
         }
 
         public int CompareTo(object obj) {

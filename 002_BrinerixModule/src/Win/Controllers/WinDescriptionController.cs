@@ -50,9 +50,10 @@ namespace Brinerix.Module.Win.Controllers {
         protected override void OnDeactivated() {
             base.OnDeactivated();
             if(tooltipController != null) {
-                // Unhooking the handler before dropping the reference stops a grid that still
-                // holds the controller from calling back into this instance.
+                // Unhooking the handler before disposing and dropping the reference stops a grid
+                // that still holds the controller from calling back into this instance.
                 tooltipController.GetActiveObjectInfo -= tooltipController_GetActiveObjectInfo;
+                tooltipController.Dispose();
                 tooltipController = null;
             }
         }

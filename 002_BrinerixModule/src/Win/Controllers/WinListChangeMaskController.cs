@@ -44,10 +44,11 @@ namespace Brinerix.Module.Win.Controllers {
         protected override void OnViewControlsDestroying() {
             base.OnViewControlsDestroying();
             // Cached items are disposed here because the cache itself outlives the grid controls
-            // that used them.
+            // that used them; the emptied cache builds new ones for recreated controls.
             foreach(var re in repositoryByProvider) {
                 re.Value?.Dispose();
             }
+            repositoryByProvider.Clear();
         }
         void GridView_CustomRowCellEdit(object sender, CustomRowCellEditEventArgs e) {
             GridView gridView = (GridView)sender;
