@@ -13,9 +13,9 @@ namespace Soltador.Win.Controllers {
         /// </summary>
         protected override void OnViewControlsCreated() {
             base.OnViewControlsCreated();
-            var i = View.Editor as GridListEditor;
-            if (i != null) {
-                i.GridView.OptionsView.ColumnAutoWidth = false;
+            var gridListEditor = View.Editor as GridListEditor;
+            if (gridListEditor != null) {
+                gridListEditor.GridView.OptionsView.ColumnAutoWidth = false;
             }
         }
     }

@@ -117,14 +117,14 @@ namespace Soltador.Win.Controllers {
         }
 
         // For readonly columns this will set then message will be reported to the user inside the same event, it is not checked here so editing a readonly column's CopyAbove will be sent back to the user and the user may ignore
-        private static void CopyCellAboveValue(GridView v) {
+        private static void CopyCellAboveValue(GridView gridView) {
             // Read-only or non-editable columns are left as they are.
-            if (v.FocusedColumn.ReadOnly || !v.FocusedColumn.OptionsColumn.AllowEdit)
+            if (gridView.FocusedColumn.ReadOnly || !gridView.FocusedColumn.OptionsColumn.AllowEdit)
                 return;
 
             // Get value
             object value = null;
-            var handle = v.FocusedRowHandle;
+            var handle = gridView.FocusedRowHandle;
 
             // For the new item row this start value is replaced below; otherwise the row above is
             // the handle minus one.
@@ -134,29 +134,29 @@ namespace Soltador.Win.Controllers {
             if (handle == GridControl.NewItemRowHandle) {
 
                 // They are adding new item, do not allow this feature
-                if (v.OptionsView.NewItemRowPosition == NewItemRowPosition.Top)
+                if (gridView.OptionsView.NewItemRowPosition == NewItemRowPosition.Top)
                     return;
 
                 // With the new item row at the bottom, RowCount takes it in, so index RowCount-2
                 // is the last real visible row.
-                aboveRowHandle = v.GetVisibleRowHandle(v.RowCount - 2);
-                value = v.GetRowCellValue(aboveRowHandle, v.FocusedColumn);
+                aboveRowHandle = gridView.GetVisibleRowHandle(gridView.RowCount - 2);
+                value = gridView.GetRowCellValue(aboveRowHandle, gridView.FocusedColumn);
 
                 // If the active cell was in new item then commit the new item first
-                if (v.GetDataSourceRowIndex(handle) < 0)
-                    v.AddNewRow();
+                if (gridView.GetDataSourceRowIndex(handle) < 0)
+                    gridView.AddNewRow();
             }
             // Keyboard Focus is normal
             // -1 should not be tested
-            else if (v.IsValidRowHandle(aboveRowHandle) && v.GetVisibleRowHandle(0)!=handle) { 
-                value = v.GetRowCellValue(aboveRowHandle, v.FocusedColumn);
+            else if (gridView.IsValidRowHandle(aboveRowHandle) && gridView.GetVisibleRowHandle(0)!=handle) { 
+                value = gridView.GetRowCellValue(aboveRowHandle, gridView.FocusedColumn);
             }
             else 
                 return;
 
             // Sets the value through the focused cell, so the grid's usual validation and change
             // events run.
-            v.SetFocusedValue(value);
+            gridView.SetFocusedValue(value);
         }
 
         private void GridView_PopupMenuShowing(object sender, DevExpress.XtraGrid.Views.Grid.PopupMenuShowingEventArgs e) {

@@ -60,8 +60,6 @@ namespace Soltador.Win.Controllers {
         }
 
         void GridView_CustomSummaryCalculate(object sender, DevExpress.Data.CustomSummaryEventArgs e) {
-            ListView view = View as ListView;
-
             // The whole sum is computed in the Start step; the later steps are ignored.
             if (e.SummaryProcess != CustomSummaryProcess.Start)
                 return;
@@ -86,7 +84,7 @@ namespace Soltador.Win.Controllers {
 
             // Assumes the selected objects derive from XPBaseObject; empty or null cells count as
             // zero in Convert.ToDecimal.
-            foreach (XPBaseObject currentObj in view.SelectedObjects) {
+            foreach (XPBaseObject currentObj in View.SelectedObjects) {
                 // If the column provides value not as a property it is provided from event so must read it from the IDS
                  if (column.UnboundType != UnboundColumnType.Bound)
                      sum += Convert.ToDecimal(gridView.GetRowCellValue(gridView.FindRow(currentObj), column));

@@ -348,11 +348,11 @@ namespace Soltador.Win.Editors {
             // creates the item first.
             if (!columnToObject.TryGetValue(key, out collectionObject)) {
                 Prefetch(e, columnInfo);
-                IList obj = ((IList)columnInfo.Collection.GetValue(e.Row));
-                var item = columnInfo.GetItem(obj);
+                IList collection = (IList)columnInfo.Collection.GetValue(e.Row);
+                var item = columnInfo.GetItem(collection);
                 if (!columnInfo.IsExistanceColumn && item == null) {
                     if (e.IsSetData) {
-                        item = CreateCollectionObject(columnInfo, obj);
+                        item = CreateCollectionObject(columnInfo, collection);
                     }
                     else if (e.IsGetData) {
                         e.Value = null;
@@ -368,18 +368,17 @@ namespace Soltador.Win.Editors {
                     e.Value = collectionObject != null;
                 }
                 else {
-                    IList obj =(IList) columnInfo.Collection.GetValue(e.Row);
+                    IList collection = (IList)columnInfo.Collection.GetValue(e.Row);
                     // Checking creates an item only when none exists, and unchecking removes it
                     // and caches null, so repeated toggles never duplicate records.
                     if ((bool)e.Value) {
                         if (collectionObject == null) {
-                            object newCollectionObject  = CreateCollectionObject(columnInfo, obj);
-                            columnToObject[key] = newCollectionObject;
+                            columnToObject[key] = CreateCollectionObject(columnInfo, collection);
                         }
                     }
                     else {
                         if (collectionObject != null) {
-                            columnInfo.RemoveItem(obj);
+                            columnInfo.RemoveItem(collection);
                             columnToObject[key] = null;
                         }
                     }
@@ -476,7 +475,7 @@ namespace Soltador.Win.Editors {
             ColumnInfo info;
             if (column2Info.TryGetValue(menu.Column, out info)) {
                 var item = new DXMenuItem("Hide group " + info.KeyValue) {BeginGroup = true, Tag = info};
-                item.Click += first_Click;
+                item.Click += HideGroupItem_Click;
                 menu.Items.Add(item);
             }
             var rootNode = Model as ISoltadorPivotRootNode;
@@ -490,9 +489,9 @@ namespace Soltador.Win.Editors {
                                     c => c.Collection.Name == collection.CollectionName
                                          && GetKeyID(c.KeyValue, collection2info[collection]) == key.Value);
                             if (columnInfo.Collection != null) {
-                                var mitem = new DXMenuCheckItem(key.Display, false) {BeginGroup = beginGroup, Tag = columnInfo, Checked = IsCollectionKeyVisible(columnInfo)};
-                                mitem.CheckedChanged += item_CheckedChanged;
-                                menu.Items.Add(mitem);
+                                var keyItem = new DXMenuCheckItem(key.Display, false) {BeginGroup = beginGroup, Tag = columnInfo, Checked = IsCollectionKeyVisible(columnInfo)};
+                                keyItem.CheckedChanged += KeyItem_CheckedChanged;
+                                menu.Items.Add(keyItem);
                                 beginGroup = false;
                             }
                         }
@@ -502,15 +501,15 @@ namespace Soltador.Win.Editors {
 
         }
 
-        void item_CheckedChanged(object sender, EventArgs e) {
+        void KeyItem_CheckedChanged(object sender, EventArgs e) {
             var item = (DXMenuCheckItem) sender;
             var info = (ColumnInfo) item.Tag;
             CollectionVisibility(info, item.Checked);
         }
-        void first_Click(object sender, EventArgs e) {
-            var mitem = (DXMenuItem)sender;
-            var column = (ColumnInfo)mitem.Tag;
-            CollectionVisibility(column, false);
+        void HideGroupItem_Click(object sender, EventArgs e) {
+            var menuItem = (DXMenuItem)sender;
+            var columnInfo = (ColumnInfo)menuItem.Tag;
+            CollectionVisibility(columnInfo, false);
         }
         /// <summary>
         /// The sender is the column. Visibility changes of property columns are saved to the model.
@@ -533,15 +532,15 @@ namespace Soltador.Win.Editors {
             // Moves the column within allColumns so that its position among visible columns equals
             // its new VisibleIndex. Hidden columns keep their slots, which lets them return to the
             // right place.
-            int column1Index = allColumns.IndexOf(column);
+            int columnIndex = allColumns.IndexOf(column);
             int visibleIndex = 0;
 
             for (var i = 0; i < allColumns.Count; i++) {
                 if (!allColumns[i].Visible) continue;
                 if (column.VisibleIndex == visibleIndex++) {
-                    if (column1Index!=i) {
-                        if (column1Index != -1) {
-                            allColumns.RemoveAt(column1Index);
+                    if (columnIndex!=i) {
+                        if (columnIndex != -1) {
+                            allColumns.RemoveAt(columnIndex);
                         }
                         allColumns.Insert(i, column);
                     }

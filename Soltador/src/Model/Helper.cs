@@ -28,7 +28,7 @@ namespace Soltador.Model {
                 return null;
 
             ISoltadorPivotCollectionNode collectionNode = (ISoltadorPivotCollectionNode)node;
-            IModelListView listView = (DevExpress.ExpressApp.Model.IModelListView)node.Parent.Parent;
+            IModelListView listView = (IModelListView)node.Parent.Parent;
             if(!String.IsNullOrEmpty(collectionNode.CollectionName)) {
                 IModelMember modelMember = listView.ModelClass.FindMember(collectionNode.CollectionName);
                 if(modelMember != null) {
@@ -51,7 +51,7 @@ namespace Soltador.Model {
                 return null;
 
             ISoltadorPivotCollectionNode collectionNode = (ISoltadorPivotCollectionNode)node;
-            IModelListView listView = (DevExpress.ExpressApp.Model.IModelListView)node.Parent.Parent;
+            IModelListView listView = (IModelListView)node.Parent.Parent;
             if(!String.IsNullOrEmpty(collectionNode.CollectionName)) {
                 IModelMember modelMember = listView.ModelClass.FindMember(collectionNode.CollectionName);
                 if(modelMember != null) {
@@ -64,11 +64,11 @@ namespace Soltador.Model {
         }
 
         /// <summary>
-        /// Null when keyProperty is not among x; otherwise the persistent scalar members of the
+        /// Null when keyProperty is not among members; otherwise the persistent scalar members of the
         /// key's type.
         /// </summary>
-        public static IList<string> GetKeyValueSourceCandidates(string keyProperty, IList<IMemberInfo> x) {
-            IMemberInfo propertyInfo = x.FirstOrDefault(mi => mi.Name == keyProperty);
+        public static IList<string> GetKeyValueSourceCandidates(string keyProperty, IList<IMemberInfo> members) {
+            IMemberInfo propertyInfo = members.FirstOrDefault(mi => mi.Name == keyProperty);
             if(propertyInfo != null) {
                 return propertyInfo.MemberTypeInfo.Members.Where(m => m.IsPersistent && !m.IsList).OrderBy(m => m.Name).Select(n => n.Name).ToList();
             }

@@ -15,7 +15,7 @@ namespace Soltador.Model {
             IModelColumns modelColumns = node as IModelColumns;
             if(modelColumns != null) {
                 // The cast assumes the columns node sits directly under a list view.
-                IModelClass listViewClass = (((IModelColumns)node).Parent as IModelListView).ModelClass;
+                IModelClass listViewClass = (modelColumns.Parent as IModelListView).ModelClass;
                 foreach(IModelColumn column in modelColumns) {
                     IModelClass modelClass = listViewClass;
                     IModelMember modelMember = modelClass.FindOwnMember(column.PropertyName);

@@ -39,12 +39,12 @@ namespace Soltador.Model
                 if(node is ISoltadorPivotCollectionNode) {
                     ISoltadorPivotCollectionNode collectionNode = (ISoltadorPivotCollectionNode)node;
                     // Assumes the collection node is two levels below a list view.
-                    IModelListView namesListView = (IModelListView)collectionNode.Parent.Parent;
-                    IModelMember modelMember = namesListView.ModelClass.FindMember(collectionNode.CollectionName);
+                    IModelListView listView = (IModelListView)collectionNode.Parent.Parent;
+                    IModelMember modelMember = listView.ModelClass.FindMember(collectionNode.CollectionName);
                     if(modelMember != null) {
-                        IModelMember itmparent = elementModel.Application.BOModel.GetClass(modelMember.MemberInfo.ListElementTypeInfo.Type).FindMember(elementModel.PropertyName);
-                        if(itmparent != null) {
-                            return itmparent.Caption;
+                        IModelMember elementMember = elementModel.Application.BOModel.GetClass(modelMember.MemberInfo.ListElementTypeInfo.Type).FindMember(elementModel.PropertyName);
+                        if(elementMember != null) {
+                            return elementMember.Caption;
                         }
                     }
                 }
