@@ -69,10 +69,9 @@ namespace Brinerix.Module
                             Security.Employee user = (Security.Employee)SecuritySystem.CurrentUser;
                             // The current user is brought into this object space, so the assigned
                             // company belongs to the same session as the object.
-                            Security.Employee tmpemp =
-                                    (Brinerix.Module.Security.Employee)(((IObjectSpace)sender).GetObject(user));
+                            Security.Employee objectSpaceUser = ((IObjectSpace)sender).GetObject(user);
 
-                            setMethod.Invoke(e.Object, new object[] { tmpemp != null ? tmpemp.Company : null });
+                            setMethod.Invoke(e.Object, new object[] { objectSpaceUser != null ? objectSpaceUser.Company : null });
 
                         }
                     }
@@ -128,9 +127,9 @@ namespace Brinerix.Module
 
         protected override DevExpress.ExpressApp.ModuleTypeList GetRequiredModuleTypesCore()
         {
-            ModuleTypeList l = base.GetRequiredModuleTypesCore();
-            l.Add(typeof(Soltador.SoltadorModule));
-            return l;
+            ModuleTypeList requiredModules = base.GetRequiredModuleTypesCore();
+            requiredModules.Add(typeof(Soltador.SoltadorModule));
+            return requiredModules;
         }
 
         protected override void Dispose(bool disposing) {

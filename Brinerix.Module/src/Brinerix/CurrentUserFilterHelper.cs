@@ -14,8 +14,8 @@ namespace Brinerix {
 				return null;
 			// A Company is matched on its own key; every other type is matched through its Company
 			// reference.
-			string q = type == typeof(Brinerix.Module.Company) ? "Oid = ?" : "Company.Oid = ?";
-			return CriteriaOperator.Parse(q, user.Company.Oid);
+			string criteria = type == typeof(Brinerix.Module.Company) ? "Oid = ?" : "Company.Oid = ?";
+			return CriteriaOperator.Parse(criteria, user.Company.Oid);
 		}
 
 		public static int CurrentCompanyID {

@@ -45,9 +45,9 @@ namespace Brinerix.Module.Controllers
         {
             Session session = (ObjectSpace as XPObjectSpace).Session;
             XPQuery<Item> items = new XPQuery<Item>(session);
-            ItemType[] filterItemType = View.SelectedObjects.OfType<ItemType>().ToArray();
+            ItemType[] selectedItemTypes = View.SelectedObjects.OfType<ItemType>().ToArray();
             // A detail view uses its current item type; a list view uses the selected item types.
-            var filteredItems = View is DetailView ? items.Where(item => item.Type == (ItemType)View.CurrentObject) : items.Where(item => filterItemType.Contains(item.Type));
+            var filteredItems = View is DetailView ? items.Where(item => item.Type == (ItemType)View.CurrentObject) : items.Where(item => selectedItemTypes.Contains(item.Type));
             // ToList fetches the filtered items before the per-item property comparison is done in
             // memory.
             var query = filteredItems.Where(item => item.Type.Company.Oid == CurrentUserFilterHelper.CurrentCompanyID).ToList()

@@ -52,9 +52,9 @@ namespace Brinerix.Module.Controllers {
             // Loads the template into the view's object space so that it and the targets share one
             // session.
             ItemTest template = View.ObjectSpace.GetObjectByKey<ItemTest>(e.SelectedChoiceActionItem.Data);
-            foreach (ItemTest it in e.SelectedObjects)
+            foreach (ItemTest itemTest in e.SelectedObjects)
             {
-                template.CloneTo(it);
+                template.CloneTo(itemTest);
             }
             // Only a list view saves at once. In a detail view the cloned values stay unsaved
             // until the user saves.
@@ -71,12 +71,12 @@ namespace Brinerix.Module.Controllers {
             // stacking it, and other navigation items, or none, leave the criteria as they were.
             if (View is ListView)
             {
-                ChoiceActionItem viCi = Frame.Application.MainWindow.GetController<DevExpress.ExpressApp.SystemModule.ShowNavigationItemController>().ShowNavigationItemAction.SelectedItem;
-                if (viCi?.Id == "ItemTestTemplate")
+                ChoiceActionItem selectedNavigationItem = Frame.Application.MainWindow.GetController<DevExpress.ExpressApp.SystemModule.ShowNavigationItemController>().ShowNavigationItemAction.SelectedItem;
+                if (selectedNavigationItem?.Id == "ItemTestTemplate")
                 {
                     ((ListView)View).CollectionSource.Criteria["IsTemplate"] = new BinaryOperator("IsTemplate", true);
                 }
-                else if (viCi?.Id == "ItemTest_ListView")
+                else if (selectedNavigationItem?.Id == "ItemTest_ListView")
                 {
                     ((ListView)View).CollectionSource.Criteria["IsTemplate"] = new BinaryOperator("IsTemplate", false);
                 }

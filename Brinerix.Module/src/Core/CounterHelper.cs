@@ -84,8 +84,8 @@ namespace Brinerix.Module.Core
                         ((XPObjectSpace)ObjectSpace).Session.ExplicitBeginTransaction();
                         inTransaction = true;
                     }
-                    string descriminatorPropertyName = ((IAutoCounter)e.Object).AutoNumberPropertyName;
-                    Counter.Generate((XPBaseObject)e.Object, descriminatorPropertyName);
+                    string autoNumberPropertyName = ((IAutoCounter)e.Object).AutoNumberPropertyName;
+                    Counter.Generate((XPBaseObject)e.Object, autoNumberPropertyName);
                     alreadyTouchedObjects.Add(e.Object);
                 }
             }

@@ -31,17 +31,17 @@ namespace Brinerix.Module.Core
             get { return dataTypeID; }
             set { SetPropertyValue(nameof(DataTypeID), ref dataTypeID, value); }
         }
-        private string code;
+        private string netType;
         [Size(100), ModelDefault("Caption", ".NET Type")]
         public string NETType
         {
             get
             {
-                return code;
+                return netType;
             }
             set
             {
-                SetPropertyValue(nameof(NETType), ref code, value);
+                SetPropertyValue(nameof(NETType), ref netType, value);
             }
         }
 
@@ -58,17 +58,17 @@ namespace Brinerix.Module.Core
                 SetPropertyValue(nameof(TypeName), ref typeName, value);
             }
         }
-        private string sQLType;
+        private string sqlType;
         [Size(100), ModelDefault("Caption", "SQL Type")]
         public string SQLType
         {
             get
             {
-                return sQLType;
+                return sqlType;
             }
             set
             {
-                SetPropertyValue(nameof(SQLType), ref sQLType, value);
+                SetPropertyValue(nameof(SQLType), ref sqlType, value);
             }
         }
         private string defaultMask;

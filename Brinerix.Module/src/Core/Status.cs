@@ -86,17 +86,17 @@ namespace Brinerix.Module.Core
             }
         }
 
-        private string eRPStatusCode;
+        private string erpStatusCode;
         [Size(100)]
         public string ERPStatusCode
         {
             get
             {
-                return eRPStatusCode;
+                return erpStatusCode;
             }
             set
             {
-                SetPropertyValue(nameof(ERPStatusCode), ref eRPStatusCode, value);
+                SetPropertyValue(nameof(ERPStatusCode), ref erpStatusCode, value);
             }
         }
         private Company company;

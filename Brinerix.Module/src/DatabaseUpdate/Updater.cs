@@ -18,7 +18,7 @@ namespace Brinerix.Module.DatabaseUpdate {
 
             //  Migrate user roles:
             // 
-            //  1. Get and modify the Employee
+            //  Get and modify the Employee
             // 
             Employee employee = ObjectSpace.FindObject<Employee>(new BinaryOperator("UserName", @"EXAMPLE\admin"));
             if (employee == null) {
@@ -28,7 +28,7 @@ namespace Brinerix.Module.DatabaseUpdate {
             }
 
             // 
-            //  2. Get/create and modify the Administrator role
+            //  Get/create and modify the Administrator role
             // 
             XafariSecuritySystemRole roleAdministrator = ObjectSpace.FindObject<XafariSecuritySystemRole>(new BinaryOperator("Name", "Administrators"));
             if (roleAdministrator == null) {
@@ -38,7 +38,7 @@ namespace Brinerix.Module.DatabaseUpdate {
             roleAdministrator.IsAdministrative = true;
 
             //  
-            //  3. Add roles to Employee
+            //  Add roles to Employee
             // 
             employee.Roles.Add(roleAdministrator);
 

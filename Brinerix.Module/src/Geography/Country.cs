@@ -78,7 +78,7 @@ namespace Brinerix.Module.Geography
         /// The flag image is a delayed, unlimited-size column that is loaded only when it is read.
         /// </summary>
         [ValueConverter(typeof(ImageValueConverter))]
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         [Delayed]
         public Image Flag
         {

@@ -47,20 +47,20 @@ namespace Brinerix.Module.Helpers
             // If either operand has the wrong type, the method returns null instead of throwing.
             if (operands[0] is PivotedMeasurements && operands[1] is string)
             {
-                PivotedMeasurements ipt = (PivotedMeasurements)operands[0];
+                PivotedMeasurements pivotedMeasurements = (PivotedMeasurements)operands[0];
                 string identifier = (string)operands[1];
 
                 // This takes the first ItemPropertyType with a matching Name; a name that matches
                 // nothing throws, so a misspelled name in a report fails loudly.
-                ItemPropertyType propertyType = new XPQuery<ItemPropertyType>(ipt.Session).Where(ipt1 => ipt1.Name == identifier).FirstOrDefault();
+                ItemPropertyType propertyType = new XPQuery<ItemPropertyType>(pivotedMeasurements.Session).Where(itemPropertyType => itemPropertyType.Name == identifier).FirstOrDefault();
                 if (propertyType == null)
                     throw new InvalidOperationException(string.Format("'{0}' does not exist in {1}!", identifier, Name));
 
                 // When the property type exists but the test has no value for it, the result is
                 // null rather than an error.
-                ItemOnTestProperty iotp = ipt.ItemTest.ItemProperties.Where(ip => ip.Property == propertyType).FirstOrDefault();
-                if (iotp != null)
-                    return iotp.Value;
+                ItemOnTestProperty itemOnTestProperty = pivotedMeasurements.ItemTest.ItemProperties.Where(ip => ip.Property == propertyType).FirstOrDefault();
+                if (itemOnTestProperty != null)
+                    return itemOnTestProperty.Value;
             }
             return null;
         }

@@ -47,17 +47,17 @@ namespace Brinerix.Module.Helpers
         {
             if (operands[0] is PivotedMeasurements && operands[1] is string && operands[2] is string)
             {
-                PivotedMeasurements ipt = (PivotedMeasurements)operands[0];
+                PivotedMeasurements pivotedMeasurements = (PivotedMeasurements)operands[0];
                 string identifier = (string)operands[1];
                 string measurementProperty = (string)operands[2];
 
                 // An unknown measurement identifier throws, but a known type with no measurement
                 // in this test returns null.
-                MeasurementType measurementType = new XPQuery<MeasurementType>(ipt.Session).Where(mt => mt.Identifier == identifier).FirstOrDefault();
+                MeasurementType measurementType = new XPQuery<MeasurementType>(pivotedMeasurements.Session).Where(mt => mt.Identifier == identifier).FirstOrDefault();
                 if (measurementType == null)
                     throw new InvalidOperationException(string.Format("'{0}' does not exist in {1}!", identifier, Name));
 
-                Measurement measurement = ipt.ItemTest.AllMeasurements.Where(m => m.MeasurementType == measurementType).FirstOrDefault();
+                Measurement measurement = pivotedMeasurements.ItemTest.AllMeasurements.Where(m => m.MeasurementType == measurementType).FirstOrDefault();
                 if (measurement != null)
                     return measurement.GetMemberValue(measurementProperty);
             }
@@ -116,7 +116,7 @@ FROM PropertyType
         /// </summary>
         public static void PrepareProperties(ITypesInfo typesInfo)
         {
-            ITypeInfo it = typesInfo.FindTypeInfo(typeof(PivotedMeasurements));
+            ITypeInfo typeInfo = typesInfo.FindTypeInfo(typeof(PivotedMeasurements));
 
             var connectionString = System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString"]?.ConnectionString;
             // Without a configured connection string, no dynamic members are added and the type
@@ -143,11 +143,11 @@ FROM PropertyType
                             {
                                 string identifier = (string)dr["Identifier"];
                                 string type = (string)dr["NETType"];
-                                if (it.FindMember(identifier) == null)
+                                if (typeInfo.FindMember(identifier) == null)
                                 {
                                     // The member type comes from the NETType text; Type.GetType
                                     // needs a resolvable type name for this to work.
-                                    IMemberInfo m = it.CreateMember(identifier, Type.GetType(type));
+                                    typeInfo.CreateMember(identifier, Type.GetType(type));
                                 }
                             }
                         }

@@ -81,12 +81,12 @@ namespace Brinerix.Module.Items
             get { return description2; }
             set { SetPropertyValue(nameof(Description2), ref description2, value); }
         }
-        private string eRPCode;
+        private string erpCode;
         [Size(100), Indexed, ModelDefault("Caption", "ERP Code")]
         public string ERPCode
         {
-            get { return eRPCode; }
-            set { SetPropertyValue(nameof(ERPCode), ref eRPCode, value); }
+            get { return erpCode; }
+            set { SetPropertyValue(nameof(ERPCode), ref erpCode, value); }
         }
         /// <summary>
         /// Aggregated children belong to this item, are edited with it and deleted with it.
@@ -157,8 +157,8 @@ namespace Brinerix.Module.Items
                                 if (!Properties.Any(m => m.Property == p))
                                 {
                                     // Setting Item adds the new row to Properties through the
-                                    // association, so the variable itself is not needed.
-                                    var t = new ItemProperty(Session) { Property = p, Item = this };
+                                    // association.
+                                    new ItemProperty(Session) { Property = p, Item = this };
                                 }
                                       
                         }  

@@ -34,10 +34,10 @@ namespace Brinerix.Module.Items
 		[RuleRequiredField("RuleRequiredField for ItemCategory.CommonName", DefaultContexts.Save)]
 		public string CommonName { get { return commonName; } set { SetPropertyValue(nameof(CommonName), ref commonName, value); } }
 
-		string eRPCode;
+		string erpCode;
 		[Size(100)]
 		[DevExpress.ExpressApp.Model.ModelDefault("Caption", "ERP Code")]
-		public string ERPCode { get { return eRPCode; } set { SetPropertyValue(nameof(ERPCode), ref eRPCode, value); } }
+		public string ERPCode { get { return erpCode; } set { SetPropertyValue(nameof(ERPCode), ref erpCode, value); } }
 
 		#endregion
 

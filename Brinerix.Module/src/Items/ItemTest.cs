@@ -259,11 +259,11 @@ namespace Brinerix.Module.Items {
         /// </summary>
         public void PopulateItemProperties() {
             if (Item.Properties != null) {
-                foreach (ItemProperty x in Item.Properties) {
-                    if (!ItemProperties.Any(itp => itp.Property == x.Property)) {
-                        ItemOnTestProperty itp = new ItemOnTestProperty(Session) {
-                            Property = x.Property,
-                            Value = x.Value ?? x.Property.DefaultValue ?? (x?.Property?.DataType?.SystemType == typeof(bool) ? (object)false : null),
+                foreach (ItemProperty itemProperty in Item.Properties) {
+                    if (!ItemProperties.Any(itp => itp.Property == itemProperty.Property)) {
+                        new ItemOnTestProperty(Session) {
+                            Property = itemProperty.Property,
+                            Value = itemProperty.Value ?? itemProperty.Property.DefaultValue ?? (itemProperty?.Property?.DataType?.SystemType == typeof(bool) ? (object)false : null),
                             ItemTest = this
                         };
                     }
@@ -384,13 +384,13 @@ namespace Brinerix.Module.Items {
                 int j = 0;
                 while (j < exp.Length)
                 {
-                    int epxStartPos = exp.IndexOf('[', j);
-                    if (epxStartPos >= 0)
+                    int expStartPos = exp.IndexOf('[', j);
+                    if (expStartPos >= 0)
                     {
-                        int expEndPos = exp.IndexOf(']', epxStartPos);
+                        int expEndPos = exp.IndexOf(']', expStartPos);
                         if (expEndPos >= 0)
                         {
-                            string id = exp.Substring(epxStartPos + 1, expEndPos - epxStartPos - 1);
+                            string id = exp.Substring(expStartPos + 1, expEndPos - expStartPos - 1);
                             Measurement dep;
                             if (byIdentifiers.TryGetValue(id, out dep))
                             {
@@ -413,7 +413,7 @@ namespace Brinerix.Module.Items {
                                 // For an unknown name, scanning goes on just past the '[' instead
                                 // of past the ']', so a '[' inside the bracket text is still
                                 // found.
-                                j = epxStartPos + 1;
+                                j = expStartPos + 1;
                             }
                         }
                         else
@@ -487,7 +487,7 @@ namespace Brinerix.Module.Items {
             // Existing measurements and tests are kept intact.
             foreach (ItemTestReasonForTesting reason in ReasonsForTesting) {
                 if (!otherItemTest.ReasonsForTesting.Any(rft => rft.ReasonForTesting == reason.ReasonForTesting)) {
-                    ItemTestReasonForTesting cloneReason = new ItemTestReasonForTesting(Session) {
+                    new ItemTestReasonForTesting(Session) {
                         ReasonForTesting = reason.ReasonForTesting,
                         Value = reason.Value,
                         ItemTest = otherItemTest
@@ -499,7 +499,7 @@ namespace Brinerix.Module.Items {
             if (otherItemTest.Item == this.Item) {
                 foreach (ItemOnTestProperty itemProperty in ItemProperties) {
                     if (!otherItemTest.ItemProperties.Any(ip => ip.Property == itemProperty.Property)) {
-                        ItemOnTestProperty diagramProperty = new ItemOnTestProperty(Session) {
+                        new ItemOnTestProperty(Session) {
                             Property = itemProperty.Property,
                             Value = itemProperty.Value,
                             ItemTest = otherItemTest
@@ -511,47 +511,47 @@ namespace Brinerix.Module.Items {
             foreach (ItemTestAttachment attachment in Attachments) {
                 // Attachments are treated as duplicates when their file names match.
                 if (!otherItemTest.Attachments.Any(a => a.Attachment.FileName == attachment.Attachment.FileName)) {
-                    ItemTestAttachment attachmentClone = new ItemTestAttachment(Session) {
+                    new ItemTestAttachment(Session) {
                         Attachment = attachment.Attachment,
                         ItemTest = otherItemTest
                     };
                 }
             }
 
-            foreach (Test x in Tests) {
+            foreach (Test sourceTest in Tests) {
                 // Tests are matched by TestType. A missing one is created.
-                Test y = otherItemTest.Tests.FirstOrDefault(t => t.TestType == x.TestType);
-                if (y == null) {
-                    y = new Test(Session) { TestType = x.TestType, ItemTest = otherItemTest };
+                Test targetTest = otherItemTest.Tests.FirstOrDefault(t => t.TestType == sourceTest.TestType);
+                if (targetTest == null) {
+                    targetTest = new Test(Session) { TestType = sourceTest.TestType, ItemTest = otherItemTest };
                 }
 
-                foreach (TestProperty p in x.TestProperties) {
-                    if (!y.TestProperties.Any(tp => tp.Property == p.Property)) {
+                foreach (TestProperty p in sourceTest.TestProperties) {
+                    if (!targetTest.TestProperties.Any(tp => tp.Property == p.Property)) {
                         // Copied test properties get the property's default value, not the source
                         // test's value.
-                        TestProperty tp = new TestProperty(Session) {
+                        new TestProperty(Session) {
                             Property = p.Property,
                             Value = p.Property?.DefaultValue ?? (p.Property?.DataType?.SystemType == typeof(bool) ? (object)false : null),
-                            Test = y
+                            Test = targetTest
                         };
                     }
                 }
 
-                foreach (Measurement mms in x.Measurements) {
+                foreach (Measurement sourceMeasurement in sourceTest.Measurements) {
                     // Measurements are matched by type and Measured. A new measurement starts
                     // without a value (false for bool types) and keeps a link to the source
                     // through MeasurementTemplate.
-                    Measurement measurement = y.Measurements.Where(m => m.MeasurementType == mms.MeasurementType && m.Measured == mms.Measured).FirstOrDefault();
+                    Measurement measurement = targetTest.Measurements.Where(m => m.MeasurementType == sourceMeasurement.MeasurementType && m.Measured == sourceMeasurement.Measured).FirstOrDefault();
                     if (measurement == null) {
                         measurement = new Measurement(Session) {
                             Date = this.ItemType?.Company?.Config?.AutoInsertMeasurementDate == true ? DateTime.Now : new DateTime(),
-                            Value = mms?.MeasurementType?.DataType.SystemType == typeof(bool) ? (object)false : null,
-                            OrderNumber = mms.OrderNumber,
-                            MeasurementType = mms.MeasurementType,
-                            Measured = mms.Measured,
-                            MeasurementTemplate = mms,
-                            Status = mms.Status,
-                            Test = y
+                            Value = sourceMeasurement?.MeasurementType?.DataType.SystemType == typeof(bool) ? (object)false : null,
+                            OrderNumber = sourceMeasurement.OrderNumber,
+                            MeasurementType = sourceMeasurement.MeasurementType,
+                            Measured = sourceMeasurement.Measured,
+                            MeasurementTemplate = sourceMeasurement,
+                            Status = sourceMeasurement.Status,
+                            Test = targetTest
                         };
                     }
                     // The tolerance is reset for existing measurements as well as new ones,

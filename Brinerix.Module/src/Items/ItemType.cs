@@ -35,7 +35,7 @@ namespace Brinerix.Module.Items
         string name;
         string commonName;
         ItemCategory category;
-        string eRPCode;
+        string erpCode;
         string description;
 
         [Association(typeof(ItemType))]
@@ -115,8 +115,8 @@ namespace Brinerix.Module.Items
         [ModelDefault("Caption", "ERP Code")]
         public string ERPCode
         {
-            get { return eRPCode; }
-            set { SetPropertyValue("ERPCode", ref eRPCode, value); }
+            get { return erpCode; }
+            set { SetPropertyValue("ERPCode", ref erpCode, value); }
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace Brinerix.Module.Items
         [ValueConverter(typeof(ImageValueConverter))]
         [ImageEditor(ImageSizeMode = ImageSizeMode.Zoom, DetailViewImageEditorFixedWidth = 150)]
         [Delayed()]
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public Image Image
         {
             get { return GetDelayedPropertyValue<Image>("Image"); }

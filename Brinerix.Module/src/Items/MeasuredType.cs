@@ -39,10 +39,7 @@ namespace Brinerix.Module.Items
 		public string CommonName { get { return commonName; } set { SetPropertyValue(nameof(CommonName), ref commonName, value); } }
 
 		string description;
-		/// <summary>
-		/// Size -1 makes the column unlimited in length.
-		/// </summary>
-		[Size(-1)]
+		[Size(SizeAttribute.Unlimited)]
 		public string Description { get { return description; } set { SetPropertyValue(nameof(Description), ref description, value); } }
 
 		#endregion

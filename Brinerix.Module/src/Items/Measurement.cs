@@ -218,14 +218,14 @@ namespace Brinerix.Module.Items
 			{
 				// Auto-pivoting is switched off while the value is copied into Results, and the
 				// previous setting is restored in finally even if the copy throws.
-				var pump = ItemTest.AutoPivotAllowed(false);
+				var autoPivotAllowed = ItemTest.AutoPivotAllowed(false);
 				try
 				{
 					ItemTest.Results.SetMemberValue(MeasurementType.Identifier, Value);
 				}
 				finally
 				{
-					ItemTest.AutoPivotAllowed(pump);
+					ItemTest.AutoPivotAllowed(autoPivotAllowed);
 				}
 			}
 		}
@@ -270,7 +270,7 @@ namespace Brinerix.Module.Items
 				{
 					// Parsing uses the invariant culture, matching the culture-independent storage
 					// string. Only the parse success matters; the result is discarded.
-					object val = tc.ConvertFromInvariantString(StorageValue);
+					tc.ConvertFromInvariantString(StorageValue);
 				}
 				catch
 				{
