@@ -99,33 +99,33 @@ namespace Brinerix.Module
         /// </summary>
         public static Type GetEditor(MaskInfo mask)
         {
-            Type repositoryItem = typeof(DevExpress.ExpressApp.Editors.DetailPropertyEditor);
+            Type editorType = typeof(DevExpress.ExpressApp.Editors.DetailPropertyEditor);
 
             if (mask.Type == typeof(DateTime) || mask.Type == typeof(DateTime?))
             {
-                repositoryItem = typeof(DevExpress.ExpressApp.Win.Editors.DatePropertyEditor);
+                editorType = typeof(DevExpress.ExpressApp.Win.Editors.DatePropertyEditor);
             }
             else if (mask.Type == typeof(bool) || mask.Type == typeof(bool?))
             {
-                repositoryItem = typeof(DevExpress.ExpressApp.Win.Editors.BooleanPropertyEditor);
+                editorType = typeof(DevExpress.ExpressApp.Win.Editors.BooleanPropertyEditor);
             }
             else if (mask.Type == typeof(string))
             {
-                repositoryItem = typeof(DevExpress.ExpressApp.Win.Editors.StringPropertyEditor);
+                editorType = typeof(DevExpress.ExpressApp.Win.Editors.StringPropertyEditor);
             }
             else if (mask.Type == typeof(decimal) || mask.Type == typeof(decimal?))
             {
-                repositoryItem = typeof(DevExpress.ExpressApp.Win.Editors.DecimalPropertyEditor);
+                editorType = typeof(DevExpress.ExpressApp.Win.Editors.DecimalPropertyEditor);
             }
             else if (mask.Type == typeof(int) || mask.Type == typeof(int?) ||
                      mask.Type == typeof(uint) || mask.Type == typeof(uint?) ||
                      mask.Type == typeof(long) || mask.Type == typeof(long?) ||
                      mask.Type == typeof(ulong) || mask.Type == typeof(ulong?))
             {
-                repositoryItem = typeof(DevExpress.ExpressApp.Win.Editors.IntegerPropertyEditor);
+                editorType = typeof(DevExpress.ExpressApp.Win.Editors.IntegerPropertyEditor);
             }
 
-            return repositoryItem;
+            return editorType;
         }
 
 

@@ -166,27 +166,27 @@ namespace Brinerix.Module.Controllers
 
         private void ShowHide()
         {
-            var frameController = Frame.GetController<ChangeVariantController>();
+            var changeVariantController = Frame.GetController<ChangeVariantController>();
 
-            if (frameController != null)
+            if (changeVariantController != null)
             {
                 // The user cannot pick the variant by hand; this controller chooses it.
-                frameController.ChangeVariantAction.Active["Measurement"] = false;
+                changeVariantController.ChangeVariantAction.Active["Measurement"] = false;
 
-                var measurement = GetParent();
-                var newVariant = measurement != null && measurement.Measurements.Any(m => m.HasMeasurementCycles)
+                var test = GetParent();
+                var newVariant = test != null && test.Measurements.Any(m => m.HasMeasurementCycles)
                                     ? "Test_Measurements_Cycle_ListView"
                                     : "Test_Measurements_ListView";
 
                 // Variants may not be loaded yet, so a refresh is tried once before giving up.
-                if (frameController.CurrentFrameViewVariantsManager.Variants == null)
-                    frameController.CurrentFrameViewVariantsManager.RefreshVariants();
+                if (changeVariantController.CurrentFrameViewVariantsManager.Variants == null)
+                    changeVariantController.CurrentFrameViewVariantsManager.RefreshVariants();
 
-                if (frameController.CurrentFrameViewVariantsManager.Variants != null)
+                if (changeVariantController.CurrentFrameViewVariantsManager.Variants != null)
                 {
                     // Switches only on a real change, so the layout is not reloaded needlessly.
-                    if (frameController.CurrentFrameViewVariantsManager.Variants.CurrentVariantId != newVariant)
-                        frameController.CurrentFrameViewVariantsManager.ChangeToVariant(frameController.CurrentFrameViewVariantsManager.Variants.FindById(newVariant));
+                    if (changeVariantController.CurrentFrameViewVariantsManager.Variants.CurrentVariantId != newVariant)
+                        changeVariantController.CurrentFrameViewVariantsManager.ChangeToVariant(changeVariantController.CurrentFrameViewVariantsManager.Variants.FindById(newVariant));
                 }
 
                 HideShowNewCyclicMeasurement();

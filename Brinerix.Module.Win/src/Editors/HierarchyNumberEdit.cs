@@ -61,11 +61,11 @@ namespace Brinerix.Module.Editors
             base.SetupRepositoryItem(item);
             if(item is RepositoryItemStringEdit)
             {
-                var editor = (RepositoryItemStringEdit)item;
-                editor.Mask.MaskType = MaskType.RegEx;
+                var stringEdit = (RepositoryItemStringEdit)item;
+                stringEdit.Mask.MaskType = MaskType.RegEx;
                 // In string repository items dots are allowed too, unlike the digits-only detail
                 // control.
-                editor.Mask.EditMask = "[0-9.]*";
+                stringEdit.Mask.EditMask = "[0-9.]*";
             }
         }
     }

@@ -20,8 +20,7 @@ namespace Brinerix.Module.Win.Controllers
             // set.
             if (layoutManager.Container.ToolTipController == null)
             {
-                var controller = new ToolTipController();
-                layoutManager.Container.ToolTipController = controller;
+                layoutManager.Container.ToolTipController = new ToolTipController();
             }
             layoutManager.Container.ToolTipController.BeforeShow += ToolTipController_BeforeShow;
             foreach (var ctrl in layoutManager.Container.Controls)

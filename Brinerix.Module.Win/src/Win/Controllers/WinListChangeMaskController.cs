@@ -22,7 +22,7 @@ namespace Brinerix.Module.Win.Controllers {
         /// Repository items are cached per MaskInfo, so rows with equal masks share one editor and
         /// only the first request builds it.
         /// </summary>
-        Dictionary<MaskInfo, RepositoryItem> repositoryByProvider = new Dictionary<MaskInfo, RepositoryItem>();
+        Dictionary<MaskInfo, RepositoryItem> repositoryByMask = new Dictionary<MaskInfo, RepositoryItem>();
         protected override void OnActivated() {
             View.ControlsCreated += View_ControlsCreated;
             base.OnActivated();
@@ -45,10 +45,10 @@ namespace Brinerix.Module.Win.Controllers {
             base.OnViewControlsDestroying();
             // Cached items are disposed here because the cache itself outlives the grid controls
             // that used them; the emptied cache builds new ones for recreated controls.
-            foreach(var re in repositoryByProvider) {
-                re.Value?.Dispose();
+            foreach(var entry in repositoryByMask) {
+                entry.Value?.Dispose();
             }
-            repositoryByProvider.Clear();
+            repositoryByMask.Clear();
         }
         void GridView_CustomRowCellEdit(object sender, CustomRowCellEditEventArgs e) {
             GridView gridView = (GridView)sender;
@@ -57,13 +57,13 @@ namespace Brinerix.Module.Win.Controllers {
             IMasksProvider masksProvider = (IMasksProvider)XtraGridUtils.GetRow(View.CollectionSource, gridView, e.RowHandle);
             if(masksProvider != null) {
                 Dictionary<string, MaskInfo> masks = masksProvider.Masks;
-                MaskInfo link;
-                if(masks.TryGetValue(e.Column.FieldName, out link)) {
+                MaskInfo mask;
+                if(masks.TryGetValue(e.Column.FieldName, out mask)) {
                     RepositoryItem repository;
-                    if(!repositoryByProvider.TryGetValue(link, out repository)) {
+                    if(!repositoryByMask.TryGetValue(mask, out repository)) {
                         // A null result is cached too, so a mask that yields no editor is not
                         // rebuilt on every cell.
-                        repositoryByProvider[link] = repository = WinMaskProviderHelper.GetRepositoryItem(link);
+                        repositoryByMask[mask] = repository = WinMaskProviderHelper.GetRepositoryItem(mask);
                     }
                     if(repository != null) {
                         e.RepositoryItem = repository;

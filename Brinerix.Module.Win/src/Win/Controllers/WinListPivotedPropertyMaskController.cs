@@ -58,19 +58,19 @@ namespace Brinerix.Module.Win.Controllers
             if (View.Editor is SoltadorPivot)
             {
                 var pivot = (SoltadorPivot)View.Editor;
-                var grid = pivot.GridView;
-                foreach (GridColumn col in grid.Columns)
+                var gridView = pivot.GridView;
+                foreach (GridColumn col in gridView.Columns)
                 {
-                    ColumnInfo colInfo = default(ColumnInfo);
+                    ColumnInfo colInfo;
                     if (pivot.GetProperty(col, out colInfo))
                     {
                         // Only columns keyed by a PropertyType get a masked editor; the others
                         // keep their default.
                         if (colInfo.KeyValue is PropertyType)
                         {
-                            var pType = (PropertyType)colInfo.KeyValue;
+                            var propertyType = (PropertyType)colInfo.KeyValue;
                             col.ColumnEdit = WinMaskProviderHelper.GetRepositoryItem(
-                                new MaskInfo(pType.Mask, pType.DataType.SystemType, pType.Lookups.Select(l => l.Value).ToList(), false));
+                                new MaskInfo(propertyType.Mask, propertyType.DataType.SystemType, propertyType.Lookups.Select(l => l.Value).ToList(), false));
                         }
                     }
                 }

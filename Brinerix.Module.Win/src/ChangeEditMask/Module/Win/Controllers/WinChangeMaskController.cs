@@ -19,9 +19,9 @@ namespace ChangeEditMask.Module.Win.Controllers
         /// </summary>
         protected override void SetControlMaskSettings(string id, MaskInfo mask, DevExpress.ExpressApp.DetailView view = null)
         {
-            var prevView = view != null ? view : View;
+            var detailView = view != null ? view : View;
 
-            var detailViewItem = prevView.Model.Items[id];
+            var detailViewItem = detailView.Model.Items[id];
 
             detailViewItem.SetValue("PropertyEditorType", WinMaskProviderHelper.GetEditor(mask));
             detailViewItem.SetValue("EditMask", mask.Mask);
