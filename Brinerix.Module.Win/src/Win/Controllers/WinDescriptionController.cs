@@ -26,7 +26,7 @@ namespace Brinerix.Module.Win.Controllers {
             base.OnViewControlsCreated();
             var gridListEditor = View.Editor as GridListEditor;
             if(gridListEditor != null) {
-                ((EditorContainer)gridListEditor.Grid).ToolTipController = tooltipController;
+                gridListEditor.Grid.ToolTipController = tooltipController;
             }
         }
         private void tooltipController_GetActiveObjectInfo(object sender, ToolTipControllerGetActiveObjectInfoEventArgs e) {
